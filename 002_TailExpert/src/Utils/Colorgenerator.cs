@@ -1,0 +1,12 @@
+namespace TailExpert.Utils
+{
+    /// <summary>
+    /// Has only an empty constructor.
+    /// </summary>
+    class Colorgenerator
+    {
+        public Colorgenerator()
+        {
+        }
+    }
+}
