@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using AndroidLib;
-using MiscUtils;
 using System.Linq;
 
 namespace TailExpert

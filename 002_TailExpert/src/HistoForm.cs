@@ -1,4 +1,4 @@
-using Preferences;
+using static TailExpert.Preferences;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -8,7 +8,7 @@ using System.Net.Sockets;
 using System.Windows.Forms;
 using Microsoft.WindowsAPICodePack.Dialogs;
 
-using static Preferences;
+using static TailExpert.Preferences;
 
 namespace TailExpert
 {

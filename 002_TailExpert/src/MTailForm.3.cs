@@ -2,11 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using TailExpert.Backend;
-using TailExpert.Network;
-using TailExpert.Plugin;
 using TailExpert.Properties;
-using TailExpert.Utilities;
 
 namespace TailExpert
 {

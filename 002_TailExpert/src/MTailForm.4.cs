@@ -8,14 +8,11 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Resources;
 using System.Collections.Generic;
-using TailExpert.Docking;
 using log4net;
 using TailExpert.Utils;
-using SourceGrid;
 using static TailExpert.MTailForm;
 using DifferenceEngine;
 using AndroidLib;
-using TailExpert.Utils.Command;
 
 namespace TailExpert
 {

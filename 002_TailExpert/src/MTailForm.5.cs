@@ -7,9 +7,7 @@ using System.Windows.Forms;
 
 using log4net;
 
-using WeifenLuo.WinFormsUI.Docking;
 
-using CustomXmlSerializer;
 
 namespace TailExpert
 {

@@ -4,14 +4,9 @@ using System.Diagnostics;
 using System.Resources;
 using System.Globalization;
 using System.Security.AccessControl;
-using Microsoft.AndroidLogger;
 using Microsoft.Win32;
 using Renci.SshNet;
 using Renci.SshNet.Sftp;
-using SourceGrid;
-using SourceGrid.Cells.Views;
-using YTD3100Lib;
-using GraphForm;
 using NLua;
 using PluginInterface;
 

@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using System.Timers;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using WeifenLuo.WinFormsUI.Docking;
 using TailExpert.Properties;
 
 namespace TailExpert

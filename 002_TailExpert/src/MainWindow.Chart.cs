@@ -1,11 +1,10 @@
-using SourceGrid.Cells;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Preferences;
+using static TailExpert.Preferences;
 using System.Windows.Forms.DataVisualization.Charting;
 using ZedGraph;
 

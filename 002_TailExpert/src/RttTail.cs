@@ -1,4 +1,3 @@
-using GraphLib;
 using PrimS.Telnet;
 using System;
 using System.Collections.Generic;
@@ -449,11 +448,11 @@ namespace TailExpert
                                     // queued with BeginInvoke and the worker does not wait for it.
                                     _mParent.BeginInvoke((MethodInvoker)delegate ()
                                     {
-                                        _mParent.UpdateTabReceivingIndicator(_receiving: true);
+                                        _mParent.UpdateTabReceivingIndicator(true);
                                     });
 
                                     /* Notify subscribers: update tray icon */
-                                    TrayIconUpdateEventArgs trayIconUpdateEventArgs = new TrayIconUpdateEventArgs(_mParent, _receiving: true);
+                                    TrayIconUpdateEventArgs trayIconUpdateEventArgs = new TrayIconUpdateEventArgs(_mParent, true);
                                     OnTrayIconUpdate(trayIconUpdateEventArgs);
 
                                     /* Print the lines */
@@ -463,10 +462,10 @@ namespace TailExpert
 
                                     _mParent.BeginInvoke((MethodInvoker)delegate ()
                                     {
-                                        _mParent.UpdateTabReceivingIndicator(_receiving: false);
+                                        _mParent.UpdateTabReceivingIndicator(false);
                                     });
 
-                                    trayIconUpdateEventArgs = new TrayIconUpdateEventArgs(_mParent, _receiving: false);
+                                    trayIconUpdateEventArgs = new TrayIconUpdateEventArgs(_mParent, false);
                                     OnTrayIconUpdate(trayIconUpdateEventArgs);
 
                                     _mRttTimeThreshold += (_logLines.Count > _mRttLinesThreshold) ? 1 : -1;

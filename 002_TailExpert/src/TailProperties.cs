@@ -1,4 +1,3 @@
-using LuaEventScript;
 
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -1,0 +1,411 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using TailExpert.Utils;
+
+namespace TailExpert
+{
+    /// <summary>The steps each line of a batch goes through before it becomes a row (see AddLogLines).</summary>
+    public partial class MTailForm
+    {
+        /// <summary>
+        /// Splits a line into the tab's format columns after the note and line number columns.
+        /// Returns the number of columns parsed; a line the format does not match (a continuation
+        /// line) gets the placeholder in every column but the last, which holds the line, and 0.
+        /// </summary>
+        private int RunLogFormat(ExtendedTabPage tab, string line, string tag, ref ListViewItem item)
+        {
+            var format = tab._mLogPanel._mTabProperties.mLogFormat;
+            item.SubItems.Add(string.Empty);
+            item.SubItems.Add(tag);
+            int columns = Math.Max(1, format.mColumns.Count);
+            string[] values = null;
+            if (!string.IsNullOrEmpty(format.mRegEx))
+            {
+                var match = Regex.Match(line, format.mRegEx);
+                if (match.Success)
+                {
+                    values = Enumerable.Range(1, match.Groups.Count - 1).Select(i => match.Groups[i].Value).ToArray();
+                }
+            }
+            else if (format.mSplitDelimiter.Length > 0)
+            {
+                var parts = line.Split(format.mSplitDelimiter, StringSplitOptions.None);
+                if (parts.Length >= columns)
+                {
+                    values = parts.Take(columns - 1).Concat(new[] { string.Join(format.mSplitDelimiter[0], parts.Skip(columns - 1)) }).ToArray();
+                }
+            }
+            int parsed = 0;
+            if (values != null)
+            {
+                for (int i = 0; i < columns; i++)
+                {
+                    item.SubItems.Add(i < values.Length ? values[i] : string.Empty);
+                }
+                parsed = values.Length;
+            }
+            else
+            {
+                for (int i = 0; i < columns - 1; i++)
+                {
+                    item.SubItems.Add(Preferences.Instance.mGlobalSettings.mFormatPlaceholder);
+                }
+                item.SubItems.Add(line);
+            }
+            if (format.mParseTimeStamp || format.mParseDate)
+            {
+                item.SubItems.Add(string.Empty);
+            }
+            return parsed;
+        }
+
+        /// <summary>Shows the application name in place of the process id of an Android log line.</summary>
+        private string RunTidLookup(ExtendedTabPage tab, string line, ref ListViewItem item)
+        {
+            if (tab._mLogPanel._mTag is AdbProperties adb && adb.PIDIndex >= 0 && adb.PIDIndex < item.SubItems.Count && adb.ProcessTable != null)
+            {
+                string pid = item.SubItems[adb.PIDIndex].Text.Trim();
+                if (adb.ProcessTable.TryGetValue(pid, out string name))
+                {
+                    item.SubItems[adb.PIDIndex].Text = name;
+                }
+            }
+            return line;
+        }
+
+        /// <summary>The time stamp of a row from its date and time columns, or null.</summary>
+        private static DateTime? GetTimeStamp(ExtendedTabPage tab, ListViewItem item, out int column)
+        {
+            var format = tab._mLogPanel._mTabProperties.mLogFormat;
+            column = format.mTimeStampColumn >= 0 ? format.mTimeStampColumn + format.mFirstDynamicColumnIndex : -1;
+            if (column < 0 || column >= item.SubItems.Count)
+            {
+                return null;
+            }
+            string text = item.SubItems[column].Text;
+            if (DateTime.TryParseExact(text, format.mTimeStampFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var time) ||
+                DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+            {
+                int dateColumn = format.mDateColumn >= 0 ? format.mDateColumn + format.mFirstDynamicColumnIndex : -1;
+                if (format.mParseDate && dateColumn >= 0 && dateColumn < item.SubItems.Count &&
+                    DateTime.TryParseExact(item.SubItems[dateColumn].Text, format.mDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
+                {
+                    time = date.Date + time.TimeOfDay;
+                }
+                return time;
+            }
+            return null;
+        }
+
+        /// <summary>The row when its time stamp lies in every active date-time range of the tab, else null.</summary>
+        private ListViewItem RunDateTimeFilter(ExtendedTabPage tab, string line, ref ListViewItem item)
+        {
+            var filters = tab._mLogPanel._mTabProperties.mDateTimeFilter.Where(f => f.mActive).ToList();
+            if (filters.Count == 0)
+            {
+                return item;
+            }
+            var time = GetTimeStamp(tab, item, out _);
+            if (time == null)
+            {
+                return item;
+            }
+            foreach (var f in filters)
+            {
+                if (time.Value < f.mFrom || time.Value > f.mTo)
+                {
+                    return null;
+                }
+            }
+            return item;
+        }
+
+        /// <summary>The level text of the row when its level is at least the tab's minimum level, else null.</summary>
+        private string RunLogLevel(ExtendedTabPage tab, string line, string tag, ref ListViewItem item)
+        {
+            var format = tab._mLogPanel._mTabProperties.mLogFormat;
+            int column = format.mLevelColumn + format.mFirstDynamicColumnIndex;
+            if (format.mLevelColumn < 0 || column >= item.SubItems.Count)
+            {
+                return string.Empty;
+            }
+            string text = item.SubItems[column].Text.Trim();
+            if (!format.mLevelStrings.TryGetValue(text, out var level))
+            {
+                return text;
+            }
+            bool active = !format.mLevelActive.TryGetValue(level, out bool on) || on;
+            return active && level >= format.mActiveLogLevel ? text : null;
+        }
+
+        private static bool RuleMatches(Preferences.FilterProperties rule, string text, out string matched)
+        {
+            int count = rule.mMatchCount;
+            bool match = StringUtils.MatchString(text, rule.mFind, rule.mMatchCase, rule.mRegEx, ref count, out matched);
+            rule.mMatchCount = count;
+            return rule.mInvert ? !match : match;
+        }
+
+        private int RuleColumn(ExtendedTabPage tab, Preferences.FilterProperties rule)
+        {
+            return rule.mColumn == "All Columns" ? -1 : tab._mLogPanel._mlistview.Columns.IndexOfKey(rule.mColumn);
+        }
+
+        /// <summary>Applies the tab's active translate rules to the row's columns and returns the translated line.</summary>
+        private string RunReplace(ExtendedTabPage tab, string line, ref ListViewItem item)
+        {
+            foreach (var rule in tab._mLogPanel._mTabProperties.mReplace.Where(r => r.mActive && !string.IsNullOrEmpty(r.mFind)))
+            {
+                var options = rule.mMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase;
+                string pattern = rule.mRegEx ? rule.mFind : Regex.Escape(rule.mFind);
+                int column = RuleColumn(tab, rule);
+                try
+                {
+                    if (column < 0)
+                    {
+                        line = Regex.Replace(line, pattern, rule.mReplace ?? string.Empty, options);
+                        for (int i = 3; i < item.SubItems.Count; i++)
+                        {
+                            item.SubItems[i].Text = Regex.Replace(item.SubItems[i].Text, pattern, rule.mReplace ?? string.Empty, options);
+                        }
+                    }
+                    else if (column < item.SubItems.Count)
+                    {
+                        string old = item.SubItems[column].Text;
+                        item.SubItems[column].Text = Regex.Replace(old, pattern, rule.mReplace ?? string.Empty, options);
+                        line = line.Replace(old, item.SubItems[column].Text);
+                    }
+                }
+                catch (ArgumentException ex)
+                {
+                    log.Error("Exception: " + ex.Message);
+                }
+            }
+            return line;
+        }
+
+        /// <summary>Colours the row when an active notify rule matches it; true when one did.</summary>
+        private bool RunNotification(ExtendedTabPage tab, string line, ref ListViewItem item)
+        {
+            foreach (var rule in tab._mLogPanel._mTabProperties.mNotify.Where(r => r.mActive && !string.IsNullOrEmpty(r.mFind)))
+            {
+                int column = RuleColumn(tab, rule);
+                string text = column < 0 ? line : column < item.SubItems.Count ? item.SubItems[column].Text : string.Empty;
+                if (RuleMatches(rule, text, out _))
+                {
+                    var props = (ItemProperties)item.Tag;
+                    props.bNotify = true;
+                    props.bgNotifyColor = rule.mBgColor;
+                    props.fgNotifyColor = rule.mFgColor;
+                    item.BackColor = rule.mBgColor;
+                    item.ForeColor = rule.mFgColor;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>Shifts the row's time stamp by the tab's offset.</summary>
+        private void AdjustTimeStamp(ExtendedTabPage tab, ref ListViewItem item, TimeSpan delta)
+        {
+            if (delta == TimeSpan.Zero)
+            {
+                return;
+            }
+            var time = GetTimeStamp(tab, item, out int column);
+            if (time != null)
+            {
+                item.SubItems[column].Text = (time.Value + delta).ToString(tab._mLogPanel._mTabProperties.mLogFormat.mTimeStampFormat, CultureInfo.InvariantCulture);
+            }
+        }
+
+        /// <summary>Fills the Δt column with the time since the previous line and returns this line's time stamp.</summary>
+        private DateTime CalculateTimeStampDelta(ExtendedTabPage tab, ref ListViewItem item, DateTime previous)
+        {
+            var time = GetTimeStamp(tab, item, out _);
+            if (time == null)
+            {
+                return previous;
+            }
+            int column = tab._mLogPanel._mlistview.Columns.IndexOfKey("Δt");
+            if (column > 0 && column < item.SubItems.Count)
+            {
+                item.SubItems[column].Text = previous == DateTime.MinValue ? "0" : ((long)(time.Value - previous).TotalMilliseconds).ToString(CultureInfo.InvariantCulture);
+            }
+            return time.Value;
+        }
+
+        /// <summary>Whether the row passes the tab's active filters on the Δt column (milliseconds).</summary>
+        private bool RunTimeStampDeltaFilter(ExtendedTabPage tab, string tag, string line, ref ListViewItem item)
+        {
+            int column = tab._mLogPanel._mlistview.Columns.IndexOfKey("Δt");
+            foreach (var rule in tab._mLogPanel._mTabProperties.mFilter.Where(r => r.mActive && r.mColumn == "Δt"))
+            {
+                if (column < 0 || column >= item.SubItems.Count || !double.TryParse(item.SubItems[column].Text, NumberStyles.Any, CultureInfo.InvariantCulture, out double delta))
+                {
+                    continue;
+                }
+                var bounds = rule.mFind.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                if (bounds.Length == 0)
+                {
+                    continue;
+                }
+                double low = bounds[0], high = bounds.Length > 1 ? bounds[1] : bounds[0];
+                bool pass;
+                switch (rule.mOperation)
+                {
+                    case Preferences.eOperation.GREATER: pass = delta > low; break;
+                    case Preferences.eOperation.SMALLER: pass = delta < low; break;
+                    case Preferences.eOperation.GREATEREQUAL: pass = delta >= low; break;
+                    case Preferences.eOperation.SMALLEREQUAL: pass = delta <= low; break;
+                    case Preferences.eOperation.EQUAL: pass = delta == low; break;
+                    case Preferences.eOperation.NOTEQUAL: pass = delta != low; break;
+                    case Preferences.eOperation.BETWEEN: pass = delta > low && delta < high; break;
+                    case Preferences.eOperation.BETWEENINCLUDING: pass = delta >= low && delta <= high; break;
+                    case Preferences.eOperation.OUTSIDE: pass = delta < low || delta > high; break;
+                    case Preferences.eOperation.OUTSIDEINCLUDING: pass = delta <= low || delta >= high; break;
+                    default: pass = true; break;
+                }
+                if (rule.mInvert ? pass : !pass)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>Adds the value each active plot rule takes from the line to the tab's plot data.</summary>
+        private void RunPlotter(ExtendedTabPage tab, string line, ref ListViewItem item)
+        {
+            if (!Preferences.Instance.mPlotProperties.TryGetValue(tab, out var plot))
+            {
+                return;
+            }
+            int lineNr = ((ItemProperties)item.Tag).mLineNr;
+            lock (PlotForm.lockChart)
+            {
+                foreach (var setting in plot.mPlotSettings)
+                {
+                    if (!setting.Value.mActive)
+                    {
+                        continue;
+                    }
+                    int column = string.IsNullOrEmpty(setting.Value.mColumn) ? -1 : tab._mLogPanel._mlistview.Columns.IndexOfKey(setting.Value.mColumn);
+                    string text = column >= 0 && column < item.SubItems.Count ? item.SubItems[column].Text : line;
+                    var match = Regex.Match(text, setting.Value.mRegEx);
+                    if (!match.Success)
+                    {
+                        continue;
+                    }
+                    string value = match.Groups.Count > 1 ? match.Groups[1].Value : match.Value;
+                    if (!double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out double number))
+                    {
+                        continue;
+                    }
+                    if (!plot.mPlotItems.mDataset.TryGetValue(setting.Key, out var data))
+                    {
+                        data = new KeyValuePair<string, List<KeyValuePair<int, object>>>(setting.Value.mRegEx, new List<KeyValuePair<int, object>>());
+                        plot.mPlotItems.mDataset[setting.Key] = data;
+                    }
+                    data.Value.Add(new KeyValuePair<int, object>(lineNr, number));
+                }
+            }
+        }
+
+        /// <summary>Counts the line for each enabled keyword of the tab it holds.</summary>
+        private void RunStatistics(ExtendedTabPage tab, string line, ref ListViewItem item)
+        {
+            if (!Preferences.Instance.mStatisticsProperties.TryGetValue(tab, out var statistics))
+            {
+                return;
+            }
+            int lineNr = ((ItemProperties)item.Tag).mLineNr;
+            foreach (var s in statistics.mStatistics)
+            {
+                if (s.Value.mEnabled && line.IndexOf(string.IsNullOrEmpty(s.Value.mFind) ? s.Key : s.Value.mFind, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    s.Value.mDot.Add(lineNr);
+                }
+            }
+        }
+
+        /// <summary>Re-arms every active guard event whose expected text is in the line.</summary>
+        private void RunGuard(ExtendedTabPage tab, string line, ref ListViewItem item)
+        {
+            var guard = tab._mLogPanel._mTabProperties.mGuard;
+            if (!guard.mActive)
+            {
+                return;
+            }
+            _mMutexGuard.WaitOne();
+            try
+            {
+                var now = DateTime.Now;
+                foreach (var e in guard.mEvents.Values.Where(x => x.mActive && !string.IsNullOrEmpty(x.mName)))
+                {
+                    if (line.IndexOf(e.mName, StringComparison.Ordinal) >= 0)
+                    {
+                        e.mRefTime = now;
+                        e.mTimeout = now + e.mTimeoutReload;
+                        e.mTimeRemaining = e.mTimeoutReload;
+                        e.mTimerEvent = false;
+                    }
+                }
+            }
+            finally
+            {
+                _mMutexGuard.ReleaseMutex();
+            }
+        }
+
+        /// <summary>Marks the rows from the given index on that start a group (they hold a group condition) and records each group's rows.</summary>
+        private void RunAutoGroup(ExtendedTabPage tab, int firstGroupIndex, ExtendedListView lv)
+        {
+            var conditions = tab._mLogPanel._mTabProperties.mGroupConditions;
+            if (conditions.Count == 0 || lv == null)
+            {
+                return;
+            }
+            int groupStart = -1;
+            for (int i = Math.Max(0, firstGroupIndex); i < lv._mItemsCache.Count; i++)
+            {
+                var props = (ItemProperties)lv._mItemsCache[i].Tag;
+                string text = Item2Text(lv._mItemsCache[i]);
+                props.bGroup = conditions.Any(c => text.IndexOf(c, StringComparison.Ordinal) >= 0);
+                if (props.bGroup)
+                {
+                    groupStart = props.mLineNr;
+                    tab._mLogPanel._mGroupProperties[groupStart] = new List<int>();
+                }
+                else if (groupStart >= 0)
+                {
+                    tab._mLogPanel._mGroupProperties[groupStart].Add(props.mLineNr);
+                }
+            }
+        }
+
+        /// <summary>Adds one line as a row of an output view (a filter's own tab).</summary>
+        private void AddLineToListview(ExtendedListView lv, string line, bool plainText, bool reverse, string lineCount)
+        {
+            var item = new ListViewItem(string.Empty) { Tag = new ItemProperties { mLineNrStr = lineCount, bVisible = true } };
+            int.TryParse(lineCount, out ((ItemProperties)item.Tag).mLineNr);
+            item.SubItems.Add(string.Empty);
+            item.SubItems.Add(lineCount);
+            item.SubItems.Add(line);
+            if (reverse)
+            {
+                lv._mItemsCache.Insert(0, item);
+            }
+            else
+            {
+                lv._mItemsCache.Add(item);
+            }
+            lv.SetVirtualListSize(lv._mItemsCache.Count);
+            lv.Invalidate();
+        }
+    }
+}

@@ -1,0 +1,318 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+
+namespace TailExpert
+{
+    public partial class MTailForm
+    {
+        /// <summary>
+        /// Gives a new tab its name, text, log format and the options it was opened with. The tab
+        /// keeps the name it was created with ("{n}Kind[source]") and shows the display name.
+        /// </summary>
+        private void SetTabProperties(ExtendedTabPage tab, string displayName, string[] files, TailType type, string logFormatName, bool addTimeStamp, bool addIdentifier, string identifier, bool pauzed, bool displayHex, bool saveToFile, string saveFile, ref TabControlDnD fileTabs, string importLogFormatName = null)
+        {
+            if (string.IsNullOrEmpty(tab.Name))
+            {
+                tab.Name = tab.Text;
+            }
+            tab.Text = displayName;
+            tab.ToolTipText = string.Join(Environment.NewLine, files);
+            var panel = tab._mLogPanel;
+            panel._mFilename = files.Length > 0 ? files[0] : displayName;
+            panel._mToolTipText = tab.ToolTipText;
+            panel._mTailType = type;
+            panel._mPrintHex = displayHex;
+            panel._mSaveToFile = saveToFile;
+            panel._mSaveFile = saveFile;
+            var properties = panel._mTabProperties;
+            properties.mType = type;
+            properties.mAddDateTime = addTimeStamp;
+            properties.mAddIdentifier = addIdentifier;
+            properties.mIdentifier = identifier ?? string.Empty;
+            properties.mFont = new Preferences.SerializableFont(Preferences.Instance.mGlobalSettings.mFont.mFamily, Preferences.Instance.mGlobalSettings.mFont.mSize);
+            properties.mBgColor = Preferences.Instance.mGlobalSettings.mBgColor;
+            SetLogFormat(tab, importLogFormatName ?? logFormatName ?? sPlainText);
+        }
+
+        /// <summary>Gives the tab a copy of the named log format: a stored one, else a shipped one, else plain text.</summary>
+        private void SetLogFormat(ExtendedTabPage tab, string name)
+        {
+            var format = Preferences.Instance.mGlobalSettings.mLogFormatProperties.Find(x => x.Key.Equals(name)).Value;
+            if (format == null && !Preferences.mDefaultLogFormats.TryGetValue(name, out format))
+            {
+                format = Preferences.mDefaultLogFormats[sPlainText];
+            }
+            var copy = new Preferences.LogFormatProperties();
+            copy.CopyFrom(format);
+            tab._mLogPanel._mTabProperties.mLogFormat = copy;
+            tab._mLogPanel._mPlainText = string.IsNullOrEmpty(copy.mRegEx);
+        }
+
+        /// <summary>
+        /// Builds the tab's columns from its log format: icon, note, line number, then the
+        /// format's columns (one "Message" column for plain text), and "Δt" when time stamps are
+        /// parsed.
+        /// </summary>
+        private void SetListViewFormat(ExtendedTabPage tab)
+        {
+            var lv = tab._mLogPanel._mlistview;
+            if (lv == null)
+            {
+                return;
+            }
+            var format = tab._mLogPanel._mTabProperties.mLogFormat;
+            lv.BeginUpdate();
+            lv.Columns.Clear();
+            lv.Columns.Add("Icon", string.Empty, 28);
+            lv.Columns.Add("Callout", string.Empty, 28);
+            lv.Columns.Add("Line", "Line", 80);
+            if (tab._mLogPanel._mPlainText)
+            {
+                lv.Columns.Add("Message", "Message", 1000);
+            }
+            else
+            {
+                foreach (var column in format.mColumns)
+                {
+                    lv.Columns.Add(column.Key, column.Key, column.Value > 0 ? column.Value : 100);
+                }
+                if (format.mParseTimeStamp || format.mParseDate)
+                {
+                    lv.Columns.Add("Δt", "Δt", 90);
+                }
+            }
+            lv.Font = tab._mLogPanel._mTabProperties.mFont.ToFont();
+            lv.EndUpdate();
+        }
+
+        /// <summary>Creates one engine per source for the tab's kind and subscribes the form to its events.</summary>
+        private bool CreatetailEngines(ExtendedTabPage tab, string[] sources, TailType type)
+        {
+            tab._mLogPanel._mTail.Clear();
+            foreach (var source in sources)
+            {
+                TailEngine engine;
+                switch (type)
+                {
+                    case TailType.FILE_TAIL:
+                    case TailType.NORMAL_TAIL:
+                    case TailType.MERGE_TAIL:
+                        engine = new FileTail(tab);
+                        break;
+                    case TailType.ADB_TAIL:
+                        engine = new AdbTail(tab);
+                        break;
+                    case TailType.MQTT_TAIL:
+                        engine = new MQttTail(tab);
+                        break;
+                    case TailType.RTT_TAIL:
+                        engine = new RttTail(tab) { mRttSettings = tab._mLogPanel._mTabProperties.mSeggerRttSettings };
+                        break;
+                    default:
+                        log.Error("No tail engine for " + type);
+                        return false;
+                }
+                engine._mEncoding = File.Exists(source) ? FileTail.GetFileEncoding(source) : Encoding.UTF8;
+                engine.PrintLine += e => PrintLogLines(e.Tab, e.Tail, e.LogLines, e.Fsize, e.LinesPerSecond, e.Reverse);
+                engine.PrintStatusLine += PrintStatusLine;
+                engine.TrayIconUpdate += trayIconUpdate;
+                engine.LoadFinished += Tail_LoadFinished;
+                engine.CloseTab += e => BeginInvoke(new Action(() => CloseTab(e.Parent)));
+                engine.UpdateProgress += e => UpdateProgress(e.TabPage, e.Progress);
+                engine.SetTotalLines += (t, lines) => BeginInvoke(new Action(() => UpdateStatusBarLineNr(t, lines, lines)));
+                engine.UpdateGuardMsgs += events => BeginInvoke(new Action(() => _mGuardForm.UpdateGuardMsgs(tab, events)));
+                engine.FireGuard += Tail_FireGuard;
+                engine.PrintGuardLine += e => BeginInvoke(new Action(() => _mMessagesForm.AddLine(e.Parent, e.Message)));
+                engine.RunLua += RunLua;
+                tab._mLogPanel._mTail.Add(engine);
+            }
+            return true;
+        }
+
+        /// <summary>A guard event is overdue: tell the user in the status bar and the messages pane, and mark the tab.</summary>
+        private void Tail_FireGuard(TailEngine.FireGuardEventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => Tail_FireGuard(e)));
+                return;
+            }
+            string message = "Guard: \"" + e.Event.mName + "\" did not arrive within " + e.Event.mTimeoutReload;
+            toolStripStatusMessages.Text = message;
+            _mMessagesForm.AddLine(e.Parent, message);
+            e.Parent.ForeColor = Color.Red;
+            if (mTreeNodes.TryGetValue(e.Parent, out var node))
+            {
+                node.ForeColor = Color.Red;
+            }
+        }
+
+        /// <summary>Opens each engine on its source with the history length of the settings, then starts it, paused when asked.</summary>
+        private void StartTailEngines(ExtendedTabPage tab, bool pauzed)
+        {
+            var preferences = Preferences.Instance;
+            var sources = tab.ToolTipText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            for (int i = 0; i < tab._mLogPanel._mTail.Count; i++)
+            {
+                var engine = tab._mLogPanel._mTail[i];
+                string source = i < sources.Length ? sources[i] : tab._mLogPanel._mFilename;
+                if (tab._mLogPanel._mTailType == TailType.MQTT_TAIL)
+                {
+                    source = tab._mLogPanel._mTabProperties.mMqttSettings.mLastUsedTopic;
+                }
+                if (engine.Open(source, preferences.mGlobalSettings.mNumScrollLines, ref preferences))
+                {
+                    engine.Start();
+                    engine.Pause(pauzed);
+                }
+            }
+        }
+
+        private SessionDetails CreateSessionDetails(ExtendedTabPage tab, ref Session session, TailType type, Preferences.Side side)
+        {
+            var properties = tab._mLogPanel._mTabProperties;
+            return new SessionDetails
+            {
+                mType = type,
+                mSources = tab.ToolTipText.Split(new[] { Environment.NewLine }, StringSplitOptions.None),
+                mLogFormat = properties.mLogFormat.mName,
+                mSide = side,
+                mAddTimeStamp = properties.mAddDateTime,
+                mAddIdentifier = properties.mAddIdentifier,
+                mIdentifier = properties.mIdentifier
+            };
+        }
+
+        /// <summary>
+        /// The shown rows of a tab as keyed lines for a compare: from skipLines on, at most
+        /// maxLines (-1: all), only the selected rows when selectedOnly, the given columns (all log
+        /// columns when none), hidden rows left out when visibleOnly.
+        /// </summary>
+        private IEnumerable<KeyValuePair<string, string>> BuildLogText4Compare(ExtendedTabPage source, int skipLines, int maxLines, bool selectedOnly, List<string> columns, bool visibleOnly)
+        {
+            var lv = source._mLogPanel._mlistview;
+            var indices = selectedOnly ? lv.SelectedIndices.Cast<int>() : Enumerable.Range(0, lv._mItemsCache.Count);
+            var columnIndices = columns != null && columns.Count > 0
+                ? columns.Select(c => lv.Columns.IndexOfKey(c)).Where(i => i >= 3).ToList()
+                : Enumerable.Range(3, Math.Max(0, lv.Columns.Count - 3)).Where(i => lv.Columns[i].Name != "Δt").ToList();
+            var result = new List<KeyValuePair<string, string>>();
+            foreach (int i in indices.Skip(Math.Max(0, skipLines)))
+            {
+                if (maxLines >= 0 && result.Count >= maxLines)
+                {
+                    break;
+                }
+                var item = lv._mItemsCache[i];
+                var props = (ItemProperties)item.Tag;
+                if (visibleOnly && !props.bVisible)
+                {
+                    continue;
+                }
+                string text = string.Join(" ", columnIndices.Where(c => c < item.SubItems.Count).Select(c => item.SubItems[c].Text));
+                result.Add(new KeyValuePair<string, string>(props.mLineNrStr, text));
+            }
+            return result;
+        }
+
+        private void CompareTabs(ExtendedTabPage tabLeft, ExtendedTabPage tabRight, List<KeyValuePair<string, string>> leftText, List<KeyValuePair<string, string>> rightText, int skipCharsLeft, int skipCharsRight, bool bNewDiff)
+        {
+            CompareTabs(tabLeft, tabRight, leftText, rightText, skipCharsLeft, skipCharsRight, bNewDiff, null, 0);
+        }
+
+        /// <summary>Opens one tab that tails all the given tabs' sources, each line keyed by its source.</summary>
+        private ExtendedTabPage MergeLogTab(IEnumerable<ExtendedTabPage> tabs, bool addTimeStamp, bool addIdentifier, string identifier, Preferences.Side side)
+        {
+            var parents = tabs.ToList();
+            var sources = parents.Select(t => t._mLogPanel._mFilename).Where(File.Exists).ToArray();
+            if (sources.Length < 2)
+            {
+                return null;
+            }
+            var session = Session.Instance;
+            string source = string.Join("+", parents.Select(t => t.Text));
+            int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(source)).Count();
+            var floaterName = "{" + numSameSources + "}Merge[" + source + "]";
+            var tab = new ExtendedTabPage(floaterName, TailType.MERGE_TAIL);
+            var fileTabs = fileTabsL;
+            tab.side = SelectSide(side, ref fileTabs);
+            tab.mId = source;
+            tab._mParentTabs = parents;
+            SetTabProperties(tab, "Merge[" + source + "]", sources, TailType.MERGE_TAIL, parents[0]._mLogPanel._mTabProperties.mLogFormat.mName, addTimeStamp, addIdentifier, identifier, false, false, false, null, ref fileTabs);
+            return AddTab(tab, fileTabs, sources, TailType.MERGE_TAIL, false, floaterName);
+        }
+
+        /// <summary>Opens each local file in a tab of its own and starts tailing it.</summary>
+        public ExtendedTabPage FileLogTab(string[] filenames, bool addTimeStamp, bool addIdentifier, string identifier, Preferences.Side side, bool pauzed, string logFormatName = null)
+        {
+            ExtendedTabPage tab = null;
+            foreach (var filename in filenames.Where(f => !string.IsNullOrEmpty(f)))
+            {
+                var session = Session.Instance;
+                int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(filename)).Count();
+                var floaterName = "{" + numSameSources + "}" + filename;
+                tab = new ExtendedTabPage(floaterName, TailType.FILE_TAIL);
+                var fileTabs = fileTabsL;
+                tab.side = SelectSide(side, ref fileTabs);
+                tab.mId = filename;
+                SetTabProperties(tab, Path.GetFileName(filename), new[] { filename }, TailType.FILE_TAIL, logFormatName, addTimeStamp, addIdentifier, identifier, pauzed, false, false, null, ref fileTabs);
+                tab = AddTab(tab, fileTabs, new[] { filename }, TailType.FILE_TAIL, pauzed, floaterName);
+            }
+            return tab;
+        }
+
+        /// <summary>The common rest of opening a tab: list view, panels, tree node, engines, session entry, status.</summary>
+        private ExtendedTabPage AddTab(ExtendedTabPage tab, TabControlDnD fileTabs, string[] sources, TailType type, bool pauzed, string floaterName)
+        {
+            var session = Session.Instance;
+            var lv = CreateListView(tab.Name);
+            lv.SetVirtualListSize(0);
+            tab._mLogPanel.Controls.Add(lv);
+            tab._mLogPanel._mlistview = lv;
+            tab.Controls.Add(tab._mLogPanel);
+            SetListViewFormat(tab);
+
+            mMutexTab.WaitOne();
+            UpdatePanels(tab, ref lv);
+            AddTabToTreeView(tab, type);
+            mMutexTab.ReleaseMutex();
+
+            fileTabs.Selected -= fileTabs_Selected;
+            fileTabs.ControlAdded -= FileTabsOnControlAdded;
+            fileTabs.TabPages.Add(tab);
+            fileTabs.SelectTab(tab);
+            fileTabs.Selected += fileTabs_Selected;
+            fileTabs.ControlAdded += FileTabsOnControlAdded;
+
+            if (!CreatetailEngines(tab, sources, type))
+            {
+                CloseTab(tab);
+                return null;
+            }
+            if (!session.MSessionData.ContainsKey(floaterName))
+            {
+                session.MSessionData.Add(floaterName, CreateSessionDetails(tab, ref session, type, tab.side));
+            }
+            numTabs++;
+            MPrevActivatedTab = MActivatedTab;
+            MActivatedTab = tab;
+            if (fileTabs == fileTabsL)
+                MVisibleTabLeft = tab;
+            else
+                MVisibleTabRight = tab;
+
+            StartTailEngines(tab, pauzed);
+            if (tab._mIsClosing)
+            {
+                return null;
+            }
+            UpdatePanels(tab, ref lv);
+            UpdateTabStatus(fileTabs, tab, true, false, true);
+            return tab;
+        }
+    }
+}

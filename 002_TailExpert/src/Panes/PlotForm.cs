@@ -1,0 +1,104 @@
+using System.Linq;
+using System.Windows.Forms;
+
+namespace TailExpert
+{
+    /// <summary>The plotter pane: rules whose regular expression takes a value from a line; the values are plotted per line.</summary>
+    public class PlotForm : SidePaneForm
+    {
+        /// <summary>Held while a chart reads or changes the plot data.</summary>
+        public static readonly object lockChart = new object();
+
+        private readonly ListView mList;
+        private readonly TextBox mName = new TextBox { Width = 120 };
+        private readonly TextBox mRegEx = new TextBox { Width = 220 };
+        private bool mFilling;
+
+        public PlotForm()
+        {
+            Name = "PlotForm";
+            mList = CreateList("Name", "Regular expression", "Points");
+            mList.CheckBoxes = true;
+            mList.ItemChecked += (s, e) => { if (!mFilling) { ((Preferences.PlotSettings)e.Item.Tag).mActive = e.Item.Checked; } };
+            var bar = CreateBar();
+            bar.Controls.Add(new Label { Text = "Name", AutoSize = true });
+            bar.Controls.Add(mName);
+            bar.Controls.Add(new Label { Text = "RegEx (first group is the value)", AutoSize = true });
+            bar.Controls.Add(mRegEx);
+            bar.Controls.Add(CreateButton("Add", (s, e) => AddRule()));
+            bar.Controls.Add(CreateButton("Remove", (s, e) => RemoveSelected()));
+            Controls.Add(mList);
+            Controls.Add(bar);
+        }
+
+        public void ClearAll()
+        {
+            mFilling = true;
+            mList.Items.Clear();
+            mFilling = false;
+        }
+
+        public void SetVisible(bool visible)
+        {
+            mList.Visible = visible;
+        }
+
+        /// <summary>Shows the plot rules of the tab with their number of points.</summary>
+        public void UpdateListView(ExtendedTabPage tab, bool save, bool redraw = false)
+        {
+            mTab = tab;
+            ClearAll();
+            if (tab == null || !Preferences.Instance.mPlotProperties.TryGetValue(tab, out var properties))
+            {
+                return;
+            }
+            mFilling = true;
+            lock (lockChart)
+            {
+                foreach (var s in properties.mPlotSettings)
+                {
+                    int points = properties.mPlotItems.mDataset.TryGetValue(s.Key, out var data) ? data.Value.Count : 0;
+                    mList.Items.Add(new ListViewItem(new[] { s.Value.mName, s.Value.mRegEx, points.ToString() }) { Tag = s.Value, Checked = s.Value.mActive, Name = s.Key });
+                }
+            }
+            mFilling = false;
+        }
+
+        private void AddRule()
+        {
+            if (mTab == null || string.IsNullOrEmpty(mName.Text) || string.IsNullOrEmpty(mRegEx.Text))
+            {
+                return;
+            }
+            if (!Preferences.Instance.mPlotProperties.TryGetValue(mTab, out var properties))
+            {
+                properties = new Preferences.PlotProperties();
+                Preferences.Instance.mPlotProperties[mTab] = properties;
+            }
+            properties.mPlotSettings[mName.Text] = new Preferences.PlotSettings { mName = mName.Text, mRegEx = mRegEx.Text };
+            MTailForm.This.ReloadListview(mTab);
+            UpdateListView(mTab, false);
+        }
+
+        private void RemoveSelected()
+        {
+            if (mTab == null || !Preferences.Instance.mPlotProperties.TryGetValue(mTab, out var properties))
+            {
+                return;
+            }
+            lock (lockChart)
+            {
+                foreach (ListViewItem item in mList.SelectedItems)
+                {
+                    properties.mPlotSettings.Remove(item.Name);
+                    properties.mPlotItems.mDataset.Remove(item.Name);
+                }
+            }
+            if (!properties.mPlotSettings.Any())
+            {
+                Preferences.Instance.mPlotProperties.Remove(mTab);
+            }
+            UpdateListView(mTab, false);
+        }
+    }
+}

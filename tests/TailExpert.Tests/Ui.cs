@@ -1,0 +1,87 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TailExpert.Tests
+{
+    /// <summary>Helpers to drive the real main window: reach its private parts and wait while pumping messages.</summary>
+    internal static class Ui
+    {
+        public static T Get<T>(object owner, string name)
+        {
+            for (var type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    return (T)field.GetValue(owner);
+                }
+                var property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (property != null)
+                {
+                    return (T)property.GetValue(owner);
+                }
+            }
+            throw new MissingMemberException(owner.GetType().Name, name);
+        }
+
+        public static object Call(object owner, string name, params object[] args)
+        {
+            for (var type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (var method in type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    if (method.Name == name && method.GetParameters().Length == args.Length)
+                    {
+                        try
+                        {
+                            return method.Invoke(method.IsStatic ? null : owner, args);
+                        }
+                        catch (TargetInvocationException ex)
+                        {
+                            throw ex.InnerException;
+                        }
+                    }
+                }
+            }
+            throw new MissingMethodException(owner.GetType().Name, name);
+        }
+
+        /// <summary>A menu or button handler, called as a click calls it.</summary>
+        public static void Click(object owner, string handler)
+        {
+            Call(owner, handler, owner, EventArgs.Empty);
+        }
+
+        /// <summary>Pumps messages until the condition holds or the time is up; returns the condition.</summary>
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                if (condition())
+                {
+                    return true;
+                }
+                Thread.Sleep(20);
+            }
+            Application.DoEvents();
+            return condition();
+        }
+
+        public static MTailForm ShowMainForm()
+        {
+            Preferences.Instance = new Preferences();
+            Session.Instance.MSessionData.Clear();
+            var form = new MTailForm();
+            form.Show();
+            WaitFor(() => form.Visible, 2000);
+            return form;
+        }
+    }
+}
