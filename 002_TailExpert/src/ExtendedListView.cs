@@ -165,7 +165,28 @@ namespace TailExpert
             {
                 return;
             }
-            Columns[Columns.Count - 1].Width = -2;
+            for (int i = 3; i < Columns.Count; i++)
+            {
+                FitColumn(i);
+            }
+        }
+
+        /// <summary>Widens or narrows a column to its header and the cached rows' text (virtual lists cannot size themselves).</summary>
+        public void FitColumn(int column)
+        {
+            if (column < 0 || column >= Columns.Count)
+            {
+                return;
+            }
+            int width = TextRenderer.MeasureText(Columns[column].Text, Font).Width;
+            foreach (var item in _mItemsCache.Count > 2000 ? _mItemsCache.GetRange(_mItemsCache.Count - 2000, 2000) : _mItemsCache)
+            {
+                if (column < item.SubItems.Count)
+                {
+                    width = Math.Max(width, TextRenderer.MeasureText(item.SubItems[column].Text, item.Font ?? Font).Width);
+                }
+            }
+            Columns[column].Width = Math.Min(width + 12, 4000);
         }
 
         /// <summary>Sorts the rows of a non-virtual list by the clicked column, text or number.</summary>

@@ -375,6 +375,12 @@ namespace TailExpert
                             t.ContinueLoad();
                     }
                 }
+                else
+                {
+                    // The engines go on with the lines that arrive after the clear.
+                    foreach (TailEngine t in tab._mLogPanel._mTail)
+                        t.ContinueLoad();
+                }
             }
         }
 
@@ -458,6 +464,7 @@ namespace TailExpert
 
         private void Item_Click(object sender, EventArgs e)
         {
+            ApplyLogFormat(MActivatedTab, ((ToolStripMenuItem)sender).Text);
         }
 
         /// <summary>
@@ -643,6 +650,8 @@ namespace TailExpert
             {
                 tab._mLogPanel._mlistview._mItemsCache.RemoveAt(index);
             }
+            tab._mLogPanel._mlistview.SelectedIndices.Clear();
+            tab._mLogPanel._mlistview.SetVirtualListSize(tab._mLogPanel._mlistview._mItemsCache.Count);
             tab._mLogPanel._mlistview.EndUpdate();
             log.Info("<<EXIT >> removeSelectedLoglinesToolStripMenuItem_Click()");
         }

@@ -154,9 +154,9 @@ namespace TailExpert
         private void lv_Resize(object sender, EventArgs e)
         {
             var tab = TabOf(sender);
-            if (tab != null && tab._mLogPanel._mScroll && tab._mLogPanel._mlistview._mItemsCache.Count > 0)
+            var lv = (ExtendedListView)sender;
+            if (tab != null && tab._mLogPanel._mScroll && lv._mItemsCache.Count > 0)
             {
-                var lv = tab._mLogPanel._mlistview;
                 lv.EnsureVisible(lv._mItemsCache.Count - 1);
             }
         }
@@ -208,10 +208,7 @@ namespace TailExpert
         private void lv_OnColumnClick(object sender, ColumnClickEventArgs e)
         {
             var lv = (ExtendedListView)sender;
-            if (e.Column >= 0 && e.Column < lv.Columns.Count)
-            {
-                lv.Columns[e.Column].Width = -2;
-            }
+            lv.FitColumn(e.Column);
         }
 
         private void lv_ColumnRightClick(object sender, ColumnClickEventArgs e)
@@ -301,11 +298,11 @@ namespace TailExpert
         private void FollowScroll(object sender)
         {
             var tab = TabOf(sender);
+            var lv = (ExtendedListView)sender;
             if (tab == null)
             {
                 return;
             }
-            var lv = tab._mLogPanel._mlistview;
             int last = lv.topIndex + lv.GetVisibleCount();
             bool atEnd = tab._mLogPanel._mTabProperties.mReverseOrder ? lv.topIndex == 0 : last >= lv._mItemsCache.Count;
             if (tab._mLogPanel._mScroll != atEnd)

@@ -589,7 +589,7 @@ namespace TailExpert
             var lv = tab._mLogPanel._mlistview;
             for (int i = Math.Max(3, firstColumn); i < lv.Columns.Count; i++)
             {
-                lv.Columns[i].Width = -2;
+                lv.FitColumn(i);
             }
         }
     }

@@ -341,24 +341,16 @@ namespace TailExpert
             {
                 return;
             }
-            _mMutexGuard.WaitOne();
-            try
+            // Runs inside AddLogLines, whose caller already holds _mMutexGuard.
+            var now = DateTime.Now;
+            foreach (var e in guard.mEvents.Values.Where(x => x.mActive && !string.IsNullOrEmpty(x.mName)))
             {
-                var now = DateTime.Now;
-                foreach (var e in guard.mEvents.Values.Where(x => x.mActive && !string.IsNullOrEmpty(x.mName)))
+                if (line.IndexOf(e.mName, StringComparison.Ordinal) >= 0)
                 {
-                    if (line.IndexOf(e.mName, StringComparison.Ordinal) >= 0)
-                    {
-                        e.mRefTime = now;
-                        e.mTimeout = now + e.mTimeoutReload;
-                        e.mTimeRemaining = e.mTimeoutReload;
-                        e.mTimerEvent = false;
-                    }
+                    e.mRefTime = now;
+                    e.mTimeout = now + e.mTimeoutReload;
+                    e.mTimeRemaining = e.mTimeoutReload;
                 }
-            }
-            finally
-            {
-                _mMutexGuard.ReleaseMutex();
             }
         }
 

@@ -70,14 +70,14 @@ namespace TailExpert
             lv.Columns.Clear();
             lv.Columns.Add("Icon", string.Empty, 28);
             lv.Columns.Add("Callout", string.Empty, 28);
-            lv.Columns.Add("Line", "Line", 80);
+            lv.Columns.Add("Line", "Line", format.mColumns.TryGetValue("Line", out int lineWidth) ? lineWidth : 80);
             if (tab._mLogPanel._mPlainText)
             {
-                lv.Columns.Add("Message", "Message", 1000);
+                lv.Columns.Add("Message", "Message", format.mColumns.TryGetValue("Message", out int width) ? width : 1000);
             }
             else
             {
-                foreach (var column in format.mColumns)
+                foreach (var column in format.mColumns.Where(c => c.Key != "Line" && c.Key != "Δt"))
                 {
                     lv.Columns.Add(column.Key, column.Key, column.Value > 0 ? column.Value : 100);
                 }

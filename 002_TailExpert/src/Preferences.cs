@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Drawing;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -14,6 +15,11 @@ namespace TailExpert
     /// </summary>
     public class Preferences
     {
+        public const string cPlainText = "Plain text";
+
+        /// <summary>The log formats the program ships, by name.</summary>
+        public static Dictionary<string, LogFormatProperties> mDefaultLogFormats = CreateDefaultLogFormats();
+
         public static Preferences Instance { get; set; } = new Preferences();
 
         public GlobalSettings mGlobalSettings = new GlobalSettings();
@@ -21,11 +27,6 @@ namespace TailExpert
         public Dictionary<ExtendedTabPage, StatisticsProperties> mStatisticsProperties = new Dictionary<ExtendedTabPage, StatisticsProperties>();
         [XmlIgnore]
         public Dictionary<ExtendedTabPage, PlotProperties> mPlotProperties = new Dictionary<ExtendedTabPage, PlotProperties>();
-
-        public const string cPlainText = "Plain text";
-
-        /// <summary>The log formats the program ships, by name.</summary>
-        public static Dictionary<string, LogFormatProperties> mDefaultLogFormats = CreateDefaultLogFormats();
 
         public enum Side { Any, Left, Right }
         public enum eOperation { CONTAINS, CONTAINSNOT, EQUAL, NOTEQUAL, GREATER, SMALLER, GREATEREQUAL, SMALLEREQUAL, BETWEEN, BETWEENINCLUDING, OUTSIDE, OUTSIDEINCLUDING }
@@ -86,7 +87,13 @@ namespace TailExpert
             public SeriesChartType mStatChartType = SeriesChartType.Pie;
             public Dictionary<string, bool> mStatChartVisible = new Dictionary<string, bool>();
 
-            public List<KeyValuePair<string, LogFormatProperties>> mLogFormatProperties = new List<KeyValuePair<string, LogFormatProperties>>();
+            /// <summary>The stored log formats; at first a copy of the shipped ones.</summary>
+            public List<KeyValuePair<string, LogFormatProperties>> mLogFormatProperties = mDefaultLogFormats.Select(f =>
+            {
+                var copy = new LogFormatProperties();
+                copy.CopyFrom(f.Value);
+                return new KeyValuePair<string, LogFormatProperties>(f.Key, copy);
+            }).ToList();
 
             public string mAdbPath = "adb";
             public bool mAdbAppend = false;

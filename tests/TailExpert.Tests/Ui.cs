@@ -74,6 +74,45 @@ namespace TailExpert.Tests
             return condition();
         }
 
+        /// <summary>Answers the next modal dialog of type T once it shows: the action fills it in and closes it.</summary>
+        public static void AnswerDialog<T>(Action<T> answer) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form is T dialog && dialog.Visible)
+                    {
+                        timer.Stop();
+                        timer.Dispose();
+                        answer(dialog);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+
+        /// <summary>A temp file holding the given lines.</summary>
+        public static string TempLog(params string[] lines)
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tailexpert-" + Guid.NewGuid().ToString("N") + ".log");
+            System.IO.File.WriteAllText(path, string.Join("\n", lines) + "\n");
+            return path;
+        }
+
+        public static void Append(string path, params string[] lines)
+        {
+            System.IO.File.AppendAllText(path, string.Join("\n", lines) + "\n");
+        }
+
+        /// <summary>The text of each cached row of the tab, from its first log column on.</summary>
+        public static string[] Rows(ExtendedTabPage tab)
+        {
+            return tab._mLogPanel._mlistview._mItemsCache.ConvertAll(i => MTailForm.This.Item2Text(i)).ToArray();
+        }
+
         public static MTailForm ShowMainForm()
         {
             Preferences.Instance = new Preferences();

@@ -56,7 +56,7 @@ namespace TailExpert
         /// <summary>Shows the remaining time of the events the engine reports.</summary>
         public void UpdateGuardMsgs(ExtendedTabPage tab, List<KeyValuePair<string, Preferences.GuardEvent>> events)
         {
-            if (tab != mTab)
+            if (tab != mTab || events == null)
             {
                 return;
             }

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace TailExpert
+{
+    /// <summary>The File menu, the tool strips of the panes, the format menu and the file tree.</summary>
+    public partial class MTailForm
+    {
+        private void openToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< openToolStripMenuItem_Click()");
+            using (var dialog = new OpenFileDialog { Multiselect = true, Title = "Open log file", Filter = "Log files (*.log;*.txt)|*.log;*.txt|All files (*.*)|*.*" })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    FileLogTab(dialog.FileNames, false, false, null, Preferences.Side.Any, false);
+                }
+            }
+            log.Info("<<EXIT >> openToolStripMenuItem_Click()");
+        }
+
+        private void closeToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< closeToolStripMenuItem_Click()");
+            CloseTab(MActivatedTab);
+            log.Info("<<EXIT >> closeToolStripMenuItem_Click()");
+        }
+
+        private void exitToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            CloseAllTabs(false);
+            base.OnFormClosing(e);
+        }
+
+        /// <summary>Reads the active tab's sources again from their start.</summary>
+        private void reloadFileToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< reloadFileToolStripMenuItem_Click()");
+            var tab = MActivatedTab;
+            if (tab != null)
+            {
+                ClearLog(tab, 0);
+                foreach (var engine in tab._mLogPanel._mTail)
+                {
+                    engine.Reload();
+                }
+            }
+            log.Info("<<EXIT >> reloadFileToolStripMenuItem_Click()");
+        }
+
+        /// <summary>The log format chosen in the Format menu applies to the active tab, whose history is shown again in it.</summary>
+        private void ApplyLogFormat(ExtendedTabPage tab, string formatName)
+        {
+            if (tab == null)
+            {
+                return;
+            }
+            SetLogFormat(tab, formatName);
+            SetListViewFormat(tab);
+            ReloadListview(tab);
+            UpdateTabStatus((TabControlDnD)tab.Parent, tab, true, false);
+        }
+
+        private void treeViewFiles_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            if (e.Node?.Tag is ExtendedTabPage tab && tab != MActivatedTab && tab.Parent is TabControlDnD tabs)
+            {
+                tabs.SelectedTab = tab;
+                UpdateTabStatus(tabs, tab, true, true);
+            }
+        }
+
+        /// <summary>The tabs a tool strip acts on: the shown tab of its pane, or every tab for the strip of all.</summary>
+        private IEnumerable<ExtendedTabPage> ToolStripTabs(object sender)
+        {
+            var button = (ToolStripItem)sender;
+            if (button.Owner == toolStripAll)
+            {
+                return fileTabsL.TabPages.Cast<ExtendedTabPage>().Concat(fileTabsR.TabPages.Cast<ExtendedTabPage>()).ToList();
+            }
+            var tab = button.Owner == toolStripRight ? MVisibleTabRight : MVisibleTabLeft;
+            return tab != null ? new[] { tab } : new ExtendedTabPage[0];
+        }
+
+        /// <summary>Pauses the tabs' engines, or lets them go on; lines that came meanwhile then arrive.</summary>
+        private void toolStripButtonPause_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< toolStripButtonPause_Click()");
+            var tabs = ToolStripTabs(sender).ToList();
+            bool pause = sender == toolStripButtonPauseAll ? !(bool)toolStripButtonPauseAll.Tag : !tabs.All(t => t._mLogPanel._mTail.All(x => x.Pauzed));
+            foreach (var tab in tabs)
+            {
+                foreach (var engine in tab._mLogPanel._mTail)
+                {
+                    engine.Pause(pause);
+                }
+            }
+            if (sender == toolStripButtonPauseAll)
+            {
+                toolStripButtonPauseAll.Tag = pause;
+                toolStripButtonPauseAll.Text = pause ? "Continue all" : "Pause";
+            }
+            RefreshActiveTab();
+            log.Info("<<EXIT >> toolStripButtonPause_Click()");
+        }
+
+        /// <summary>Turns following the end of the log on or off.</summary>
+        private void toolStripButtonScroll_Click(object sender, EventArgs e)
+        {
+            var tabs = ToolStripTabs(sender).ToList();
+            bool scroll = sender == toolStripButtonScrollAll ? !(bool)toolStripButtonScrollAll.Tag : !tabs.All(t => t._mLogPanel._mScroll);
+            foreach (var tab in tabs)
+            {
+                tab._mLogPanel._mScroll = scroll;
+                tab._mLogPanel._mPrevScroll = scroll;
+                var lv = tab._mLogPanel._mlistview;
+                if (scroll && lv._mItemsCache.Count > 0)
+                {
+                    lv.EnsureVisible(tab._mLogPanel._mTabProperties.mReverseOrder ? 0 : lv._mItemsCache.Count - 1);
+                }
+            }
+            if (sender == toolStripButtonScrollAll)
+            {
+                toolStripButtonScrollAll.Tag = scroll;
+            }
+            RefreshActiveTab();
+        }
+
+        /// <summary>Switches the tabs' filter rules off, or on again, and shows their history anew.</summary>
+        private void toolStripButtonFilter_Click(object sender, EventArgs e)
+        {
+            var tabs = ToolStripTabs(sender).ToList();
+            bool filter = sender == toolStripButtonFilterAll ? !(bool)toolStripButtonFilterAll.Tag : !tabs.Any(t => _mFilterForm.Active(t));
+            foreach (var tab in tabs)
+            {
+                foreach (var rule in tab._mLogPanel._mTabProperties.mFilter)
+                {
+                    rule.mActive = filter;
+                }
+                ReloadListview(tab);
+            }
+            if (sender == toolStripButtonFilterAll)
+            {
+                toolStripButtonFilterAll.Tag = filter;
+            }
+            RefreshActiveTab();
+        }
+
+        private void toolStripButtonClear_Click(object sender, EventArgs e)
+        {
+            var tabs = ToolStripTabs(sender).ToList();
+            if (tabs.Count == 0)
+            {
+                return;
+            }
+            if (!Preferences.Instance.mGlobalSettings.mConfirmClear || MessageBox.Show("Are you sure to clear the window ?", "Attention !", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK)
+            {
+                foreach (var tab in tabs)
+                {
+                    ClearLog(tab, 0);
+                }
+            }
+        }
+
+        private void RefreshActiveTab()
+        {
+            if (MActivatedTab != null)
+            {
+                UpdateTabStatus((TabControlDnD)MActivatedTab.Parent, MActivatedTab, true, false);
+            }
+        }
+    }
+}
