@@ -738,39 +738,39 @@ namespace TailExpert
             {
                 // The edits in the page are saved to the active tab before its lists are reloaded.
                 // Otherwise reloading would overwrite unsaved entries.
-                if ((TabPage)sender == tpNotify)
+                if (e.TabPage == tpNotify)
                 {
                     _mNotifyForm.Save(MActivatedTab);
                     _mNotifyForm.UpdateListView(MActivatedTab, MActivatedTab, true);
                 }
-                if ((TabPage)sender == tpFilter)
+                if (e.TabPage == tpFilter)
                 {
                     _mFilterForm.Save(MActivatedTab);
                     _mFilterForm.UpdateListView(MActivatedTab, MActivatedTab, true);
                 }
-                if ((TabPage)sender == tpTranslate)
+                if (e.TabPage == tpTranslate)
                 {
                     _mReplaceForm.Save(MActivatedTab);
                     _mReplaceForm.UpdateListView(MActivatedTab, MActivatedTab, true);
                 }
-                if ((TabPage)sender == tpStatistics)
+                if (e.TabPage == tpStatistics)
                 {
                     _mStatisticsForm.UpdateListView(MActivatedTab, false);
                 }
-                if ((TabPage)sender == tpPlotter)
+                if (e.TabPage == tpPlotter)
                 {
                     _mPlotForm.UpdateListView(MActivatedTab, true);
                 }
 
-                if ((TabPage)sender == tpGuard)
+                if (e.TabPage == tpGuard)
                 {
                     _mGuardForm.UpdateForm(MActivatedTab);
                 }
-                if ((TabPage)sender == tpNotes)
+                if (e.TabPage == tpNotes)
                 {
                     _mCommentForm.UpdateListview(MActivatedTab);
                 }
-                if ((TabPage)sender == tpBookmark)
+                if (e.TabPage == tpBookmark)
                 {
                     _mBookmarkForm.UpdateListview(MActivatedTab);
                 }

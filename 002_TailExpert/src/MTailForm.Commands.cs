@@ -169,7 +169,8 @@ namespace TailExpert
             }
         }
 
-        private void RefreshActiveTab()
+        /// <summary>Brings menus, status bar and panes in line with the active tab.</summary>
+        public void RefreshActiveTab()
         {
             if (MActivatedTab != null)
             {

@@ -31,7 +31,7 @@ namespace TailExpert
         public ExtendedTabPage MVisibleTabRight { get; set; }
 
         /// <summary>Rules changed on a page apply to new lines only, not to the history.</summary>
-        bool DontApplyToHistory => chkDontApplyToHistory.Checked;
+        public bool DontApplyToHistory => chkDontApplyToHistory.Checked;
 
         int numTabs;
         Mutex mMutexTab = new Mutex();
@@ -361,6 +361,13 @@ namespace TailExpert
             {
                 tab._mLinkTab._mLinkTab = null;
             }
+            foreach (var other in fileTabsL.TabPages.Cast<ExtendedTabPage>().Concat(fileTabsR.TabPages.Cast<ExtendedTabPage>()))
+            {
+                foreach (var output in other._mLogPanel._mOutputWindows.Where(x => x.Value == tab).ToList())
+                {
+                    other._mLogPanel._mOutputWindows.Remove(output.Key);
+                }
+            }
             Session.Instance.MSessionData.Remove(tab.Name);
             Preferences.Instance.mStatisticsProperties.Remove(tab);
             Preferences.Instance.mPlotProperties.Remove(tab);
@@ -499,6 +506,12 @@ namespace TailExpert
                 }
             }
             tab._mLogPanel._mTabProperties.mPrevTimeStamp = DateTime.MinValue;
+            foreach (var output in tab._mLogPanel._mOutputWindows.Values)
+            {
+                output._mLogPanel._mLogText.Clear();
+                output._mLogPanel._mlistview._mItemsCache.Clear();
+                output._mLogPanel._mlistview.SetVirtualListSize(0);
+            }
             var history = new List<KeyValuePair<string, string>>(tab._mLogPanel._mLogText);
             if (tab._mLogPanel._mTabProperties.mReverseOrder)
             {

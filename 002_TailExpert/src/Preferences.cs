@@ -252,8 +252,12 @@ namespace TailExpert
             public bool mNewView;
             public bool mLastMatch;
             public int mMatchCount;
+            [XmlIgnore]
             public Color mBgColor = Color.Yellow;
+            [XmlIgnore]
             public Color mFgColor = Color.Black;
+            public int mBgColorArgb { get { return mBgColor.ToArgb(); } set { mBgColor = Color.FromArgb(value); } }
+            public int mFgColorArgb { get { return mFgColor.ToArgb(); } set { mFgColor = Color.FromArgb(value); } }
         }
 
         public class Bookmark

@@ -113,6 +113,27 @@ namespace TailExpert.Tests
             return tab._mLogPanel._mlistview._mItemsCache.ConvertAll(i => MTailForm.This.Item2Text(i)).ToArray();
         }
 
+        /// <summary>Opens a temp file with the lines in a tab, as File > Open does, and waits for them.</summary>
+        public static ExtendedTabPage OpenTab(MTailForm form, params string[] lines)
+        {
+            var tab = form.FileLogTab(new[] { TempLog(lines) }, false, false, null, Preferences.Side.Any, false);
+            Xunit.Assert.True(WaitFor(() => tab._mLogPanel._mLogText.Count == lines.Length && tab._mLogPanel._mlistview._mItemsCache.Count > 0));
+            return tab;
+        }
+
+        /// <summary>Fills the rule fields of a pane and presses its Add button.</summary>
+        public static void AddRule(object pane, string find, bool invert = false, string replace = null, string column = "All Columns", int operation = 0, bool regEx = false, bool newView = false)
+        {
+            Get<ComboBox>(pane, "mColumn").Text = column;
+            Get<ComboBox>(pane, "mOperation").SelectedIndex = operation;
+            Get<TextBox>(pane, "mFind").Text = find;
+            Get<TextBox>(pane, "mReplace").Text = replace ?? string.Empty;
+            Get<CheckBox>(pane, "mInvert").Checked = invert;
+            Get<CheckBox>(pane, "mRegEx").Checked = regEx;
+            Get<CheckBox>(pane, "mNewView").Checked = newView;
+            Call(pane, "AddRule");
+        }
+
         public static MTailForm ShowMainForm()
         {
             Preferences.Instance = new Preferences();

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace TailExpert
@@ -9,6 +10,7 @@ namespace TailExpert
         public bool mClearSearchResults;
         private readonly TextBox mText = new TextBox { Width = 220 };
         private readonly CheckBox mMatchCase = new CheckBox { Text = "Match case", AutoSize = true };
+        private readonly CheckBox mRegEx = new CheckBox { Text = "RegEx", AutoSize = true };
         private readonly ListView mResults;
 
         public FindForm()
@@ -21,6 +23,7 @@ namespace TailExpert
             var bar = CreateBar();
             bar.Controls.Add(mText);
             bar.Controls.Add(mMatchCase);
+            bar.Controls.Add(mRegEx);
             bar.Controls.Add(CreateButton("Find", (s, e) => Find(mText.Text)));
             bar.Controls.Add(CreateButton("Clear", (s, e) => ClearFind()));
             AcceptButton = null;
@@ -54,10 +57,22 @@ namespace TailExpert
                 return 0;
             }
             var comparison = mMatchCase.Checked ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+            Regex regex = null;
+            if (mRegEx.Checked)
+            {
+                try
+                {
+                    regex = new Regex(text, mMatchCase.Checked ? RegexOptions.None : RegexOptions.IgnoreCase);
+                }
+                catch (ArgumentException)
+                {
+                    return 0;
+                }
+            }
             foreach (var item in mTab._mLogPanel._mlistview._mItemsCache)
             {
                 string line = MTailForm.This.Item2Text(item);
-                if (line.IndexOf(text, comparison) >= 0)
+                if (regex != null ? regex.IsMatch(line) : line.IndexOf(text, comparison) >= 0)
                 {
                     var props = (MTailForm.ItemProperties)item.Tag;
                     mResults.Items.Add(new ListViewItem(new[] { props.mLineNr.ToString(), line }) { Tag = props.mLineNr });

@@ -21,6 +21,7 @@ namespace TailExpert
         private readonly CheckBox mMatchCase = new CheckBox { Text = "Match case", AutoSize = true };
         private readonly CheckBox mRegEx = new CheckBox { Text = "RegEx", AutoSize = true };
         private readonly CheckBox mShowOnlyMatch = new CheckBox { Text = "Only match", AutoSize = true };
+        private readonly CheckBox mNewView = new CheckBox { Text = "New view", AutoSize = true };
         private readonly bool mWithReplace;
         private bool mFilling;
 
@@ -33,6 +34,7 @@ namespace TailExpert
             mWithReplace = withReplace;
             mList.CheckBoxes = true;
             mList.ItemChecked += List_ItemChecked;
+            mList.SelectedIndexChanged += List_SelectedIndexChanged;
             mOperation.Items.AddRange(Enum.GetNames(typeof(Preferences.eOperation)));
             mOperation.SelectedIndex = 0;
             mColumn.Text = "All Columns";
@@ -51,10 +53,21 @@ namespace TailExpert
             bar.Controls.Add(mMatchCase);
             bar.Controls.Add(mRegEx);
             bar.Controls.Add(mShowOnlyMatch);
+            if (name == "FilterForm")
+            {
+                bar.Controls.Add(mNewView);
+            }
             bar.Controls.Add(CreateButton("Add", (s, e) => AddRule()));
+            bar.Controls.Add(CreateButton("Update", (s, e) => UpdateSelected()));
             bar.Controls.Add(CreateButton("Remove", (s, e) => RemoveSelected()));
             Controls.Add(mList);
             Controls.Add(bar);
+        }
+
+        /// <summary>The rules of this page of a tab.</summary>
+        public List<Preferences.FilterProperties> Rules(ExtendedTabPage tab)
+        {
+            return mRules(tab._mLogPanel._mTabProperties);
         }
 
         public bool Active(ExtendedTabPage tab)
@@ -134,25 +147,64 @@ namespace TailExpert
             ReloadTab();
         }
 
+        /// <summary>Shows the selected rule in the fields, to be changed with Update.</summary>
+        private void List_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (mList.SelectedItems.Count == 0)
+            {
+                return;
+            }
+            var rule = (Preferences.FilterProperties)mList.SelectedItems[0].Tag;
+            mColumn.Text = rule.mColumn;
+            mOperation.SelectedIndex = (int)rule.mOperation;
+            mFind.Text = rule.mFind;
+            mReplace.Text = rule.mReplace;
+            mInvert.Checked = rule.mInvert;
+            mMatchCase.Checked = rule.mMatchCase;
+            mRegEx.Checked = rule.mRegEx;
+            mShowOnlyMatch.Checked = rule.mShowOnlyMatch;
+            mNewView.Checked = rule.mNewView;
+        }
+
+        private void FillRule(Preferences.FilterProperties rule)
+        {
+            rule.mColumn = string.IsNullOrEmpty(mColumn.Text) ? "All Columns" : mColumn.Text;
+            rule.mOperation = (Preferences.eOperation)mOperation.SelectedIndex;
+            rule.mFind = mFind.Text;
+            rule.mFindDisplayString = mFind.Text;
+            rule.mReplace = mReplace.Text;
+            rule.mInvert = mInvert.Checked;
+            rule.mMatchCase = mMatchCase.Checked;
+            rule.mRegEx = mRegEx.Checked;
+            rule.mShowOnlyMatch = mShowOnlyMatch.Checked;
+            rule.mMatchCount = 0;
+            if (mNewView.Checked && !rule.mNewView)
+            {
+                MTailForm.This.FilterLogTab(mTab, rule);
+            }
+            rule.mNewView = mNewView.Checked;
+        }
+
         private void AddRule()
         {
             if (mTab == null || string.IsNullOrEmpty(mFind.Text))
             {
                 return;
             }
-            var rule = new Preferences.FilterProperties
-            {
-                mColumn = string.IsNullOrEmpty(mColumn.Text) ? "All Columns" : mColumn.Text,
-                mOperation = (Preferences.eOperation)mOperation.SelectedIndex,
-                mFind = mFind.Text,
-                mFindDisplayString = mFind.Text,
-                mReplace = mReplace.Text,
-                mInvert = mInvert.Checked,
-                mMatchCase = mMatchCase.Checked,
-                mRegEx = mRegEx.Checked,
-                mShowOnlyMatch = mShowOnlyMatch.Checked
-            };
+            var rule = new Preferences.FilterProperties();
+            FillRule(rule);
             mRules(mTab._mLogPanel._mTabProperties).Add(rule);
+            UpdateListView(mTab, null, false);
+            ReloadTab();
+        }
+
+        private void UpdateSelected()
+        {
+            if (mTab == null || mList.SelectedItems.Count == 0 || string.IsNullOrEmpty(mFind.Text))
+            {
+                return;
+            }
+            FillRule((Preferences.FilterProperties)mList.SelectedItems[0].Tag);
             UpdateListView(mTab, null, false);
             ReloadTab();
         }

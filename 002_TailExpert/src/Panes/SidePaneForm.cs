@@ -43,12 +43,13 @@ namespace TailExpert
             return b;
         }
 
-        /// <summary>Shows the tab's history again after its rules changed.</summary>
+        /// <summary>Shows the tab's history again after its rules changed, unless "don't apply to history" is checked.</summary>
         protected void ReloadTab()
         {
-            if (mTab != null && MTailForm.This != null)
+            if (mTab != null && MTailForm.This != null && !MTailForm.This.DontApplyToHistory)
             {
                 MTailForm.This.ReloadListview(mTab);
+                MTailForm.This.RefreshActiveTab();
             }
         }
     }
