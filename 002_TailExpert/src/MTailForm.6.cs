@@ -150,7 +150,7 @@ namespace TailExpert
                     var idx = IndexOfLineNumber(tab._mLogPanel._mlistview, kvp.Key);
                     // Index 0 fails this test, so a callout on the first cached line is removed
                     // like one whose line is gone.
-                    if (idx > 0 && idx < tab._mLogPanel._mlistview._mItemsCache.Count)
+                    if (idx >= 0 && idx < tab._mLogPanel._mlistview._mItemsCache.Count)
                     {
                         using (var md5 = MD5.Create())
                         {

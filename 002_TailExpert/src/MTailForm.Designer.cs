@@ -12,6 +12,11 @@ namespace TailExpert
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                _mZGraphForm?.Dispose();
+                _mMessagesForm?.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -54,6 +59,8 @@ namespace TailExpert
             this.btnExport = new System.Windows.Forms.Button();
             this.chkDontApplyToHistory = new System.Windows.Forms.CheckBox();
             this.graphPanel = new TailExpert.GraphPanel();
+            this.panelMessages = new System.Windows.Forms.Panel();
+            this.labelCompareLegend = new System.Windows.Forms.Label();
             this.panelHideTimer = new System.Windows.Forms.Timer(this.components);
             this.fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
@@ -238,6 +245,14 @@ namespace TailExpert
             this.helpToolStripMenuItem.Text = "&Help";
             this.helpToolStripMenuItem.Click += new System.EventHandler(this.helpToolStripMenuItem_Click);
             this.helpMenuToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.tipsToolStripMenuItem, this.helpToolStripMenuItem });
+            this.toggleBookmarkToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.toggleBookmarkToolStripMenuItem.Name = "toggleBookmarkToolStripMenuItem";
+            this.toggleBookmarkToolStripMenuItem.Text = "Bookmark";
+            this.toggleBookmarkToolStripMenuItem.Click += new System.EventHandler(this.toggleBookmarkToolStripMenuItem_Click);
+            this.addCommentToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.addCommentToolStripMenuItem.Name = "addCommentToolStripMenuItem";
+            this.addCommentToolStripMenuItem.Text = "Comment...";
+            this.addCommentToolStripMenuItem.Click += new System.EventHandler(this.addCommentToolStripMenuItem_Click);
             this.reverseViewToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.reverseViewToolStripMenuItem.Name = "reverseViewToolStripMenuItem";
             this.reverseViewToolStripMenuItem.Text = "Reverse view";
@@ -364,6 +379,8 @@ namespace TailExpert
             this.toolStripStatusMessages = new System.Windows.Forms.ToolStripStatusLabel();
             this.toolStripStatusMessages.Name = "toolStripStatusMessages";
             this.toolStripStatusMessages.Spring = true;
+            this.toolStripStatusMessages.ToolTipText = "Show or hide the messages";
+            this.toolStripStatusMessages.Click += new System.EventHandler(this.toolStripStatusMessages_Click);
             this.toolStripStatusMessages.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.SuspendLayout();
             // menuStrip1
@@ -375,7 +392,7 @@ namespace TailExpert
             this.menuStripLevels.Dock = System.Windows.Forms.DockStyle.Top;
             // contextMenuLog
             this.contextMenuLog.Name = "contextMenuLog";
-            this.contextMenuLog.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.reverseViewToolStripMenuItem, this.mergeTabsToolStripMenuItem, this.refreshToolStripMenuItem2, this.reloadFileToolStripMenuItem1, this.toolStripSeparator8, this.clearBookmarksToolStripMenuItem1, this.clearCommentsToolStripMenuItem1, this.createFiltersForColumnItemsToolStripMenuItem });
+            this.contextMenuLog.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.toggleBookmarkToolStripMenuItem, this.addCommentToolStripMenuItem, this.reverseViewToolStripMenuItem, this.mergeTabsToolStripMenuItem, this.refreshToolStripMenuItem2, this.reloadFileToolStripMenuItem1, this.toolStripSeparator8, this.clearBookmarksToolStripMenuItem1, this.clearCommentsToolStripMenuItem1, this.createFiltersForColumnItemsToolStripMenuItem });
             // toolStripLeft
             this.toolStripLeft.Name = "toolStripLeft";
             this.toolStripLeft.Enabled = false;
@@ -403,6 +420,12 @@ namespace TailExpert
             this.splitContainer1.Name = "splitContainer1";
             this.splitContainer1.SplitterDistance = 180;
             this.splitContainer1.Panel1.Controls.Add(this.treeViewFiles);
+            this.splitContainer1.Panel1.Controls.Add(this.panelMessages);
+            // panelMessages: the messages pane under the file tree, shown from the status bar
+            this.panelMessages.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.panelMessages.Height = 160;
+            this.panelMessages.Name = "panelMessages";
+            this.panelMessages.Visible = false;
             this.splitContainer1.Panel2.Controls.Add(this.splitContainer2);
             // splitContainer2: log panes over the config panel
             this.splitContainer2.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -425,6 +448,11 @@ namespace TailExpert
             this.splitContainer5.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainer5.Name = "splitContainer5";
             this.splitContainer5.Panel1.Controls.Add(this.splitContainer6);
+            this.splitContainer5.Panel2.Controls.Add(this.labelCompareLegend);
+            // labelCompareLegend
+            this.labelCompareLegend.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.labelCompareLegend.Name = "labelCompareLegend";
+            this.labelCompareLegend.Text = "Compare: left only | right only | changed | equal";
             this.splitContainer5.Panel2Collapsed = true;
             // splitContainer6: log panes | severity pie chart
             this.splitContainer6.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -550,6 +578,8 @@ namespace TailExpert
         private System.Windows.Forms.Button btnApplyAll;
         private System.Windows.Forms.Button btnImport;
         private System.Windows.Forms.Button btnExport;
+        private System.Windows.Forms.Panel panelMessages;
+        private System.Windows.Forms.Label labelCompareLegend;
         private System.Windows.Forms.CheckBox chkDontApplyToHistory;
         private System.Windows.Forms.Timer panelHideTimer;
         private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
@@ -610,6 +640,8 @@ namespace TailExpert
         private System.Windows.Forms.ToolStripMenuItem helpMenuToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem tipsToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem helpToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem toggleBookmarkToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem addCommentToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem reverseViewToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem mergeTabsToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem refreshToolStripMenuItem2;

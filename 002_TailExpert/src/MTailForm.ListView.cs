@@ -104,6 +104,10 @@ namespace TailExpert
             var props = e.Item?.Tag as ItemProperties;
             int total = tab._mLogPanel._mTail.Sum(t => t.mTotalLines);
             UpdateStatusBarLineNr(tab, props?.mLineNr ?? 0, total);
+            if (tab == MActivatedTab)
+            {
+                _mDetailForm.Update((ExtendedListView)sender);
+            }
         }
 
         private void lv_SelectedIndexChanged(object sender, EventArgs e)
@@ -203,6 +207,62 @@ namespace TailExpert
             }
             lv.Invalidate();
             _mBookmarkForm.UpdateListview(tab);
+        }
+
+        private void toggleBookmarkToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            var tab = MActivatedTab;
+            if (tab != null && tab._mLogPanel._mlistview.SelectedIndices.Count > 0)
+            {
+                ToggleBookmark(tab, tab._mLogPanel._mlistview.SelectedIndices[0]);
+            }
+        }
+
+        /// <summary>Attaches the typed comment to the selected row; its hash keeps it on that line.</summary>
+        private void addCommentToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            var tab = MActivatedTab;
+            if (tab == null || tab._mLogPanel._mlistview.SelectedIndices.Count == 0)
+            {
+                return;
+            }
+            int index = tab._mLogPanel._mlistview.SelectedIndices[0];
+            var props = (ItemProperties)tab._mLogPanel._mlistview._mItemsCache[index].Tag;
+            tab._mLogPanel._mTabProperties.mCallouts.TryGetValue(props.mLineNr, out var callout);
+            using (var dialog = new TextInputDialog("Comment on line " + props.mLineNr, "Comment", callout?.mText ?? string.Empty))
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    AddComment(tab, index, dialog.Value);
+                }
+            }
+        }
+
+        public void AddComment(ExtendedTabPage tab, int index, string text)
+        {
+            var item = tab._mLogPanel._mlistview._mItemsCache[index];
+            string input = string.Empty;
+            for (var i = 2; i < item.SubItems.Count; i++)
+            {
+                input += item.SubItems[i]?.ToString();
+            }
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                tab._mLogPanel._mTabProperties.mCallouts[((ItemProperties)item.Tag).mLineNr] = new Preferences.CalloutProperties { mText = text, mHash = GetMd5Hash(md5, input) };
+            }
+            ((ItemProperties)item.Tag).mCalloutImageIndex = 2;
+            tab._mLogPanel._mlistview.Invalidate();
+            _mCommentForm.UpdateListview(tab);
+        }
+
+        /// <summary>The messages label of the status bar shows or hides the messages pane.</summary>
+        private void toolStripStatusMessages_Click(object sender, EventArgs e)
+        {
+            panelMessages.Visible = !panelMessages.Visible;
+            if (panelMessages.Visible && MActivatedTab != null)
+            {
+                _mMessagesForm.UpdateForm(MActivatedTab);
+            }
         }
 
         private void lv_OnColumnClick(object sender, ColumnClickEventArgs e)

@@ -98,7 +98,7 @@ namespace TailExpert
             _mBookmarkForm.SetScrollStateIcon += SetScrollStateIcon;
 
             _mMessagesForm = new MessagesForm { TopLevel = false, FormBorderStyle = FormBorderStyle.None, Dock = DockStyle.Fill };
-            splitContainer5.Panel2.Controls.Add(_mMessagesForm);
+            panelMessages.Controls.Add(_mMessagesForm);
             _mMessagesForm.Show();
 
             _mZGraphForm = new ZGraphForm { TopLevel = false, FormBorderStyle = FormBorderStyle.None, Dock = DockStyle.Fill };
@@ -226,7 +226,10 @@ namespace TailExpert
                 return;
             }
             toolStripStatusMessages.Text = e.Message;
-            _mMessagesForm.AddLine(e.Parent, e.Message);
+            if (e.Parent != null && !string.IsNullOrEmpty(e.Message))
+            {
+                _mMessagesForm.AddLine(e.Parent, e.Message);
+            }
             mStatusTimer.Stop();
             if (e.Duration > 0)
             {

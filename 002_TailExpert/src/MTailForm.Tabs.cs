@@ -255,12 +255,12 @@ namespace TailExpert
                 var session = Session.Instance;
                 int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(filename)).Count();
                 var floaterName = "{" + numSameSources + "}" + filename;
-                tab = new ExtendedTabPage(floaterName, TailType.FILE_TAIL);
+                tab = new ExtendedTabPage(floaterName, TailType.NORMAL_TAIL);
                 var fileTabs = fileTabsL;
                 tab.side = SelectSide(side, ref fileTabs);
                 tab.mId = filename;
-                SetTabProperties(tab, Path.GetFileName(filename), new[] { filename }, TailType.FILE_TAIL, logFormatName, addTimeStamp, addIdentifier, identifier, pauzed, false, false, null, ref fileTabs);
-                tab = AddTab(tab, fileTabs, new[] { filename }, TailType.FILE_TAIL, pauzed, floaterName);
+                SetTabProperties(tab, Path.GetFileName(filename), new[] { filename }, TailType.NORMAL_TAIL, logFormatName, addTimeStamp, addIdentifier, identifier, pauzed, false, false, null, ref fileTabs);
+                tab = AddTab(tab, fileTabs, new[] { filename }, TailType.NORMAL_TAIL, pauzed, floaterName);
             }
             return tab;
         }

@@ -52,7 +52,7 @@ namespace TailExpert
             }
             listView.Items.Insert(0, message);
             listView.EnsureVisible(0);
-            listView.RedrawItems(0, 1, false);
+            listView.RedrawItems(0, 0, false);
             listView.EndUpdate();
         }
 
@@ -118,7 +118,7 @@ namespace TailExpert
             // The stored list is cleared as well, so the messages do not return when UpdateForm
             // rebuilds the view.
             tab._mLogPanel._mTabProperties.mMessages.Clear();
-            listView.Clear();
+            listView.Items.Clear();
         }
 
         /// <summary>

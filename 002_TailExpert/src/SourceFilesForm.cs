@@ -200,6 +200,7 @@ namespace TailExpert
                 // The row count is capped by both the bookmark count and the main view's cached
                 // lines. For example, 5 bookmarks and 3 cached lines give 3 rows.
                 mListView.SetVirtualListSize(Math.Max(0, Math.Min(_mTab._mLogPanel._mlistview._mItemsCache.Count, _mTab._mLogPanel._mTabProperties.mBookmarks.Count())));
+                mListView._mItemsCache = Enumerable.Range(0, mListView.VirtualListSize).Select(i => { var r = new RetrieveVirtualItemEventArgs(i); mListView_RetrieveVirtualItem(mListView, r); return r.Item; }).ToList();
 
                 mListView.Invalidate();
                 mListView.Update();
@@ -233,11 +234,6 @@ namespace TailExpert
             // The bookmark view needs one column plus the main view's columns from
             // mFirstDynamicColumnIndex on, less 2 in plain-text mode. For example, 8 main columns
             // with index 3 need 6 columns, or 4 in plain text.
-            if (mListView.Columns.Count - 1 != _mTab._mLogPanel._mlistview.Columns.Count - ((_mTab._mLogPanel._mPlainText) ? 2 : 0) - _mTab._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex)
-            {
-                SetListViewFormat(_mTab);
-            }
-
             if (_mTab._mLogPanel._mTabProperties.mBookmarks != null &&
                 e.ItemIndex >= 0 && e.ItemIndex < _mTab._mLogPanel._mTabProperties.mBookmarks.Count)
             {
@@ -251,11 +247,11 @@ namespace TailExpert
                 index = IndexOfLineNumber(lv1, useTag, bm.Value.lineNr.ToString());
                 if (index >= 0)
                 {
-                    var item = new ListViewItem { Text = _mTab._mLogPanel._mlistview._mItemsCache[index].SubItems[2].Text };
+                    var item = new ListViewItem { Text = _mTab._mLogPanel._mlistview._mItemsCache[index].SubItems[2].Text, Tag = _mTab._mLogPanel._mlistview._mItemsCache[index].Tag };
                     // Cells copy the main row's dynamic columns, starting 2 later in plain-text
                     // mode. For example, index 3 copies from column 3, or from column 5 in plain
                     // text.
-                    for (int s = _mTab._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex + ((_mTab._mLogPanel._mPlainText) ? 2 : 0); s < _mTab._mLogPanel._mlistview.Columns.Count; s++)
+                    for (int s = _mTab._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex; s < _mTab._mLogPanel._mlistview.Columns.Count; s++)
                     {
                         item.SubItems.Add(_mTab._mLogPanel._mlistview._mItemsCache[index].SubItems[s].Text);
                     }
@@ -310,6 +306,7 @@ namespace TailExpert
             mListView.RetrieveVirtualItem += new System.Windows.Forms.RetrieveVirtualItemEventHandler(this.mListView_RetrieveVirtualItem);
             mListView.onScroll += new System.Windows.Forms.ScrollEventHandler(lv_onScroll);
             mListView.MouseClick += new MouseEventHandler(mListView_MouseClick);
+            mListView.MouseDown += new MouseEventHandler(mListView_MouseDown);
 
             // The order sets the image indexes: 0 empty, 1 flag, 2 round green.
             _mHeaderImages.Images.Add(Properties.Resources.Empty);
@@ -414,7 +411,8 @@ namespace TailExpert
                     prop.mBookMarkImageIndex = 0; /// unset
                 }
                 _mTab._mLogPanel._mTabProperties.mBookmarks.Remove(nr);
-                mListView._mItemsCache[mListView.SelectedItems[0].Index].Remove();
+                UpdateListview(_mTab);
+                _mTab._mLogPanel._mlistview.Invalidate();
             }
         }
 
@@ -451,6 +449,8 @@ namespace TailExpert
         private void filterOnSelectedToolStripMenuItem_Click(object sender, EventArgs e)
         {
             int index = 0;
+            if (_mTab == null || _mTab._mLogPanel._mlistview._mItemsCache.Count == 0)
+                return;
             _mTab._mLogPanel._mlistview.BeginUpdate();
             do
             {
@@ -460,7 +460,7 @@ namespace TailExpert
                 bool bExist = true;
                 foreach (ListViewItem it in mListView._mItemsCache)
                 {
-                    if (item.SubItems[0].Text == it.Text) 
+                    if (((MTailForm.ItemProperties)item.Tag).mLineNrStr == it.Text) 
                     {
                         bExist = false;
                         break;
@@ -469,15 +469,16 @@ namespace TailExpert
 
                 if(bExist)
                 {
-                    // The index advances only when a row is kept. The loop relies on Remove
-                    // shrinking _mItemsCache so the next row moves into the same slot.
-                    item.Remove();
+                    // The index advances only when a row is kept; the next row moves into the
+                    // same slot.
+                    _mTab._mLogPanel._mlistview._mItemsCache.RemoveAt(index);
                 }
                 else
                 {
                     index++;
                 }
             } while(index < _mTab._mLogPanel._mlistview._mItemsCache.Count);
+            _mTab._mLogPanel._mlistview.SetVirtualListSize(_mTab._mLogPanel._mlistview._mItemsCache.Count);
             _mTab._mLogPanel._mlistview.EndUpdate();
         }
 
