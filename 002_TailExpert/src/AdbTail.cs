@@ -183,6 +183,13 @@ namespace TailExpert
             log.Info("<<EXIT >> UpdateTailSettings()");
         }
 
+        /// <summary>Stops the guard timer too, so no guard fires for a stopped engine.</summary>
+        public override void Stop()
+        {
+            this._mReceiveTimeOutTimer.Stop();
+            base.Stop();
+        }
+
         /// <summary>
         /// Reload file
         /// </summary>

@@ -282,6 +282,13 @@ namespace TailExpert
             return Math.Min(Preferences.Instance.mGlobalSettings.mMaxLineLength, charsPerLine + 10);
         }
 
+        /// <summary>Stops the guard timer too, so no guard fires for a stopped engine.</summary>
+        public override void Stop()
+        {
+            this._mReceiveTimeOutTimer.Stop();
+            base.Stop();
+        }
+
         /// <summary>
         /// Clears any pending stop and makes the run loop reload the file on its next check.
         /// </summary>

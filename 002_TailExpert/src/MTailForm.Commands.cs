@@ -35,7 +35,7 @@ namespace TailExpert
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            CloseAllTabs(false);
+            StopAllEngines();
             base.OnFormClosing(e);
         }
 
@@ -170,6 +170,22 @@ namespace TailExpert
         }
 
         /// <summary>Brings menus, status bar and panes in line with the active tab.</summary>
+        /// <summary>Shows or hides the severity pie chart of the active tab.</summary>
+        private void showSeverityPieChartToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            var tab = MActivatedTab;
+            if (tab == null)
+            {
+                return;
+            }
+            var visible = Preferences.Instance.mGlobalSettings.mStatChartVisible;
+            visible[tab.Name] = !(visible.TryGetValue(tab.Name, out bool shown) && shown);
+            splitContainer6.Panel2Collapsed = !visible[tab.Name];
+            showSeverityPieChartToolStripMenuItem.Text = splitContainer6.Panel2Collapsed ? "Show Severity Pie Chart" : "Hide Severity Pie Chart";
+            UpdateLevelStatistics(tab, false);
+            _mZGraphForm.UpdateForm(tab, true);
+        }
+
         public void RefreshActiveTab()
         {
             if (MActivatedTab != null)

@@ -14,6 +14,7 @@ namespace TailExpert
             }
             if (disposing)
             {
+                StopAllEngines();
                 _mZGraphForm?.Dispose();
                 _mMessagesForm?.Dispose();
             }
@@ -189,6 +190,7 @@ namespace TailExpert
             this.showSeverityPieChartToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.showSeverityPieChartToolStripMenuItem.Name = "showSeverityPieChartToolStripMenuItem";
             this.showSeverityPieChartToolStripMenuItem.Text = "Show Severity Pie Chart";
+            this.showSeverityPieChartToolStripMenuItem.Click += new System.EventHandler(this.showSeverityPieChartToolStripMenuItem_Click);
             this.viewToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.showPanelToolStripMenuItem, this.hideFileTreeToolStripMenuItem, this.sideBySidePanelToolStripMenuItem, this.toolStripSeparator7, this.showHexAsciiToolStripMenuItem, this.reverseOrderToolStripMenuItem, this.addTimestampOffsetToolStripMenuItem, this.filterOnDateTimeToolStripMenuItem, this.selectMinVisibleLogLevelToolStripMenuItem, this.groupSubToolStripMenuItem, this.unHideHiddenLoglinesToolStripMenuItem, this.showSeverityPieChartToolStripMenuItem });
             this.formatToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.formatToolStripMenuItem.Name = "formatToolStripMenuItem";

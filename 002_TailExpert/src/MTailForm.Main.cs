@@ -124,6 +124,10 @@ namespace TailExpert
             splitContainer1.SplitterDistance = Math.Min(220, splitContainer1.Width / 5);
             splitContainer2.SplitterDistance = splitContainer2.Height * 3 / 5;
             splitContainer3.SplitterDistance = splitContainer3.Width / 2;
+            splitContainer6.FixedPanel = FixedPanel.Panel2;
+            splitContainer6.Panel2Collapsed = false;
+            splitContainer6.SplitterDistance = Math.Max(splitContainer6.Panel1MinSize, splitContainer6.Width - 360);
+            splitContainer6.Panel2Collapsed = true;
             splitContainer1.Panel1Collapsed = Preferences.Instance.mGlobalSettings.mFileTreeCollapsed;
         }
 
@@ -407,6 +411,19 @@ namespace TailExpert
             log.Info("<<EXIT >> CloseTab()");
         }
 
+        /// <summary>Stops every tab's engines, as the window goes.</summary>
+        private void StopAllEngines()
+        {
+            foreach (var tab in fileTabsL.TabPages.Cast<ExtendedTabPage>().Concat(fileTabsR.TabPages.Cast<ExtendedTabPage>()))
+            {
+                tab._mIsClosing = true;
+                foreach (var engine in tab._mLogPanel._mTail)
+                {
+                    engine.Stop();
+                }
+            }
+        }
+
         private void CloseAllTabs(bool keepCustom)
         {
             foreach (var tab in fileTabsL.TabPages.Cast<ExtendedTabPage>().Concat(fileTabsR.TabPages.Cast<ExtendedTabPage>()).ToList())
@@ -505,7 +522,10 @@ namespace TailExpert
             {
                 lock (PlotForm.lockChart)
                 {
-                    plot.mPlotItems.mDataset.Clear();
+                    foreach (var data in plot.mPlotItems.mDataset.Values)
+                    {
+                        data.Value.Clear();
+                    }
                 }
             }
             tab._mLogPanel._mTabProperties.mPrevTimeStamp = DateTime.MinValue;

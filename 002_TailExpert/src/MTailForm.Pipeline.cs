@@ -288,6 +288,16 @@ namespace TailExpert
             int lineNr = ((ItemProperties)item.Tag).mLineNr;
             lock (PlotForm.lockChart)
             {
+                // The chart matches data to rules by position, so the data keeps the rules' order.
+                if (plot.mPlotItems.mDataset.Count != plot.mPlotSettings.Count)
+                {
+                    var dataset = plot.mPlotSettings.ToDictionary(x => x.Key, x => plot.mPlotItems.mDataset.TryGetValue(x.Key, out var d) ? d : new KeyValuePair<string, List<KeyValuePair<int, object>>>(x.Value.mRegEx, new List<KeyValuePair<int, object>>()));
+                    plot.mPlotItems.mDataset.Clear();
+                    foreach (var d in dataset)
+                    {
+                        plot.mPlotItems.mDataset.Add(d.Key, d.Value);
+                    }
+                }
                 foreach (var setting in plot.mPlotSettings)
                 {
                     if (!setting.Value.mActive)
@@ -306,12 +316,7 @@ namespace TailExpert
                     {
                         continue;
                     }
-                    if (!plot.mPlotItems.mDataset.TryGetValue(setting.Key, out var data))
-                    {
-                        data = new KeyValuePair<string, List<KeyValuePair<int, object>>>(setting.Value.mRegEx, new List<KeyValuePair<int, object>>());
-                        plot.mPlotItems.mDataset[setting.Key] = data;
-                    }
-                    data.Value.Add(new KeyValuePair<int, object>(lineNr, number));
+                    plot.mPlotItems.mDataset[setting.Key].Value.Add(new KeyValuePair<int, object>(lineNr, number));
                 }
             }
         }

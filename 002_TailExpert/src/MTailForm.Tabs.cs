@@ -122,17 +122,36 @@ namespace TailExpert
                 engine.PrintStatusLine += PrintStatusLine;
                 engine.TrayIconUpdate += trayIconUpdate;
                 engine.LoadFinished += Tail_LoadFinished;
-                engine.CloseTab += e => BeginInvoke(new Action(() => CloseTab(e.Parent)));
+                engine.CloseTab += e => OnUi(() => CloseTab(e.Parent));
                 engine.UpdateProgress += e => UpdateProgress(e.TabPage, e.Progress);
-                engine.SetTotalLines += (t, lines) => BeginInvoke(new Action(() => UpdateStatusBarLineNr(t, lines, lines)));
-                engine.UpdateGuardMsgs += events => BeginInvoke(new Action(() => _mGuardForm.UpdateGuardMsgs(tab, events)));
+                engine.SetTotalLines += (t, lines) => OnUi(() => UpdateStatusBarLineNr(t, lines, lines));
+                engine.UpdateGuardMsgs += events => OnUi(() => _mGuardForm.UpdateGuardMsgs(tab, events));
                 engine.FireGuard += Tail_FireGuard;
-                engine.PrintGuardLine += e => BeginInvoke(new Action(() => _mMessagesForm.AddLine(e.Parent, e.Message)));
+                engine.PrintGuardLine += e => OnUi(() => toolStripStatusMessages.Text = e.Message);
                 engine.RunLua += RunLua;
                 tab._mLogPanel._mTail.Add(engine);
             }
             return true;
         }
+
+        /// <summary>Runs the action on the UI thread, unless the window is gone.</summary>
+        private void OnUi(Action action)
+        {
+            if (IsDisposed || !IsHandleCreated)
+            {
+                return;
+            }
+            if (InvokeRequired)
+            {
+                BeginInvoke(action);
+            }
+            else
+            {
+                action();
+            }
+        }
+
+        private readonly Dictionary<string, DateTime> mFiredGuards = new Dictionary<string, DateTime>();
 
         /// <summary>A guard event is overdue: tell the user in the status bar and the messages pane, and mark the tab.</summary>
         private void Tail_FireGuard(TailEngine.FireGuardEventArgs e)
@@ -142,6 +161,12 @@ namespace TailExpert
                 BeginInvoke(new Action(() => Tail_FireGuard(e)));
                 return;
             }
+            // The engine reports an overdue event on every tick until its line re-arms it; the user is told once.
+            if (mFiredGuards.TryGetValue(e.Event.mGuid, out var firedAt) && firedAt == e.Event.mTimeout)
+            {
+                return;
+            }
+            mFiredGuards[e.Event.mGuid] = e.Event.mTimeout;
             string message = "Guard: \"" + e.Event.mName + "\" did not arrive within " + e.Event.mTimeoutReload;
             toolStripStatusMessages.Text = message;
             _mMessagesForm.AddLine(e.Parent, message);

@@ -688,10 +688,11 @@ namespace TailExpert
                     try
                     {
                         // Join returns false every second while the worker is alive, so this loop
-                        // blocks the caller, with no upper bound, until the worker exits.
+                        // waits, pumping messages, until the worker exits.
                         while (!this._mWorker.Join(1000))
                         {
-                            System.Threading.Thread.Sleep(1);
+                            // Lets a worker that waits on an Invoke to this thread finish it.
+                            System.Windows.Forms.Application.DoEvents();
                         }
 
                         this._mWorker.Abort();

@@ -527,7 +527,15 @@ namespace System.Windows.Forms.DataVisualization.Charting
         {
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
             ChartAreas = new NamedCollection<ChartArea>(n => new ChartArea(n), a => a.Name, a => { a.Chart = this; Invalidate(); });
-            Series = new NamedCollection<Series>(n => new Series(n), s => s.Name, s => { s.Chart = this; Invalidate(); });
+            Series = new NamedCollection<Series>(n => new Series(n), s => s.Name, s =>
+            {
+                s.Chart = this;
+                if (string.IsNullOrEmpty(s.ChartArea) && ChartAreas.Count > 0)
+                {
+                    s.ChartArea = ChartAreas[0].Name;
+                }
+                Invalidate();
+            });
             Legends = new NamedCollection<Legend>(n => new Legend(n), l => l.Name, l => Invalidate());
             Titles = new Collection<Title>();
             Serializer = new ChartSerializer(this);
@@ -761,7 +769,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
                 {
                     if (s.Points[i].IsVisibleInLegend)
                     {
-                        string label = string.IsNullOrEmpty(s.Points[i].AxisLabel) ? (string.IsNullOrEmpty(s.Points[i].Label) ? s.Points[i].XValue.ToString(CultureInfo.CurrentCulture) : s.Points[i].Label) : s.Points[i].AxisLabel;
+                        string label = string.IsNullOrEmpty(s.Points[i].AxisLabel) ? (string.IsNullOrEmpty(s.Points[i].Label) ? s.Points[i].XValue.ToString(CultureInfo.CurrentCulture) : PointLabel(s, s.Points[i])) : s.Points[i].AxisLabel;
                         entries.Add(Tuple.Create(label, s.Points[i].Color.IsEmpty ? Palette[i % Palette.Length] : s.Points[i].Color));
                     }
                 }

@@ -69,6 +69,8 @@ namespace TailExpert
                 mRegEx = string.IsNullOrEmpty(mRegEx.Text) ? @"([-+]?\d+(?:\.\d+)?)" : mRegEx.Text,
                 mColumn = string.IsNullOrEmpty(mRegEx.Text) ? mColumn.Text : string.Empty
             };
+            MTailForm.This.ReloadListview(mTab);
+            MTailForm.This.RefreshActiveTab();
         }
     }
 }

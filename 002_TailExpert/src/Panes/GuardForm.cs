@@ -95,7 +95,7 @@ namespace TailExpert
                 return;
             }
             var reload = TimeSpan.FromSeconds((double)mSeconds.Value);
-            var ev = new Preferences.GuardEvent { mName = mName.Text, mTimeoutReload = reload, mTimeRemaining = reload, mRefTime = DateTime.Now, mTimeout = DateTime.Now + reload, mAutoReset = mAutoReset.Checked };
+            var ev = new Preferences.GuardEvent { mName = mName.Text, mTimeoutReload = reload, mTimeRemaining = reload, mRefTime = DateTime.Now, mTimeout = DateTime.Now + reload, mAutoReset = mAutoReset.Checked, mTimerEvent = true };
             mTab._mLogPanel._mTabProperties.mGuard.mEvents.Add(ev.mGuid, ev);
             UpdateActive();
             UpdateForm(mTab);

@@ -13,6 +13,8 @@ namespace TailExpert
         private readonly TextBox mName = new TextBox { Width = 120 };
         private readonly TextBox mRegEx = new TextBox { Width = 220 };
         private bool mFilling;
+        private readonly SplitContainer mSplit = new SplitContainer { Dock = DockStyle.Fill };
+        private ChartForm mChart;
 
         public PlotForm()
         {
@@ -27,8 +29,32 @@ namespace TailExpert
             bar.Controls.Add(mRegEx);
             bar.Controls.Add(CreateButton("Add", (s, e) => AddRule()));
             bar.Controls.Add(CreateButton("Remove", (s, e) => RemoveSelected()));
-            Controls.Add(mList);
+            mSplit.Panel1.Controls.Add(mList);
+            Controls.Add(mSplit);
             Controls.Add(bar);
+        }
+
+        /// <summary>The chart of the shown tab's plot data; null until a tab has plot data.</summary>
+        public ChartForm Chart => mChart;
+
+        /// <summary>Draws the tab's plot data in the chart beside the rules; a click on a point goes to its line.</summary>
+        private void DrawChart(ExtendedTabPage tab, Preferences.PlotProperties properties)
+        {
+            if (properties.mPlotItems.mDataset.Count == 0)
+            {
+                mChart?.ClearCharts();
+                return;
+            }
+            if (mChart == null)
+            {
+                mChart = new ChartForm(tab, properties) { TopLevel = false, FormBorderStyle = FormBorderStyle.None, Dock = DockStyle.Fill };
+                mChart.HighLight += lineNr => { if (lineNr >= 0 && mChart.mTab != null) { MTailForm.This.GotoLine(mChart.mTab, lineNr); } };
+                mSplit.Panel2.Controls.Add(mChart);
+                mChart.Show();
+            }
+            mChart.mTab = tab;
+            mChart.UpdateChart(properties, Preferences.Instance.mGlobalSettings.mPlotChartType, Preferences.Instance.mGlobalSettings.mPlotMarkerStyle);
+            mChart.Invalidate(true);
         }
 
         public void ClearAll()
@@ -40,7 +66,7 @@ namespace TailExpert
 
         public void SetVisible(bool visible)
         {
-            mList.Visible = visible;
+            mSplit.Panel2Collapsed = !visible;
         }
 
         /// <summary>Shows the plot rules of the tab with their number of points.</summary>
@@ -62,6 +88,10 @@ namespace TailExpert
                 }
             }
             mFilling = false;
+            if (redraw)
+            {
+                DrawChart(tab, properties);
+            }
         }
 
         private void AddRule()
@@ -77,7 +107,7 @@ namespace TailExpert
             }
             properties.mPlotSettings[mName.Text] = new Preferences.PlotSettings { mName = mName.Text, mRegEx = mRegEx.Text };
             MTailForm.This.ReloadListview(mTab);
-            UpdateListView(mTab, false);
+            UpdateListView(mTab, false, true);
         }
 
         private void RemoveSelected()
@@ -98,7 +128,7 @@ namespace TailExpert
             {
                 Preferences.Instance.mPlotProperties.Remove(mTab);
             }
-            UpdateListView(mTab, false);
+            UpdateListView(mTab, false, true);
         }
     }
 }

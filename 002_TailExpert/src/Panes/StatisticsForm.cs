@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms;
 
 namespace TailExpert
@@ -9,6 +11,9 @@ namespace TailExpert
         private readonly ListView mList;
         private readonly TextBox mKeyword = new TextBox { Width = 200 };
         private readonly CheckBox mLifeUpdate = new CheckBox { Text = "Live update", AutoSize = true, Checked = true };
+        private readonly ComboBox mChartType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90 };
+        private readonly SplitContainer mSplit = new SplitContainer { Dock = DockStyle.Fill };
+        private StatForm mChart;
         private bool mFilling;
 
         public StatisticsForm()
@@ -16,15 +21,41 @@ namespace TailExpert
             Name = "StatisticsForm";
             mList = CreateList("Keyword", "Count");
             mList.CheckBoxes = true;
-            mList.ItemChecked += (s, e) => { if (!mFilling) { ((Preferences.Statistics)e.Item.Tag).mEnabled = e.Item.Checked; } };
+            mList.ItemChecked += (s, e) => { if (!mFilling) { ((Preferences.Statistics)e.Item.Tag).mEnabled = e.Item.Checked; UpdateForm(mTab); } };
             var bar = CreateBar();
             bar.Controls.Add(new Label { Text = "Keyword", AutoSize = true });
             bar.Controls.Add(mKeyword);
             bar.Controls.Add(CreateButton("Add", (s, e) => AddKeyword()));
             bar.Controls.Add(CreateButton("Remove", (s, e) => RemoveSelected()));
             bar.Controls.Add(mLifeUpdate);
-            Controls.Add(mList);
+            mChartType.Items.AddRange(new object[] { SeriesChartType.Pie, SeriesChartType.Column, SeriesChartType.Bar });
+            mChartType.SelectedItem = Preferences.Instance.mGlobalSettings.mStatChartType;
+            mChartType.SelectedIndexChanged += (s, e) =>
+            {
+                Preferences.Instance.mGlobalSettings.mStatChartType = (SeriesChartType)mChartType.SelectedItem;
+                MSChartExtension.Redraw(Preferences.Instance.mGlobalSettings.mStatChartType);
+            };
+            bar.Controls.Add(mChartType);
+            mSplit.Panel1.Controls.Add(mList);
+            Controls.Add(mSplit);
             Controls.Add(bar);
+        }
+
+        /// <summary>The chart of the shown tab's counts; null until a tab has keywords.</summary>
+        public StatForm Chart => mChart;
+
+        private void DrawChart(ExtendedTabPage tab, Preferences.StatisticsProperties properties)
+        {
+            if (mChart == null)
+            {
+                mChart = new StatForm(tab, properties.mStatistics) { TopLevel = false, FormBorderStyle = FormBorderStyle.None, Dock = DockStyle.Fill, enabledKeywords = new List<string>() };
+                mSplit.Panel2.Controls.Add(mChart);
+                mChart.Show();
+            }
+            mChart.mTab = tab;
+            mChart.enabledKeywords = properties.mStatistics.Where(s => s.Value.mEnabled).Select(s => s.Key).ToList();
+            mChart.UpdateChart(properties.mStatistics, Preferences.Instance.mGlobalSettings.mStatChartType);
+            mChart.Invalidate(true);
         }
 
         /// <summary>Whether the counts follow each new batch.</summary>
@@ -39,7 +70,7 @@ namespace TailExpert
 
         public void SetVisible(bool visible)
         {
-            mList.Visible = visible;
+            mSplit.Panel2Collapsed = !visible;
         }
 
         /// <summary>Keeps the enabled marks of the list in the tab's statistics.</summary>
@@ -79,6 +110,10 @@ namespace TailExpert
                 mList.Items.Add(new ListViewItem(new[] { s.Key, s.Value.mDot.Count.ToString() }) { Tag = s.Value, Checked = s.Value.mEnabled });
             }
             mFilling = false;
+            if (properties.mStatistics.Count > 0)
+            {
+                DrawChart(tab, properties);
+            }
         }
 
         private void AddKeyword()
