@@ -205,6 +205,7 @@ namespace TailExpert
             this.compareTabsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.compareTabsToolStripMenuItem.Name = "compareTabsToolStripMenuItem";
             this.compareTabsToolStripMenuItem.Text = "&Compare";
+            this.compareTabsToolStripMenuItem.Click += new System.EventHandler(this.compareTabsToolStripMenuItem_Click);
             this.graphWizardToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.graphWizardToolStripMenuItem.Name = "graphWizardToolStripMenuItem";
             this.graphWizardToolStripMenuItem.Text = "&Graph wizard...";

@@ -267,8 +267,60 @@ namespace TailExpert
             tab.side = SelectSide(side, ref fileTabs);
             tab.mId = source;
             tab._mParentTabs = parents;
+            // Rows are marked with their source tab's colour, so the sources get colours of their own.
+            var colors = new[] { Color.LightSkyBlue, Color.LightGreen, Color.Khaki, Color.LightPink };
+            for (int i = 0; i < parents.Count && parents.Select(p => p.BackColor).Distinct().Count() < parents.Count; i++)
+            {
+                parents[i].BackColor = colors[i % colors.Length];
+            }
             SetTabProperties(tab, "Merge[" + source + "]", sources, TailType.MERGE_TAIL, parents[0]._mLogPanel._mTabProperties.mLogFormat.mName, addTimeStamp, addIdentifier, identifier, false, false, false, null, ref fileTabs);
             return AddTab(tab, fileTabs, sources, TailType.MERGE_TAIL, false, floaterName);
+        }
+
+        /// <summary>Compares the tabs shown on the left and right in two compare tabs with aligned, coloured rows.</summary>
+        private void compareTabsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< compareTabsToolStripMenuItem_Click()");
+            var left = MVisibleTabLeft;
+            var right = MVisibleTabRight;
+            if (left == null || right == null || left == right)
+            {
+                return;
+            }
+            var compareLeft = CompareLogTab(left, fileTabsL);
+            var compareRight = CompareLogTab(right, fileTabsR);
+            compareLeft._mLinkTab = compareRight;
+            compareRight._mLinkTab = compareLeft;
+            compareLeft._mLinked = compareRight._mLinked = true;
+            compareLeft._mLogPanel._mLogText = new List<KeyValuePair<string, string>>(BuildLogText4Compare(left, _mSkipLinesLeft, -1, false, _mSelectedColumnsLeft, true));
+            compareRight._mLogPanel._mLogText = new List<KeyValuePair<string, string>>(BuildLogText4Compare(right, _mSkipLinesRight, -1, false, _mSelectedColumnsRight, true));
+            UpdateTabStatus(fileTabsL, compareLeft, true, false);
+            CompareTabs(compareLeft, compareRight, compareLeft._mLogPanel._mLogText, compareRight._mLogPanel._mLogText, _mSkipCharsLeft, _mSkipCharsRight, true);
+            log.Info("<<EXIT >> compareTabsToolStripMenuItem_Click()");
+        }
+
+        /// <summary>A tab without engines that shows one side of a compare of the source tab.</summary>
+        private ExtendedTabPage CompareLogTab(ExtendedTabPage source, TabControlDnD fileTabs)
+        {
+            var floaterName = "{0}Compare[" + source.Name + "]";
+            var tab = new ExtendedTabPage(floaterName, TailType.COMPARE_TAIL);
+            tab.side = SelectSide(fileTabs == fileTabsL ? Preferences.Side.Left : Preferences.Side.Right, ref fileTabs);
+            tab.mId = source.mId;
+            SetTabProperties(tab, "Compare[" + source.Text + "]", new[] { source._mLogPanel._mFilename }, TailType.COMPARE_TAIL, null, false, false, null, false, false, false, null, ref fileTabs);
+            var lv = CreateListView(tab.Name);
+            lv.SetVirtualListSize(0);
+            lv._mSourceTab = source;
+            tab._mLogPanel.Controls.Add(lv);
+            tab._mLogPanel._mlistview = lv;
+            tab.Controls.Add(tab._mLogPanel);
+            SetListViewFormat(tab);
+            UpdatePanels(tab, ref lv);
+            AddTabToTreeView(tab, TailType.COMPARE_TAIL);
+            fileTabs.Selected -= fileTabs_Selected;
+            fileTabs.TabPages.Add(tab);
+            fileTabs.SelectTab(tab);
+            fileTabs.Selected += fileTabs_Selected;
+            return tab;
         }
 
         /// <summary>Opens each local file in a tab of its own and starts tailing it.</summary>

@@ -75,14 +75,14 @@ namespace TailExpert.Tests
         }
 
         /// <summary>Answers the next modal dialog of type T once it shows: the action fills it in and closes it.</summary>
-        public static void AnswerDialog<T>(Action<T> answer) where T : Form
+        public static void AnswerDialog<T>(Action<T> answer, Func<T, bool> match = null) where T : Form
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is T dialog && dialog.Visible)
+                    if (form is T dialog && dialog.Visible && !(dialog is MTailForm) && (match == null || match(dialog)))
                     {
                         timer.Stop();
                         timer.Dispose();

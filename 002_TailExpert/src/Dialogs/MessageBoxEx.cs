@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace TailExpert
 {
-    /// <summary>A message box that closes itself after the given time.</summary>
+    /// <summary>A message box that closes itself after the given time (0: when the user closes it).</summary>
     public static class MessageBoxEx
     {
         private static Form Create(string caption, string text, int milliseconds, FormStartPosition position)
@@ -25,10 +25,13 @@ namespace TailExpert
             form.Controls.Add(label);
             form.Controls.Add(ok);
             form.AcceptButton = ok;
-            var timer = new Timer { Interval = System.Math.Max(1, milliseconds) };
-            timer.Tick += (s, e) => { timer.Stop(); form.Close(); };
-            form.Shown += (s, e) => timer.Start();
-            form.FormClosed += (s, e) => timer.Dispose();
+            if (milliseconds > 0)
+            {
+                var timer = new Timer { Interval = milliseconds };
+                timer.Tick += (s, e) => { timer.Stop(); form.Close(); };
+                form.Shown += (s, e) => timer.Start();
+                form.FormClosed += (s, e) => timer.Dispose();
+            }
             return form;
         }
 

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using DifferenceEngine;
+using Xunit;
+
+namespace TailExpert.Tests
+{
+    public class MergeCompareTests
+    {
+        [Fact]
+        public void MergedTabTailsBothSources()
+        {
+            using (var form = Ui.ShowMainForm())
+            {
+                var first = Ui.OpenTab(form, "a1", "a2");
+                var second = Ui.OpenTab(form, "b1");
+                Ui.AnswerDialog<MergeSelectorForm>(dialog =>
+                {
+                    dialog.Select(first, true);
+                    dialog.Select(second, true);
+                    dialog.AcceptButton.PerformClick();
+                });
+                Ui.Click(form, "mergeToolStripMenuItem_Click");
+                var merged = form.MActivatedTab;
+                Assert.Equal(TailType.MERGE_TAIL, merged._mLogPanel._mTailType);
+                Assert.True(Ui.WaitFor(() => Ui.Rows(merged).Length == 3));
+                Assert.Equal(new[] { "a1", "a2", "b1" }, Ui.Rows(merged).OrderBy(x => x));
+
+                Ui.Append(first._mLogPanel._mFilename, "a3");
+                Ui.Append(second._mLogPanel._mFilename, "b2");
+                Assert.True(Ui.WaitFor(() => Ui.Rows(merged).Length == 5));
+                var colours = merged._mLogPanel._mlistview._mItemsCache.ToDictionary(form.Item2Text, i => ((MTailForm.ItemProperties)i.Tag).tabColor);
+                Assert.Equal(first.BackColor, colours["a3"]);
+                Assert.Equal(second.BackColor, colours["b2"]);
+                Assert.NotEqual(colours["a3"], colours["b2"]);
+            }
+        }
+
+        [Fact]
+        public void CompareAlignsInsertedDeletedAndChangedLines()
+        {
+            using (var form = Ui.ShowMainForm())
+            {
+                Ui.OpenTab(form, "one", "two", "three", "four");
+                form.MVisibleTabRight = form.FileLogTab(new[] { Ui.TempLog("one", "new", "two", "THREE") }, false, false, null, Preferences.Side.Right, false);
+                Assert.True(Ui.WaitFor(() => form.MVisibleTabRight._mLogPanel._mlistview._mItemsCache.Count == 4));
+                Ui.AnswerDialog<Form>(dialog => dialog.Close(), dialog => dialog.Text == "Compare results");
+                Ui.Click(form, "compareTabsToolStripMenuItem_Click");
+
+                var left = Ui.Get<TabControlDnD>(form, "fileTabsL").TabPages.Cast<ExtendedTabPage>().Single(t => t._mLogPanel._mTailType == TailType.COMPARE_TAIL);
+                var right = left._mLinkTab;
+                Assert.Equal(new[] { "one", "", "two", "three", "four" }, Ui.Rows(left));
+                Assert.Equal(new[] { "one", "new", "two", "THREE", "" }, Ui.Rows(right));
+                Assert.Equal(new[] { MTailForm.ResultStatus.None, MTailForm.ResultStatus.Left, MTailForm.ResultStatus.None, MTailForm.ResultStatus.Both, MTailForm.ResultStatus.Right },
+                             left.graphResults.Select(r => r.resultStatus).ToArray());
+                Assert.Same(left.graphResults, Ui.Get<GraphPanel>(form, "graphPanel").graphResults);
+            }
+        }
+
+        [Fact]
+        public void DiffSpansCoverEqualAddedDeletedAndReplacedLines()
+        {
+            List<KeyValuePair<string, string>> Lines(params string[] text) => text.Select((t, i) => new KeyValuePair<string, string>((i + 1).ToString(), t)).ToList();
+            var engine = new DiffEngine();
+            engine.ProcessDiff(new DiffList_TextFile(Lines("a", "b", "c", "d"), 0, false, false), new DiffList_TextFile(Lines("a", "x", "b", "C"), 0, false, false), DiffEngineLevel.Medium);
+            var spans = engine.DiffReport().Cast<DiffResultSpan>().Select(s => (s.Status, s.Length)).ToList();
+            Assert.Equal(new[] { (DiffResultSpanStatus.NoChange, 1), (DiffResultSpanStatus.AddDestination, 1), (DiffResultSpanStatus.NoChange, 1), (DiffResultSpanStatus.Replace, 1), (DiffResultSpanStatus.DeleteSource, 1) }, spans);
+
+            engine.ProcessDiff(new DiffList_TextFile(Lines("12:00 A", "12:01 b"), 6, true, true), new DiffList_TextFile(Lines("13:00 a", "13:01  b"), 6, true, true), DiffEngineLevel.Medium);
+            Assert.Equal(new[] { DiffResultSpanStatus.NoChange }, engine.DiffReport().Cast<DiffResultSpan>().Select(s => s.Status).ToArray());
+        }
+    }
+}
