@@ -8,6 +8,7 @@ namespace TailExpert
     public class LogPanel : Form
     {
         public string _mFilename;
+        public string[] _mSources = new string[0];
         public TailType _mTailType;
         public TabProperties _mTabProperties = new TabProperties();
         public ExtendedListView _mlistview;

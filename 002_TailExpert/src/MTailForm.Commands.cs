@@ -21,6 +21,28 @@ namespace TailExpert
             log.Info("<<EXIT >> openToolStripMenuItem_Click()");
         }
 
+        /// <summary>Asks for the connection, lets the user pick a remote file and tails it.</summary>
+        private void openSftpFileToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< openSftpFileToolStripMenuItem_Click()");
+            using (var credentialsForm = new SftpCredentialsForm())
+            {
+                if (credentialsForm.ShowDialog(this) != DialogResult.OK || string.IsNullOrEmpty(credentialsForm.Host))
+                {
+                    return;
+                }
+                var credentials = credentialsForm.Credentials;
+                using (var browser = new Forms.SftpBrowserForm(credentials))
+                {
+                    if (browser.mIsConnected && browser.ShowDialog(this) == DialogResult.OK && !string.IsNullOrEmpty(browser.mFileName))
+                    {
+                        SFtpFileLogTab(new[] { browser.mFileName }, false, false, null, Preferences.Side.Any, false, false, credentials, null);
+                    }
+                }
+            }
+            log.Info("<<EXIT >> openSftpFileToolStripMenuItem_Click()");
+        }
+
         private void closeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             log.Info(">>ENTER<< closeToolStripMenuItem_Click()");

@@ -70,6 +70,10 @@ namespace TailExpert
             this.openToolStripMenuItem.Name = "openToolStripMenuItem";
             this.openToolStripMenuItem.Text = "&Open...";
             this.openToolStripMenuItem.Click += new System.EventHandler(this.openToolStripMenuItem_Click);
+            this.openSftpFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.openSftpFileToolStripMenuItem.Name = "openSftpFileToolStripMenuItem";
+            this.openSftpFileToolStripMenuItem.Text = "Open SFTP file...";
+            this.openSftpFileToolStripMenuItem.Click += new System.EventHandler(this.openSftpFileToolStripMenuItem_Click);
             this.reloadFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.reloadFileToolStripMenuItem.Name = "reloadFileToolStripMenuItem";
             this.reloadFileToolStripMenuItem.Text = "&Reload file";
@@ -111,7 +115,7 @@ namespace TailExpert
             this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
             this.exitToolStripMenuItem.Text = "E&xit";
             this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
-            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
+            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
             this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.editToolStripMenuItem.Name = "editToolStripMenuItem";
             this.editToolStripMenuItem.Text = "&Edit";
@@ -587,6 +591,7 @@ namespace TailExpert
         private System.Windows.Forms.Timer panelHideTimer;
         private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openSftpFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem reloadFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem saveToolStripMenuItem;

@@ -24,6 +24,7 @@ namespace TailExpert
             tab.ToolTipText = string.Join(Environment.NewLine, files);
             var panel = tab._mLogPanel;
             panel._mFilename = files.Length > 0 ? files[0] : displayName;
+            panel._mSources = files;
             panel._mToolTipText = tab.ToolTipText;
             panel._mTailType = type;
             panel._mPrintHex = displayHex;
@@ -110,6 +111,9 @@ namespace TailExpert
                     case TailType.MQTT_TAIL:
                         engine = new MQttTail(tab);
                         break;
+                    case TailType.SFTPFILE_TAIL:
+                        engine = new SftpTail(tab);
+                        break;
                     case TailType.RTT_TAIL:
                         engine = new RttTail(tab) { mRttSettings = tab._mLogPanel._mTabProperties.mSeggerRttSettings };
                         break;
@@ -181,7 +185,7 @@ namespace TailExpert
         private void StartTailEngines(ExtendedTabPage tab, bool pauzed)
         {
             var preferences = Preferences.Instance;
-            var sources = tab.ToolTipText.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            var sources = tab._mLogPanel._mSources;
             for (int i = 0; i < tab._mLogPanel._mTail.Count; i++)
             {
                 var engine = tab._mLogPanel._mTail[i];
@@ -204,7 +208,7 @@ namespace TailExpert
             return new SessionDetails
             {
                 mType = type,
-                mSources = tab.ToolTipText.Split(new[] { Environment.NewLine }, StringSplitOptions.None),
+                mSources = tab._mLogPanel._mSources,
                 mLogFormat = properties.mLogFormat.mName,
                 mSide = side,
                 mAddTimeStamp = properties.mAddDateTime,

@@ -1,0 +1,141 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Renci.SshNet;
+
+namespace TailExpert
+{
+    /// <summary>Host, port, user, password or private key file, and proxy of an SFTP connection; stored hosts are offered again.</summary>
+    public class SftpCredentialsForm : Form
+    {
+        private readonly ComboBox mHost = new ComboBox { Width = 220 };
+        private readonly NumericUpDown mPort = new NumericUpDown { Minimum = 1, Maximum = 65535, Value = 22, Width = 80 };
+        private readonly TextBox mUser = new TextBox { Width = 220 };
+        private readonly ComboBox mMethod = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 220 };
+        private readonly TextBox mPassword = new TextBox { Width = 220, UseSystemPasswordChar = true };
+        private readonly TextBox mKeyFile = new TextBox { Width = 220 };
+        private readonly ComboBox mProxyType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 220 };
+        private readonly TextBox mProxyHost = new TextBox { Width = 220 };
+        private readonly NumericUpDown mProxyPort = new NumericUpDown { Minimum = 1, Maximum = 65535, Value = 8080, Width = 80 };
+        private readonly TextBox mProxyUser = new TextBox { Width = 220 };
+        private readonly TextBox mProxyPassword = new TextBox { Width = 220, UseSystemPasswordChar = true };
+        private readonly CheckBox mSystemProxy = new CheckBox { Text = "Use system proxy", AutoSize = true };
+
+        public SftpCredentialsForm()
+        {
+            Text = "Open SFTP file";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            mMethod.Items.AddRange(new object[] { Preferences.eAuthMethod.Password, Preferences.eAuthMethod.Keyfile, Preferences.eAuthMethod.KeyfilePlusPassword });
+            mMethod.SelectedIndex = 0;
+            mProxyType.Items.AddRange(Enum.GetValues(typeof(ProxyTypes)).Cast<object>().ToArray());
+            mProxyType.SelectedItem = ProxyTypes.None;
+            mHost.Items.AddRange(Preferences.Instance.mGlobalSettings.mSftpCredentials.Keys.ToArray<object>());
+            mHost.SelectedIndexChanged += (s, e) => Fill(Preferences.Instance.mGlobalSettings.mSftpCredentials[(string)mHost.SelectedItem]);
+            var browse = new Button { Text = "...", Width = 30 };
+            browse.Click += (s, e) =>
+            {
+                using (var dialog = new OpenFileDialog { Title = "Private key file" })
+                {
+                    if (dialog.ShowDialog(this) == DialogResult.OK)
+                    {
+                        mKeyFile.Text = dialog.FileName;
+                    }
+                }
+            };
+            var layout = new TableLayoutPanel { ColumnCount = 3, AutoSize = true, Dock = DockStyle.Fill, Padding = new Padding(8) };
+            void Row(string label, Control control, Control extra = null)
+            {
+                layout.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
+                layout.Controls.Add(control);
+                layout.Controls.Add(extra ?? new Label());
+            }
+            Row("Host", mHost);
+            Row("Port", mPort);
+            Row("User", mUser);
+            Row("Authentication", mMethod);
+            Row("Password", mPassword);
+            Row("Private key file", mKeyFile, browse);
+            Row("Proxy", mProxyType, mSystemProxy);
+            Row("Proxy host", mProxyHost);
+            Row("Proxy port", mProxyPort);
+            Row("Proxy user", mProxyUser);
+            Row("Proxy password", mProxyPassword);
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+            layout.Controls.Add(ok);
+            layout.Controls.Add(cancel);
+            AcceptButton = ok;
+            CancelButton = cancel;
+            Controls.Add(layout);
+            if (mHost.Items.Count > 0)
+            {
+                mHost.SelectedIndex = 0;
+            }
+        }
+
+        private void Fill(Preferences.SftpCredentials credentials)
+        {
+            mHost.Text = credentials.Host;
+            mPort.Value = credentials.Port;
+            mUser.Text = credentials.Authentication.Username;
+            mMethod.SelectedItem = credentials.Authentication.AuthMethod;
+            mPassword.Text = credentials.Authentication.Password;
+            mProxyType.SelectedItem = credentials.Proxy.ProxyType;
+            mProxyHost.Text = credentials.Proxy.Host;
+            mProxyPort.Value = credentials.Proxy.Port;
+            mProxyUser.Text = credentials.Proxy.Username;
+            mProxyPassword.Text = credentials.Proxy.Password;
+            mSystemProxy.Checked = credentials.Proxy.UseSystemProxy;
+        }
+
+        public string Host { get { return mHost.Text; } set { mHost.Text = value; } }
+        public int Port { get { return (int)mPort.Value; } set { mPort.Value = value; } }
+        public string User { get { return mUser.Text; } set { mUser.Text = value; } }
+        public string Password { get { return mPassword.Text; } set { mPassword.Text = value; } }
+        public string KeyFile { get { return mKeyFile.Text; } set { mKeyFile.Text = value; } }
+
+        public Preferences.eAuthMethod AuthMethod
+        {
+            get { return (Preferences.eAuthMethod)mMethod.SelectedItem; }
+            set { mMethod.SelectedItem = value; }
+        }
+
+        /// <summary>The credentials entered; the host is remembered (keeping its last folder).</summary>
+        public Preferences.SftpCredentials Credentials
+        {
+            get
+            {
+                var stored = Preferences.Instance.mGlobalSettings.mSftpCredentials;
+                var credentials = new Preferences.SftpCredentials
+                {
+                    Host = Host,
+                    Port = Port,
+                    LastUsedPath = stored.TryGetValue(Host, out var known) ? known.LastUsedPath : ".",
+                    Authentication = new Preferences.AuthenticationSettings(User, Password)
+                    {
+                        AuthMethod = AuthMethod,
+                        PrivateKeyFile = File.Exists(KeyFile) ? File.ReadAllBytes(KeyFile) : null
+                    },
+                    Proxy = new Preferences.ProxySettings
+                    {
+                        ProxyType = (ProxyTypes)mProxyType.SelectedItem,
+                        Host = mProxyHost.Text,
+                        Port = (int)mProxyPort.Value,
+                        Username = mProxyUser.Text,
+                        Password = mProxyPassword.Text,
+                        UseSystemProxy = mSystemProxy.Checked
+                    }
+                };
+                stored[Host] = credentials;
+                return credentials;
+            }
+        }
+    }
+}

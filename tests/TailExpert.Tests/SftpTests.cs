@@ -1,0 +1,47 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace TailExpert.Tests
+{
+    public class SftpTests : IClassFixture<SshServer>
+    {
+        private readonly SshServer mServer;
+
+        public SftpTests(SshServer server)
+        {
+            mServer = server;
+        }
+
+        [Fact]
+        public void RemoteFileShowsItsLinesThenAppendedLines()
+        {
+            var path = Path.Combine(mServer.Home, "remote-" + System.Guid.NewGuid().ToString("N") + ".log");
+            File.WriteAllText(path, "remote 1\nremote 2\n");
+            using (var form = Ui.ShowMainForm())
+            {
+                var tab = form.SFtpFileLogTab(new[] { path }, false, false, null, Preferences.Side.Any, false, false, mServer.Credentials(), null);
+                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 2, 15000));
+                Assert.Equal(new[] { "remote 1", "remote 2" }, Ui.Rows(tab));
+                File.AppendAllText(path, "remote 3\n");
+                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 3, 10000));
+                Assert.Equal("remote 3", Ui.Rows(tab).Last());
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void WrongPasswordIsReportedOnTheTab()
+        {
+            var path = Path.Combine(mServer.Home, "remote-" + System.Guid.NewGuid().ToString("N") + ".log");
+            File.WriteAllText(path, "secret\n");
+            using (var form = Ui.ShowMainForm())
+            {
+                var tab = form.SFtpFileLogTab(new[] { path }, false, false, null, Preferences.Side.Any, false, false, mServer.Credentials("wrong"), null);
+                Assert.True(Ui.WaitFor(() => tab._mLogPanel._mTabProperties.mMessages.Any(m => m.Contains(path)), 15000));
+                Assert.Empty(Ui.Rows(tab));
+            }
+            File.Delete(path);
+        }
+    }
+}
