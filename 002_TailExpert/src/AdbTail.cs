@@ -550,7 +550,7 @@ namespace TailExpert
                                         // Lines are handed to the view only once more than
                                         // _mFileLinesThreshold have built up. Smaller batches stay
                                         // in logLines across polls and keep growing.
-                                        if (!_Pauzed && logLines.Count() > _mFileLinesThreshold)
+                                        if (!_Pauzed && logLines.Count() > 0)
                                         {
                                             _mTotalLines += logLines.Count;
                                             // Lines per second is recomputed only once more than a

@@ -74,6 +74,10 @@ namespace TailExpert
             this.openSftpFileToolStripMenuItem.Name = "openSftpFileToolStripMenuItem";
             this.openSftpFileToolStripMenuItem.Text = "Open SFTP file...";
             this.openSftpFileToolStripMenuItem.Click += new System.EventHandler(this.openSftpFileToolStripMenuItem_Click);
+            this.openAdbLogcatToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.openAdbLogcatToolStripMenuItem.Name = "openAdbLogcatToolStripMenuItem";
+            this.openAdbLogcatToolStripMenuItem.Text = "Open Android logcat...";
+            this.openAdbLogcatToolStripMenuItem.Click += new System.EventHandler(this.openAdbLogcatToolStripMenuItem_Click);
             this.reloadFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.reloadFileToolStripMenuItem.Name = "reloadFileToolStripMenuItem";
             this.reloadFileToolStripMenuItem.Text = "&Reload file";
@@ -115,7 +119,7 @@ namespace TailExpert
             this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
             this.exitToolStripMenuItem.Text = "E&xit";
             this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
-            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
+            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.openAdbLogcatToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
             this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.editToolStripMenuItem.Name = "editToolStripMenuItem";
             this.editToolStripMenuItem.Text = "&Edit";
@@ -221,14 +225,17 @@ namespace TailExpert
             this.changeLogcatFilterToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.changeLogcatFilterToolStripMenuItem.Name = "changeLogcatFilterToolStripMenuItem";
             this.changeLogcatFilterToolStripMenuItem.Text = "Change logcat filter...";
+            this.changeLogcatFilterToolStripMenuItem.Click += new System.EventHandler(this.changeLogcatFilterToolStripMenuItem_Click);
             this.toolStripDelimiter18 = new System.Windows.Forms.ToolStripSeparator();
             this.openAdbShellToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.openAdbShellToolStripMenuItem.Name = "openAdbShellToolStripMenuItem";
             this.openAdbShellToolStripMenuItem.Text = "Open adb shell";
+            this.openAdbShellToolStripMenuItem.Click += new System.EventHandler(this.openAdbShellToolStripMenuItem_Click);
             this.toolStripDelimiter19 = new System.Windows.Forms.ToolStripSeparator();
             this.resetAdbDeviceToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.resetAdbDeviceToolStripMenuItem.Name = "resetAdbDeviceToolStripMenuItem";
             this.resetAdbDeviceToolStripMenuItem.Text = "Reset adb device";
+            this.resetAdbDeviceToolStripMenuItem.Click += new System.EventHandler(this.resetAdbDeviceToolStripMenuItem_Click);
             this.adbToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.changeLogcatFilterToolStripMenuItem, this.toolStripDelimiter18, this.openAdbShellToolStripMenuItem, this.toolStripDelimiter19, this.resetAdbDeviceToolStripMenuItem });
             this.luaToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.luaToolStripMenuItem.Name = "luaToolStripMenuItem";
@@ -592,6 +599,7 @@ namespace TailExpert
         private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openSftpFileToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openAdbLogcatToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem reloadFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem saveToolStripMenuItem;

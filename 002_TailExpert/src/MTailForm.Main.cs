@@ -360,6 +360,14 @@ namespace TailExpert
                 }
             }
             tab._mLogPanel._mTail.Clear();
+            if (tab._mLogPanel._mTag is Utils.AdbProperties adb)
+            {
+                // The logcat that writes the tab's file ends with the tab.
+                foreach (var connection in adb.connProperties.Values.Where(c => c.adbProcess != null && !c.adbProcess.HasExited))
+                {
+                    connection.adbProcess.Kill();
+                }
+            }
             foreach (var handler in tab._mLogPanel._mLuaEventHandlers.Values)
             {
                 handler.Dispose();
@@ -420,6 +428,13 @@ namespace TailExpert
                 foreach (var engine in tab._mLogPanel._mTail)
                 {
                     engine.Stop();
+                }
+                if (tab._mLogPanel._mTag is Utils.AdbProperties adb)
+                {
+                    foreach (var connection in adb.connProperties.Values.Where(c => c.adbProcess != null && !c.adbProcess.HasExited))
+                    {
+                        connection.adbProcess.Kill();
+                    }
                 }
             }
         }

@@ -83,7 +83,8 @@ namespace AndroidLib
             {
                 return new ProcessStartInfo(AdbPath, string.Join(" ", command.Arguments.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a)));
             }
-            string line = Quote(AdbPath) + " " + string.Join(" ", command.Arguments.Select(Quote));
+            // exec: the shell becomes adb, so the returned process is adb itself
+            string line = "exec " + Quote(AdbPath) + " " + string.Join(" ", command.Arguments.Select(Quote));
             return Environment.OSVersion.Platform == PlatformID.Win32NT
                 ? new ProcessStartInfo("cmd.exe", "/C " + line)
                 : new ProcessStartInfo("/bin/sh", "-c \"" + line.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
