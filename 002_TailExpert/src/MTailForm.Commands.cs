@@ -43,6 +43,20 @@ namespace TailExpert
             log.Info("<<EXIT >> openSftpFileToolStripMenuItem_Click()");
         }
 
+        /// <summary>Asks for the broker and topic in MQttForm and opens a tab for the topic.</summary>
+        private void openMqttToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< openMqttToolStripMenuItem_Click()");
+            using (var form = new MQttForm())
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    MQttLogTab(form.MqttSettings, form.AddTimeStamp, form.AddIdentifier, form.Identifier, Preferences.Side.Any, form.StartPauzed);
+                }
+            }
+            log.Info("<<EXIT >> openMqttToolStripMenuItem_Click()");
+        }
+
         private void closeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             log.Info(">>ENTER<< closeToolStripMenuItem_Click()");

@@ -190,14 +190,14 @@ namespace TailExpert
             {
                 var engine = tab._mLogPanel._mTail[i];
                 string source = i < sources.Length ? sources[i] : tab._mLogPanel._mFilename;
-                if (tab._mLogPanel._mTailType == TailType.MQTT_TAIL)
-                {
-                    source = tab._mLogPanel._mTabProperties.mMqttSettings.mLastUsedTopic;
-                }
                 if (engine.Open(source, preferences.mGlobalSettings.mNumScrollLines, ref preferences))
                 {
                     engine.Start();
                     engine.Pause(pauzed);
+                }
+                else
+                {
+                    PrintStatusLine(new TailEngine.PrintStatusLineEventArgs(tab, source + " could not be opened", 5000));
                 }
             }
         }
@@ -325,6 +325,22 @@ namespace TailExpert
             fileTabs.SelectTab(tab);
             fileTabs.Selected += fileTabs_Selected;
             return tab;
+        }
+
+        /// <summary>Opens a tab that shows the messages published to the settings' topic, one line each.</summary>
+        public ExtendedTabPage MQttLogTab(Preferences.MQttSettings settings, bool addTimeStamp, bool addIdentifier, string identifier, Preferences.Side side, bool pauzed)
+        {
+            var session = Session.Instance;
+            string source = settings.mLastUsedTopic + "@" + settings.mHost;
+            int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(source)).Count();
+            var floaterName = "{" + numSameSources + "}Mqtt[" + source + "]";
+            var tab = new ExtendedTabPage(floaterName, TailType.MQTT_TAIL);
+            var fileTabs = fileTabsL;
+            tab.side = SelectSide(side, ref fileTabs);
+            tab.mId = source;
+            SetTabProperties(tab, "Mqtt[" + source + "]", new[] { settings.mLastUsedTopic }, TailType.MQTT_TAIL, null, addTimeStamp, addIdentifier, identifier, pauzed, false, false, null, ref fileTabs);
+            tab._mLogPanel._mTabProperties.mMqttSettings = new Preferences.MQttSettings(settings);
+            return AddTab(tab, fileTabs, new[] { settings.mLastUsedTopic }, TailType.MQTT_TAIL, pauzed, floaterName);
         }
 
         /// <summary>Opens each local file in a tab of its own and starts tailing it.</summary>

@@ -75,21 +75,8 @@ namespace TailExpert
 		{
 			try
 			{
-				//avoid exceptions when mosquitto filter = # and we close the tab
-				this._mClient.DisconnectedAsync += async e =>
-				{
-					// If the client was connected, it reconnects with its current options.
-					// Otherwise it unsubscribes from the topic.
-					if (e.ClientWasConnected)
-					{
-						// Use the current options as the new options.
-						await this._mClient.ConnectAsync(this._mClient.Options);
-					}
-					else
-					{
-						await this._mClient.UnsubscribeAsync(this.mTopic);
-					}
-				};
+				// The tab is closed: leave the broker.
+				this._mClient?.DisconnectAsync();
 
 				ir.Stop();
 				ir.Enabled = false;
@@ -151,7 +138,15 @@ namespace TailExpert
 		/// </summary>
 		public async void ConnectAsync(MqttClientOptions options, CancellationToken t)
 		{
-			await this._mClient.ConnectAsync(options, t);
+			try
+			{
+				await this._mClient.ConnectAsync(options, t);
+			}
+			catch (Exception ex)
+			{
+				TailEngine.log.Error("Exception: " + ex.Message);
+				OnPrintStatusLine(new PrintStatusLineEventArgs(_mParent, "MQTT " + _mParent._mLogPanel._mTabProperties.mMqttSettings.mHost + ": " + ex.Message, 5000));
+			}
 		}
 
 		/// <summary>
@@ -303,10 +298,11 @@ namespace TailExpert
 
 				// Application.DoEvents keeps the UI message loop running while the asynchronous
 				// connect completes, since Open is called on the UI thread and blocking it would
-				// freeze the form.
-				while (!this._mClient.IsConnected)
+				// freeze the form. A broker that does not answer within 10 s fails the open.
+				while (!this._mClient.IsConnected && DateTime.Now - now < TimeSpan.FromSeconds(10))
 				{
 					Application.DoEvents();
+					System.Threading.Thread.Sleep(10);
 				}
 
 				if (this._mClient.IsConnected)

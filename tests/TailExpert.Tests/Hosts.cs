@@ -80,3 +80,25 @@ namespace TailExpert.Tests
         }
     }
 }
+
+namespace TailExpert.Tests
+{
+    /// <summary>Debian's mosquitto broker on 127.0.0.1:18830: anonymous clients, and user tailuser with password tailpass.</summary>
+    public class MqttBroker : LocalHost
+    {
+        public const int Port = 18830;
+
+        public MqttBroker()
+        {
+            System.IO.Directory.CreateDirectory(Folder);
+            Run("mosquitto_passwd", "-b -c " + Folder + "/passwords tailuser tailpass");
+            System.IO.File.WriteAllText(Folder + "/mosquitto.conf", "listener " + Port + " 127.0.0.1\nallow_anonymous true\npassword_file " + Folder + "/passwords\n");
+            Start("mosquitto", "-c " + Folder + "/mosquitto.conf", Port);
+        }
+
+        public void Publish(string topic, string message)
+        {
+            Run("mosquitto_pub", "-h 127.0.0.1 -p " + Port + " -t " + topic + " -m \"" + message + "\"");
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace TailExpert.Tests
+{
+    public class MqttTests : IClassFixture<MqttBroker>
+    {
+        private readonly MqttBroker mBroker;
+
+        public MqttTests(MqttBroker broker)
+        {
+            mBroker = broker;
+        }
+
+        private static ExtendedTabPage Open(MTailForm form, string topic, int method, string user = "", string password = "")
+        {
+            Ui.AnswerDialog<MQttForm>(dialog =>
+            {
+                Ui.Get<ComboBox>(dialog, "cmbHost").Text = "127.0.0.1";
+                Ui.Get<NumericUpDown>(dialog, "numericPort").Value = MqttBroker.Port;
+                Ui.Get<ComboBox>(dialog, "cmbMethod").SelectedIndex = method;
+                Ui.Get<TextBox>(dialog, "txtUsername").Text = user;
+                Ui.Get<TextBox>(dialog, "txtPassword").Text = password;
+                Ui.Get<TextBox>(dialog, "cmbInitialPath").Text = topic;
+                Ui.Call(dialog, "btnOk_Click", dialog, EventArgs.Empty);
+            });
+            Ui.Click(form, "openMqttToolStripMenuItem_Click");
+            return form.MActivatedTab;
+        }
+
+        [Fact]
+        public void PublishedMessagesAreShownAsLines()
+        {
+            using (var form = Ui.ShowMainForm())
+            {
+                var tab = Open(form, "sensors/temp", 1, "tailuser", "tailpass");
+                Assert.Equal(TailType.MQTT_TAIL, tab._mLogPanel._mTailType);
+                mBroker.Publish("sensors/temp", "21.5 C");
+                mBroker.Publish("sensors/temp", "22.0 C");
+                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 2, 10000));
+                Assert.Equal(new[] { "21.5 C", "22.0 C" }, Ui.Rows(tab));
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordIsReportedAndNothingHangs()
+        {
+            using (var form = Ui.ShowMainForm())
+            {
+                var start = DateTime.Now;
+                var tab = Open(form, "sensors/temp", 1, "tailuser", "wrong");
+                Assert.True(Ui.WaitFor(() => tab._mLogPanel._mTabProperties.mMessages.Any(m => m.Contains("refused")), 15000));
+                Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(20));
+            }
+        }
+    }
+}
