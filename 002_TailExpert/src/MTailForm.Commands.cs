@@ -57,6 +57,20 @@ namespace TailExpert
             log.Info("<<EXIT >> openMqttToolStripMenuItem_Click()");
         }
 
+        /// <summary>Asks for the J-Link RTT settings and opens a tab for the channel.</summary>
+        private void openRttToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< openRttToolStripMenuItem_Click()");
+            using (var form = new RttSettingsForm(new Preferences.SeggerRttSettings()))
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    RttLogTab(form.Settings, Preferences.Side.Any, false);
+                }
+            }
+            log.Info("<<EXIT >> openRttToolStripMenuItem_Click()");
+        }
+
         private void closeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             log.Info(">>ENTER<< closeToolStripMenuItem_Click()");

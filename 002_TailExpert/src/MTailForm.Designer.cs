@@ -82,6 +82,10 @@ namespace TailExpert
             this.openMqttToolStripMenuItem.Name = "openMqttToolStripMenuItem";
             this.openMqttToolStripMenuItem.Text = "Open MQTT...";
             this.openMqttToolStripMenuItem.Click += new System.EventHandler(this.openMqttToolStripMenuItem_Click);
+            this.openRttToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.openRttToolStripMenuItem.Name = "openRttToolStripMenuItem";
+            this.openRttToolStripMenuItem.Text = "Open RTT...";
+            this.openRttToolStripMenuItem.Click += new System.EventHandler(this.openRttToolStripMenuItem_Click);
             this.reloadFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.reloadFileToolStripMenuItem.Name = "reloadFileToolStripMenuItem";
             this.reloadFileToolStripMenuItem.Text = "&Reload file";
@@ -123,7 +127,7 @@ namespace TailExpert
             this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
             this.exitToolStripMenuItem.Text = "E&xit";
             this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
-            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.openAdbLogcatToolStripMenuItem, this.openMqttToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
+            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.openAdbLogcatToolStripMenuItem, this.openMqttToolStripMenuItem, this.openRttToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
             this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.editToolStripMenuItem.Name = "editToolStripMenuItem";
             this.editToolStripMenuItem.Text = "&Edit";
@@ -605,6 +609,7 @@ namespace TailExpert
         private System.Windows.Forms.ToolStripMenuItem openSftpFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openAdbLogcatToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openMqttToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openRttToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem reloadFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem saveToolStripMenuItem;

@@ -343,6 +343,22 @@ namespace TailExpert
             return AddTab(tab, fileTabs, new[] { settings.mLastUsedTopic }, TailType.MQTT_TAIL, pauzed, floaterName);
         }
 
+        /// <summary>Opens a tab that shows the lines of a J-Link RTT channel.</summary>
+        public ExtendedTabPage RttLogTab(Preferences.SeggerRttSettings settings, Preferences.Side side, bool pauzed)
+        {
+            var session = Session.Instance;
+            string source = "RTT" + settings.mChannel + "@" + settings.mHost + ":" + settings.mPort;
+            int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(source)).Count();
+            var floaterName = "{" + numSameSources + "}Rtt[" + source + "]";
+            var tab = new ExtendedTabPage(floaterName, TailType.RTT_TAIL);
+            var fileTabs = fileTabsL;
+            tab.side = SelectSide(side, ref fileTabs);
+            tab.mId = source;
+            SetTabProperties(tab, "Rtt[" + source + "]", new[] { source }, TailType.RTT_TAIL, null, false, false, null, pauzed, false, false, null, ref fileTabs);
+            tab._mLogPanel._mTabProperties.mSeggerRttSettings = settings;
+            return AddTab(tab, fileTabs, new[] { source }, TailType.RTT_TAIL, pauzed, floaterName);
+        }
+
         /// <summary>Opens each local file in a tab of its own and starts tailing it.</summary>
         public ExtendedTabPage FileLogTab(string[] filenames, bool addTimeStamp, bool addIdentifier, string identifier, Preferences.Side side, bool pauzed, string logFormatName = null)
         {

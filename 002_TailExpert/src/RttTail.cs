@@ -177,10 +177,10 @@ namespace TailExpert
                      */
 
                     Match mr = Regex.Match(rttSettings.mRTTAddress, @"(0{0,1}[xX]{0,1}[A-Fa-f0-9]+\s+0{0,1}[xX]{0,1}[A-Fa-f0-9]+)", RegexOptions.ExplicitCapture);
-                    if (mr.Groups.Count == 0)
+                    if (!mr.Success)
                     {
                         mr = Regex.Match(rttSettings.mRTTAddress, @"(0{0,1}[xX]{0,1}[A-Fa-f0-9]+)", RegexOptions.ExplicitCapture);
-                        if (mr.Groups.Count == 0)
+                        if (!mr.Success)
                         {
                             PrintStatusLineEventArgs printStatusLineEventArgs = new PrintStatusLineEventArgs(_mParent, "RttBlock address not correctly specified, <address><length> e.g. 0x1000,0x500", 2000);
                             OnPrintStatusLine(printStatusLineEventArgs);
@@ -201,7 +201,7 @@ namespace TailExpert
                             address += ", " + mr.Groups[i].Value;
                     }
 
-                    if (mr.Groups.Count > 0)
+                    if (mr.Success)
                     {
                         // Polling with the sample time keeps this synchronous. The caller needs
                         // the configuration to be sent before it starts reading.

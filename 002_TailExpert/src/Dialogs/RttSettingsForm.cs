@@ -1,0 +1,83 @@
+using System.Windows.Forms;
+
+namespace TailExpert
+{
+    /// <summary>The J-Link RTT connection: host, telnet port, channel, control block address or search range, line end, save to file.</summary>
+    public class RttSettingsForm : Form
+    {
+        private readonly TextBox mHost = new TextBox { Width = 200, Text = "127.0.0.1" };
+        private readonly NumericUpDown mPort = new NumericUpDown { Minimum = 1, Maximum = 65535, Value = 19021, Width = 80 };
+        private readonly NumericUpDown mChannel = new NumericUpDown { Minimum = 0, Maximum = 15, Width = 80 };
+        private readonly CheckBox mAuto = new CheckBox { Text = "Find the control block", AutoSize = true, Checked = true };
+        private readonly TextBox mAddress = new TextBox { Width = 200 };
+        private readonly ComboBox mLineEnd = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 80 };
+        private readonly CheckBox mSave = new CheckBox { Text = "Save to file", AutoSize = true };
+        private readonly TextBox mFile = new TextBox { Width = 200 };
+        private readonly CheckBox mAppend = new CheckBox { Text = "Append", AutoSize = true };
+
+        public RttSettingsForm(Preferences.SeggerRttSettings settings)
+        {
+            Text = "Open RTT";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            mLineEnd.Items.AddRange(new object[] { "\\n", "\\r\\n" });
+            mHost.Text = settings.mHost;
+            mPort.Value = settings.mPort;
+            mChannel.Value = settings.mChannel;
+            mAuto.Checked = settings.mAuto;
+            mAddress.Text = settings.mRTTAddress;
+            mLineEnd.SelectedIndex = settings.mLineEnd.Count > 0 && settings.mLineEnd[0] == "\r\n" ? 1 : 0;
+            mSave.Checked = settings.mSaveToFile;
+            mFile.Text = settings.mSaveFileName;
+            mAppend.Checked = settings.mAppend;
+            var layout = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
+            void Row(string label, Control control)
+            {
+                layout.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
+                layout.Controls.Add(control);
+            }
+            Row("Host", mHost);
+            Row("Port", mPort);
+            Row("Channel", mChannel);
+            Row(string.Empty, mAuto);
+            Row("Address or range", mAddress);
+            Row("Line end", mLineEnd);
+            Row(string.Empty, mSave);
+            Row("File", mFile);
+            Row(string.Empty, mAppend);
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+            layout.Controls.Add(ok);
+            layout.Controls.Add(cancel);
+            AcceptButton = ok;
+            CancelButton = cancel;
+            Controls.Add(layout);
+        }
+
+        public string Host { get { return mHost.Text; } set { mHost.Text = value; } }
+        public int Port { get { return (int)mPort.Value; } set { mPort.Value = value; } }
+        public int Channel { get { return (int)mChannel.Value; } set { mChannel.Value = value; } }
+        public bool Auto { get { return mAuto.Checked; } set { mAuto.Checked = value; } }
+        public string Address { get { return mAddress.Text; } set { mAddress.Text = value; } }
+        public bool SaveToFile { get { return mSave.Checked; } set { mSave.Checked = value; } }
+        public string SaveFileName { get { return mFile.Text; } set { mFile.Text = value; } }
+
+        /// <summary>The settings entered.</summary>
+        public Preferences.SeggerRttSettings Settings => new Preferences.SeggerRttSettings
+        {
+            mHost = Host,
+            mPort = Port,
+            mChannel = Channel,
+            mAuto = Auto,
+            mRTTAddress = Address,
+            mLineEnd = new System.Collections.Generic.List<string> { mLineEnd.SelectedIndex == 1 ? "\r\n" : "\n" },
+            mSaveToFile = SaveToFile,
+            mSaveFileName = SaveFileName,
+            mAppend = mAppend.Checked
+        };
+    }
+}
