@@ -71,6 +71,45 @@ namespace TailExpert
             log.Info("<<EXIT >> openRttToolStripMenuItem_Click()");
         }
 
+        private void openSyslogToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< openSyslogToolStripMenuItem_Click()");
+            using (var form = new SyslogForm())
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    SysLogTab(form.Address, form.Port, form.Protocol, form.AddTimeStamp, form.AddIdentifier, form.Identifier, Preferences.Side.Any, form.StartPauzed, form.DisplayHex, form.SaveToFile, form.SaveFile);
+                }
+            }
+            log.Info("<<EXIT >> openSyslogToolStripMenuItem_Click()");
+        }
+
+        private void openSerialPortToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< openSerialPortToolStripMenuItem_Click()");
+            using (var form = new SerialForm())
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    SerialLogTab(form.PortName, form.Settings, form.AddTimeStamp, form.AddIdentifier, form.Identifier, Preferences.Side.Any, form.StartPauzed, form.DisplayHex, form.SaveToFile, form.SaveFile);
+                }
+            }
+            log.Info("<<EXIT >> openSerialPortToolStripMenuItem_Click()");
+        }
+
+        private void openEventLogToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< openEventLogToolStripMenuItem_Click()");
+            using (var form = new EventLogForm())
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    EventLogTab(form.LogName, form.AddTimeStamp, Preferences.Side.Any, form.StartPauzed);
+                }
+            }
+            log.Info("<<EXIT >> openEventLogToolStripMenuItem_Click()");
+        }
+
         private void closeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             log.Info(">>ENTER<< closeToolStripMenuItem_Click()");

@@ -86,6 +86,18 @@ namespace TailExpert
             this.openRttToolStripMenuItem.Name = "openRttToolStripMenuItem";
             this.openRttToolStripMenuItem.Text = "Open RTT...";
             this.openRttToolStripMenuItem.Click += new System.EventHandler(this.openRttToolStripMenuItem_Click);
+            this.openSyslogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.openSyslogToolStripMenuItem.Name = "openSyslogToolStripMenuItem";
+            this.openSyslogToolStripMenuItem.Text = "Open syslog...";
+            this.openSyslogToolStripMenuItem.Click += new System.EventHandler(this.openSyslogToolStripMenuItem_Click);
+            this.openSerialPortToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.openSerialPortToolStripMenuItem.Name = "openSerialPortToolStripMenuItem";
+            this.openSerialPortToolStripMenuItem.Text = "Open serial port...";
+            this.openSerialPortToolStripMenuItem.Click += new System.EventHandler(this.openSerialPortToolStripMenuItem_Click);
+            this.openEventLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.openEventLogToolStripMenuItem.Name = "openEventLogToolStripMenuItem";
+            this.openEventLogToolStripMenuItem.Text = "Open event log...";
+            this.openEventLogToolStripMenuItem.Click += new System.EventHandler(this.openEventLogToolStripMenuItem_Click);
             this.reloadFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.reloadFileToolStripMenuItem.Name = "reloadFileToolStripMenuItem";
             this.reloadFileToolStripMenuItem.Text = "&Reload file";
@@ -127,7 +139,7 @@ namespace TailExpert
             this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
             this.exitToolStripMenuItem.Text = "E&xit";
             this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
-            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.openAdbLogcatToolStripMenuItem, this.openMqttToolStripMenuItem, this.openRttToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
+            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.openAdbLogcatToolStripMenuItem, this.openMqttToolStripMenuItem, this.openRttToolStripMenuItem, this.openSyslogToolStripMenuItem, this.openSerialPortToolStripMenuItem, this.openEventLogToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
             this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.editToolStripMenuItem.Name = "editToolStripMenuItem";
             this.editToolStripMenuItem.Text = "&Edit";
@@ -610,6 +622,9 @@ namespace TailExpert
         private System.Windows.Forms.ToolStripMenuItem openAdbLogcatToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openMqttToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem openRttToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openSyslogToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openSerialPortToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openEventLogToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem reloadFileToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem saveToolStripMenuItem;

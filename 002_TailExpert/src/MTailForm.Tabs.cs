@@ -114,6 +114,15 @@ namespace TailExpert
                     case TailType.SFTPFILE_TAIL:
                         engine = new SftpTail(tab);
                         break;
+                    case TailType.SYSLOG_TAIL:
+                        engine = new SysLogTail(tab);
+                        break;
+                    case TailType.SERIAL_TAIL:
+                        engine = new SerialTail(tab);
+                        break;
+                    case TailType.EVENTLOG_TAIL:
+                        engine = new EventLogTail(tab);
+                        break;
                     case TailType.RTT_TAIL:
                         engine = new RttTail(tab) { mRttSettings = tab._mLogPanel._mTabProperties.mSeggerRttSettings };
                         break;
@@ -121,7 +130,7 @@ namespace TailExpert
                         log.Error("No tail engine for " + type);
                         return false;
                 }
-                engine._mEncoding = File.Exists(source) ? FileTail.GetFileEncoding(source) : Encoding.UTF8;
+                engine._mEncoding = (engine is FileTail || engine is AdbTail) && File.Exists(source) ? FileTail.GetFileEncoding(source) : Encoding.UTF8;
                 engine.PrintLine += e => PrintLogLines(e.Tab, e.Tail, e.LogLines, e.Fsize, e.LinesPerSecond, e.Reverse);
                 engine.PrintStatusLine += PrintStatusLine;
                 engine.TrayIconUpdate += trayIconUpdate;
