@@ -110,6 +110,63 @@ namespace TailExpert
             log.Info("<<EXIT >> openEventLogToolStripMenuItem_Click()");
         }
 
+        /// <summary>
+        /// Attaches a Lua event script, picked with a file dialog, to the active tab; on a tab that
+        /// has scripts the choice removes them. The tab's history is shown again through them.
+        /// </summary>
+        private void luaEventScriptingToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            log.Info(">>ENTER<< luaEventScriptingToolStripMenuItem_Click()");
+            var tab = MActivatedTab;
+            if (tab == null)
+            {
+                return;
+            }
+            var panel = tab._mLogPanel;
+            if (panel._mLuaEventHandlers.Count > 0)
+            {
+                foreach (var handler in panel._mLuaEventHandlers.Values)
+                {
+                    handler.Dispose();
+                }
+                panel._mLuaEventHandlers.Clear();
+            }
+            else
+            {
+                using (var dialog = new OpenFileDialog { Title = "Lua event script", Filter = "Lua scripts (*.lua)|*.lua|All files (*.*)|*.*" })
+                {
+                    if (dialog.ShowDialog(this) != DialogResult.OK)
+                    {
+                        return;
+                    }
+                    AttachLuaScript(tab, dialog.FileName);
+                    return;
+                }
+            }
+            AttachLuaScript(tab, null);
+            log.Info("<<EXIT >> luaEventScriptingToolStripMenuItem_Click()");
+        }
+
+        /// <summary>Adds the script's handler to the tab (none for null) and shows the history again through the tab's scripts.</summary>
+        public void AttachLuaScript(ExtendedTabPage tab, string filename)
+        {
+            var panel = tab._mLogPanel;
+            if (filename != null)
+            {
+                try
+                {
+                    panel._mLuaEventHandlers[filename] = new ScriptHandler(filename);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Error in Lua script", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            }
+            panel._mLuaEventScripting = panel._mLuaEventHandlers.Count > 0;
+            luaEventScriptingToolStripMenuItem.Checked = luaScritpingToolStripMenuItem.Checked = panel._mLuaEventScripting;
+            ReloadListview(tab);
+        }
+
         private void closeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             log.Info(">>ENTER<< closeToolStripMenuItem_Click()");

@@ -263,9 +263,11 @@ namespace TailExpert
             this.luaScritpingToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.luaScritpingToolStripMenuItem.Name = "luaScritpingToolStripMenuItem";
             this.luaScritpingToolStripMenuItem.Text = "Lua scripting...";
+            this.luaScritpingToolStripMenuItem.Click += new System.EventHandler(this.luaEventScriptingToolStripMenuItem_Click);
             this.luaEventScriptingToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.luaEventScriptingToolStripMenuItem.Name = "luaEventScriptingToolStripMenuItem";
             this.luaEventScriptingToolStripMenuItem.Text = "Lua event scripting...";
+            this.luaEventScriptingToolStripMenuItem.Click += new System.EventHandler(this.luaEventScriptingToolStripMenuItem_Click);
             this.luaToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.luaScritpingToolStripMenuItem, this.luaEventScriptingToolStripMenuItem });
             this.helpMenuToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.helpMenuToolStripMenuItem.Name = "helpMenuToolStripMenuItem";
