@@ -648,6 +648,7 @@ namespace TailExpert
             List<int> selectedIndices = tab._mLogPanel._mlistview.SelectedIndices.Cast<int>().OrderByDescending(i => i).ToList();
             foreach (int index in selectedIndices)
             {
+                tab._mLogPanel._mlistview._mHiddenItems.Add(tab._mLogPanel._mlistview._mItemsCache[index]);
                 tab._mLogPanel._mlistview._mItemsCache.RemoveAt(index);
             }
             tab._mLogPanel._mlistview.SelectedIndices.Clear();

@@ -550,12 +550,7 @@ namespace TailExpert
                 output._mLogPanel._mlistview._mItemsCache.Clear();
                 output._mLogPanel._mlistview.SetVirtualListSize(0);
             }
-            var history = new List<KeyValuePair<string, string>>(tab._mLogPanel._mLogText);
-            if (tab._mLogPanel._mTabProperties.mReverseOrder)
-            {
-                history.Reverse();
-            }
-            AddLogLines(tab, history, false);
+            AddLogLines(tab, new List<KeyValuePair<string, string>>(tab._mLogPanel._mLogText), false);
             if (tab == MActivatedTab)
             {
                 _mStatisticsForm.UpdateForm(tab);

@@ -234,21 +234,23 @@ namespace TailExpert
             int column = tab._mLogPanel._mlistview.Columns.IndexOfKey("Δt");
             if (column > 0 && column < item.SubItems.Count)
             {
-                item.SubItems[column].Text = previous == DateTime.MinValue ? "0" : ((long)(time.Value - previous).TotalMilliseconds).ToString(CultureInfo.InvariantCulture);
+                var delta = previous == DateTime.MinValue ? TimeSpan.Zero : time.Value - previous;
+                item.SubItems[column].Text = (delta < TimeSpan.Zero ? "-" : string.Empty) + delta.Duration().ToString(@"hh\:mm\:ss\.fff", CultureInfo.InvariantCulture);
             }
             return time.Value;
         }
 
-        /// <summary>Whether the row passes the tab's active filters on the Δt column (milliseconds).</summary>
+        /// <summary>Whether the row passes the tab's active filters on the Δt column (bounds in milliseconds).</summary>
         private bool RunTimeStampDeltaFilter(ExtendedTabPage tab, string tag, string line, ref ListViewItem item)
         {
             int column = tab._mLogPanel._mlistview.Columns.IndexOfKey("Δt");
             foreach (var rule in tab._mLogPanel._mTabProperties.mFilter.Where(r => r.mActive && r.mColumn == "Δt"))
             {
-                if (column < 0 || column >= item.SubItems.Count || !double.TryParse(item.SubItems[column].Text, NumberStyles.Any, CultureInfo.InvariantCulture, out double delta))
+                if (column < 0 || column >= item.SubItems.Count || !TimeSpan.TryParse(item.SubItems[column].Text, CultureInfo.InvariantCulture, out TimeSpan span))
                 {
                     continue;
                 }
+                double delta = span.TotalMilliseconds;
                 var bounds = rule.mFind.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                 if (bounds.Length == 0)
                 {

@@ -131,7 +131,20 @@ namespace TailExpert
                         return false;
                 }
                 engine._mEncoding = (engine is FileTail || engine is AdbTail) && File.Exists(source) ? FileTail.GetFileEncoding(source) : Encoding.UTF8;
-                engine.PrintLine += e => PrintLogLines(e.Tab, e.Tail, e.LogLines, e.Fsize, e.LinesPerSecond, e.Reverse);
+                engine.PrintLine += e =>
+                {
+                    // In reverse order the newest line comes first: the batch goes on top, newest first.
+                    if (e.Tab._mLogPanel._mTabProperties.mReverseOrder && !e.Reverse)
+                    {
+                        var lines = new List<KeyValuePair<string, string>>(e.LogLines);
+                        lines.Reverse();
+                        PrintLogLines(e.Tab, e.Tail, lines, e.Fsize, e.LinesPerSecond, true);
+                    }
+                    else
+                    {
+                        PrintLogLines(e.Tab, e.Tail, e.LogLines, e.Fsize, e.LinesPerSecond, e.Reverse);
+                    }
+                };
                 engine.PrintStatusLine += PrintStatusLine;
                 engine.TrayIconUpdate += trayIconUpdate;
                 engine.LoadFinished += Tail_LoadFinished;
