@@ -140,7 +140,7 @@ namespace TailExpert
         private void helpToolStripMenuItem_Click(object sender, EventArgs e)
         {
             log.Info(">>ENTER<< helpToolStripMenuItem_Click()");
-            Help.ShowHelp(this, "TailExpertHelp.chm");
+            Help.ShowHelp(this, System.IO.Path.Combine(Application.StartupPath, "TailExpertHelp.chm"));
             log.Info("<<EXIT >> helpToolStripMenuItem_Click()");
         }
 

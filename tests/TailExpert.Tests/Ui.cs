@@ -57,6 +57,19 @@ namespace TailExpert.Tests
             Call(owner, handler, owner, EventArgs.Empty);
         }
 
+        /// <summary>The control and all controls inside it.</summary>
+        public static System.Collections.Generic.IEnumerable<Control> All(Control control)
+        {
+            yield return control;
+            foreach (Control child in control.Controls)
+            {
+                foreach (var inner in All(child))
+                {
+                    yield return inner;
+                }
+            }
+        }
+
         /// <summary>Pumps messages until the condition holds or the time is up; returns the condition.</summary>
         public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
         {
