@@ -149,12 +149,7 @@ namespace TailExpert
             tab.side = SelectSide(fileTabs == fileTabsL ? Preferences.Side.Left : Preferences.Side.Right, ref fileTabs);
             tab.mId = rule.mGuid;
             SetTabProperties(tab, "Filter[" + rule.mFind + "]", new[] { source.Text }, TailType.FILTER_TAIL, null, false, false, null, false, false, false, null, ref fileTabs);
-            var lv = CreateListView(tab.Name);
-            lv.SetVirtualListSize(0);
-            tab._mLogPanel.Controls.Add(lv);
-            tab._mLogPanel._mlistview = lv;
-            tab.Controls.Add(tab._mLogPanel);
-            SetListViewFormat(tab);
+            var lv = AttachListView(tab);
             UpdatePanels(tab, ref lv);
             AddTabToTreeView(tab, TailType.FILTER_TAIL);
             fileTabs.Selected -= fileTabs_Selected;

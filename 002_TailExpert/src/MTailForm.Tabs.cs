@@ -333,13 +333,8 @@ namespace TailExpert
             tab.side = SelectSide(fileTabs == fileTabsL ? Preferences.Side.Left : Preferences.Side.Right, ref fileTabs);
             tab.mId = source.mId;
             SetTabProperties(tab, "Compare[" + source.Text + "]", new[] { source._mLogPanel._mFilename }, TailType.COMPARE_TAIL, null, false, false, null, false, false, false, null, ref fileTabs);
-            var lv = CreateListView(tab.Name);
-            lv.SetVirtualListSize(0);
+            var lv = AttachListView(tab);
             lv._mSourceTab = source;
-            tab._mLogPanel.Controls.Add(lv);
-            tab._mLogPanel._mlistview = lv;
-            tab.Controls.Add(tab._mLogPanel);
-            SetListViewFormat(tab);
             UpdatePanels(tab, ref lv);
             AddTabToTreeView(tab, TailType.COMPARE_TAIL);
             fileTabs.Selected -= fileTabs_Selected;
@@ -400,16 +395,23 @@ namespace TailExpert
             return tab;
         }
 
-        /// <summary>The common rest of opening a tab: list view, panels, tree node, engines, session entry, status.</summary>
-        private ExtendedTabPage AddTab(ExtendedTabPage tab, TabControlDnD fileTabs, string[] sources, TailType type, bool pauzed, string floaterName)
+        /// <summary>Gives the tab its list view, in the tab's log format.</summary>
+        private ExtendedListView AttachListView(ExtendedTabPage tab)
         {
-            var session = Session.Instance;
             var lv = CreateListView(tab.Name);
             lv.SetVirtualListSize(0);
             tab._mLogPanel.Controls.Add(lv);
             tab._mLogPanel._mlistview = lv;
             tab.Controls.Add(tab._mLogPanel);
             SetListViewFormat(tab);
+            return lv;
+        }
+
+        /// <summary>The common rest of opening a tab: list view, panels, tree node, engines, session entry, status.</summary>
+        private ExtendedTabPage AddTab(ExtendedTabPage tab, TabControlDnD fileTabs, string[] sources, TailType type, bool pauzed, string floaterName)
+        {
+            var session = Session.Instance;
+            var lv = AttachListView(tab);
 
             mMutexTab.WaitOne();
             UpdatePanels(tab, ref lv);

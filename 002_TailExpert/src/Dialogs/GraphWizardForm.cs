@@ -1,39 +1,22 @@
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace TailExpert
 {
     /// <summary>Picks a column (or a regular expression) of a tab to plot; OK adds the plot rule to the tab's plotter.</summary>
-    public class GraphWizardForm : Form
+    public class GraphWizardForm : DialogForm
     {
         private readonly ExtendedTabPage mTab;
         private readonly ComboBox mColumn = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 };
         private readonly TextBox mRegEx = new TextBox { Width = 200 };
         private readonly TextBox mName = new TextBox { Width = 200, Text = "Plot" };
 
-        public GraphWizardForm(ExtendedTabPage tab)
+        public GraphWizardForm(ExtendedTabPage tab) : base("Graph wizard")
         {
             mTab = tab;
-            Text = "Graph wizard";
-            ClientSize = new Size(360, 170);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2 };
-            layout.Controls.Add(new Label { Text = "Name", AutoSize = true });
-            layout.Controls.Add(mName);
-            layout.Controls.Add(new Label { Text = "Column", AutoSize = true });
-            layout.Controls.Add(mColumn);
-            layout.Controls.Add(new Label { Text = "or RegEx", AutoSize = true });
-            layout.Controls.Add(mRegEx);
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            layout.Controls.Add(ok);
-            layout.Controls.Add(cancel);
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.Add(layout);
+            Row("Name", mName);
+            Row("Column", mColumn);
+            Row("or RegEx", mRegEx);
+            AddButtons();
             if (tab?._mLogPanel._mlistview != null)
             {
                 foreach (ColumnHeader c in tab._mLogPanel._mlistview.Columns)

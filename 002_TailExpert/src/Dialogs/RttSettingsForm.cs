@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace TailExpert
 {
     /// <summary>The J-Link RTT connection: host, telnet port, channel, control block address or search range, line end, save to file.</summary>
-    public class RttSettingsForm : Form
+    public class RttSettingsForm : DialogForm
     {
         private readonly TextBox mHost = new TextBox { Width = 200, Text = "127.0.0.1" };
         private readonly NumericUpDown mPort = new NumericUpDown { Minimum = 1, Maximum = 65535, Value = 19021, Width = 80 };
@@ -15,15 +15,8 @@ namespace TailExpert
         private readonly TextBox mFile = new TextBox { Width = 200 };
         private readonly CheckBox mAppend = new CheckBox { Text = "Append", AutoSize = true };
 
-        public RttSettingsForm(Preferences.SeggerRttSettings settings)
+        public RttSettingsForm(Preferences.SeggerRttSettings settings) : base("Open RTT")
         {
-            Text = "Open RTT";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             mLineEnd.Items.AddRange(new object[] { "\\n", "\\r\\n" });
             mHost.Text = settings.mHost;
             mPort.Value = settings.mPort;
@@ -34,12 +27,6 @@ namespace TailExpert
             mSave.Checked = settings.mSaveToFile;
             mFile.Text = settings.mSaveFileName;
             mAppend.Checked = settings.mAppend;
-            var layout = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
-            void Row(string label, Control control)
-            {
-                layout.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
-                layout.Controls.Add(control);
-            }
             Row("Host", mHost);
             Row("Port", mPort);
             Row("Channel", mChannel);
@@ -49,13 +36,7 @@ namespace TailExpert
             Row(string.Empty, mSave);
             Row("File", mFile);
             Row(string.Empty, mAppend);
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            layout.Controls.Add(ok);
-            layout.Controls.Add(cancel);
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.Add(layout);
+            AddButtons();
         }
 
         public string Host { get { return mHost.Text; } set { mHost.Text = value; } }

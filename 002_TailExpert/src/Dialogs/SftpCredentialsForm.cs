@@ -8,7 +8,7 @@ using Renci.SshNet;
 namespace TailExpert
 {
     /// <summary>Host, port, user, password or private key file, and proxy of an SFTP connection; stored hosts are offered again.</summary>
-    public class SftpCredentialsForm : Form
+    public class SftpCredentialsForm : DialogForm
     {
         private readonly ComboBox mHost = new ComboBox { Width = 220 };
         private readonly NumericUpDown mPort = new NumericUpDown { Minimum = 1, Maximum = 65535, Value = 22, Width = 80 };
@@ -23,15 +23,8 @@ namespace TailExpert
         private readonly TextBox mProxyPassword = new TextBox { Width = 220, UseSystemPasswordChar = true };
         private readonly CheckBox mSystemProxy = new CheckBox { Text = "Use system proxy", AutoSize = true };
 
-        public SftpCredentialsForm()
+        public SftpCredentialsForm() : base("Open SFTP file")
         {
-            Text = "Open SFTP file";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             mMethod.Items.AddRange(new object[] { Preferences.eAuthMethod.Password, Preferences.eAuthMethod.Keyfile, Preferences.eAuthMethod.KeyfilePlusPassword });
             mMethod.SelectedIndex = 0;
             mProxyType.Items.AddRange(Enum.GetValues(typeof(ProxyTypes)).Cast<object>().ToArray());
@@ -49,31 +42,25 @@ namespace TailExpert
                     }
                 }
             };
-            var layout = new TableLayoutPanel { ColumnCount = 3, AutoSize = true, Dock = DockStyle.Fill, Padding = new Padding(8) };
-            void Row(string label, Control control, Control extra = null)
+            Control Pair(Control first, Control second)
             {
-                layout.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
-                layout.Controls.Add(control);
-                layout.Controls.Add(extra ?? new Label());
+                var pair = new FlowLayoutPanel { AutoSize = true, Margin = Padding.Empty };
+                pair.Controls.Add(first);
+                pair.Controls.Add(second);
+                return pair;
             }
             Row("Host", mHost);
             Row("Port", mPort);
             Row("User", mUser);
             Row("Authentication", mMethod);
             Row("Password", mPassword);
-            Row("Private key file", mKeyFile, browse);
-            Row("Proxy", mProxyType, mSystemProxy);
+            Row("Private key file", Pair(mKeyFile, browse));
+            Row("Proxy", Pair(mProxyType, mSystemProxy));
             Row("Proxy host", mProxyHost);
             Row("Proxy port", mProxyPort);
             Row("Proxy user", mProxyUser);
             Row("Proxy password", mProxyPassword);
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            layout.Controls.Add(ok);
-            layout.Controls.Add(cancel);
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.Add(layout);
+            AddButtons();
             if (mHost.Items.Count > 0)
             {
                 mHost.SelectedIndex = 0;

@@ -7,9 +7,8 @@ using System.Windows.Forms;
 namespace TailExpert
 {
     /// <summary>A dialog for a live source: its own fields on top, then the options every source has, and OK/Cancel.</summary>
-    public class SourceForm : Form
+    public class SourceForm : DialogForm
     {
-        protected readonly TableLayoutPanel mLayout = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
         private readonly CheckBox mTimeStamp = new CheckBox { Text = "Add time stamp", AutoSize = true };
         private readonly CheckBox mIdentifier = new CheckBox { Text = "Add identifier", AutoSize = true };
         private readonly TextBox mIdentifierText = new TextBox { Width = 200 };
@@ -18,22 +17,8 @@ namespace TailExpert
         private readonly CheckBox mSave = new CheckBox { Text = "Save to file", AutoSize = true };
         private readonly TextBox mSaveFile = new TextBox { Width = 200 };
 
-        public SourceForm(string title)
+        public SourceForm(string title) : base(title)
         {
-            Text = title;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Controls.Add(mLayout);
-        }
-
-        protected void Row(string label, Control control)
-        {
-            mLayout.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
-            mLayout.Controls.Add(control);
         }
 
         /// <summary>Adds the common options and the buttons below the source's own fields.</summary>
@@ -52,12 +37,7 @@ namespace TailExpert
                 Row(string.Empty, mSave);
                 Row("File", mSaveFile);
             }
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            mLayout.Controls.Add(ok);
-            mLayout.Controls.Add(cancel);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            AddButtons();
         }
 
         public bool AddTimeStamp { get { return mTimeStamp.Checked; } set { mTimeStamp.Checked = value; } }
