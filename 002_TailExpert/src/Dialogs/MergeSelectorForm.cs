@@ -6,36 +6,24 @@ using System.Windows.Forms;
 namespace TailExpert
 {
     /// <summary>Picks the open tabs to merge, with "add time stamp", "add identifier" and the identifier text.</summary>
-    public class MergeSelectorForm : Form
+    public class MergeSelectorForm : DialogForm
     {
-        private readonly CheckedListBox mTabs = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true };
+        private readonly CheckedListBox mTabs = new CheckedListBox { Size = new Size(320, 200), CheckOnClick = true };
         private readonly CheckBox mTimeStamp = new CheckBox { Text = "Add time stamp", AutoSize = true };
         private readonly CheckBox mIdentifier = new CheckBox { Text = "Add identifier", AutoSize = true };
         private readonly TextBox mIdentifierText = new TextBox { Width = 120 };
 
-        public MergeSelectorForm(TabControlDnD left, TabControlDnD right)
+        public MergeSelectorForm(TabControlDnD left, TabControlDnD right) : base("Merge tabs")
         {
-            Text = "Merge tabs";
-            ClientSize = new Size(420, 300);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
             foreach (ExtendedTabPage tab in left.TabPages.Cast<TabPage>().Concat(right.TabPages.Cast<TabPage>()))
             {
                 mTabs.Items.Add(new TabEntry(tab));
             }
-            var options = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-            options.Controls.Add(mTimeStamp);
-            options.Controls.Add(mIdentifier);
-            options.Controls.Add(mIdentifierText);
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            options.Controls.Add(ok);
-            options.Controls.Add(cancel);
-            AcceptButton = ok;
-            CancelButton = cancel;
-            Controls.Add(mTabs);
-            Controls.Add(options);
+            Row("Tabs", mTabs);
+            Row(string.Empty, mTimeStamp);
+            Row(string.Empty, mIdentifier);
+            Row("Identifier", mIdentifierText);
+            AddButtons();
         }
 
         private class TabEntry
