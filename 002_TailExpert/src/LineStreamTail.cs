@@ -66,8 +66,12 @@ namespace TailExpert
                     string text = Receive(_mSampleTime);
                     if (!string.IsNullOrEmpty(text))
                     {
+                        // text after the last line end waits for the rest of its line
+                        text = _mRemainer + text;
+                        int end = text.LastIndexOf('\n') + 1;
+                        _mRemainer = text.Substring(end);
                         var lines = mLines;
-                        _mRemainer = AddLogLine(_mParent, _mRemainer + text, ref lines, _mParent._mLogPanel._mTabProperties.mReverseOrder);
+                        AddLogLine(_mParent, text.Substring(0, end), ref lines, _mParent._mLogPanel._mTabProperties.mReverseOrder);
                         RunGuard(false);
                     }
                     Flush();

@@ -51,6 +51,8 @@ namespace TailExpert
         public MQttForm()
         {
             InitializeComponent();
+            // the first method (None) until a stored host sets its own
+            cmbMethod.SelectedIndex = 0;
             // Detached while the form is filled so that filling cmbHost does not run the
             // autocomplete handler, which clears the items and replaces MqttSettings.
             cmbHost.TextChanged -= cmbHost_TextChanged;

@@ -403,7 +403,7 @@ namespace TailExpert
 
                         /* Save received data to file */
                         if (mRttSettings.mSaveToFile && !string.IsNullOrEmpty(line) && (_sw != null))
-                            _sw.WriteLine(line);
+                            _sw.Write(line);
 
                         TimeSpan ts = _now - oldNow;
 

@@ -17,27 +17,10 @@ namespace TailExpert
         {
         }
 
-        /// <summary>An SFTP client for the credentials: password or private key, through the proxy when one is set.</summary>
-        public static SftpClient CreateClient(Preferences.SftpCredentials credentials)
-        {
-            var authentication = credentials.Authentication;
-            var methods = new List<AuthenticationMethod>();
-            if (authentication.AuthMethod == Preferences.eAuthMethod.Password || authentication.AuthMethod == Preferences.eAuthMethod.KeyfilePlusPassword)
-            {
-                methods.Add(new PasswordAuthenticationMethod(authentication.Username, authentication.Password));
-            }
-            if ((authentication.AuthMethod == Preferences.eAuthMethod.Keyfile || authentication.AuthMethod == Preferences.eAuthMethod.KeyfilePlusPassword) && authentication.PrivateKeyFile != null)
-            {
-                methods.Add(new PrivateKeyAuthenticationMethod(authentication.Username, new PrivateKeyFile(new MemoryStream(authentication.PrivateKeyFile))));
-            }
-            var proxy = credentials.Proxy;
-            return new SftpClient(new ConnectionInfo(credentials.Host, credentials.Port, authentication.Username, proxy.ProxyType, proxy.Host, proxy.Port, proxy.Username, proxy.Password, methods.ToArray()));
-        }
-
         /// <summary>Connects; the first time it reads the last lines of the file.</summary>
         protected override void Connect()
         {
-            mClient = CreateClient(_mParent._mLogPanel._mTabProperties.mSftpCredentials);
+            mClient = Forms.SftpBrowserForm.CreateClient(_mParent._mLogPanel._mTabProperties.mSftpCredentials);
             mClient.Connect();
             if (mPosition < 0)
             {

@@ -54,8 +54,13 @@ namespace TailExpert.Tests
                         Ui.WaitFor(() => false, 500);
                         using (var device = new FileStream(folder + "/device", FileMode.Open, FileAccess.Write))
                         {
-                            var data = Encoding.ASCII.GetBytes("boot\nready\n");
-                            device.Write(data, 0, data.Length);
+                            // a line sent in pieces is one row
+                            foreach (var piece in new[] { "boot\nrea", "dy\n" })
+                            {
+                                device.Write(Encoding.ASCII.GetBytes(piece), 0, piece.Length);
+                                device.Flush();
+                                Ui.WaitFor(() => false, 600);
+                            }
                         }
                         Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 2, 10000), string.Join("|", tab._mLogPanel._mTabProperties.mMessages));
                         Assert.Equal(new[] { "boot", "ready" }, Ui.Rows(tab));

@@ -14,15 +14,18 @@ namespace TailExpert.Tests
             mBroker = broker;
         }
 
-        private static ExtendedTabPage Open(MTailForm form, string topic, int method, string user = "", string password = "")
+        private static ExtendedTabPage Open(MTailForm form, string topic, int? method = null, string user = "", string password = "")
         {
             Ui.AnswerDialog<MQttForm>(dialog =>
             {
                 Ui.Get<ComboBox>(dialog, "cmbHost").Text = "127.0.0.1";
                 Ui.Get<NumericUpDown>(dialog, "numericPort").Value = MqttBroker.Port;
-                Ui.Get<ComboBox>(dialog, "cmbMethod").SelectedIndex = method;
-                Ui.Get<TextBox>(dialog, "txtUsername").Text = user;
-                Ui.Get<TextBox>(dialog, "txtPassword").Text = password;
+                if (method != null)
+                {
+                    Ui.Get<ComboBox>(dialog, "cmbMethod").SelectedIndex = method.Value;
+                    Ui.Get<TextBox>(dialog, "txtUsername").Text = user;
+                    Ui.Get<TextBox>(dialog, "txtPassword").Text = password;
+                }
                 Ui.Get<TextBox>(dialog, "cmbInitialPath").Text = topic;
                 Ui.Call(dialog, "btnOk_Click", dialog, EventArgs.Empty);
             });
@@ -41,6 +44,17 @@ namespace TailExpert.Tests
                 mBroker.Publish("sensors/temp", "22.0 C");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 2, 10000));
                 Assert.Equal(new[] { "21.5 C", "22.0 C" }, Ui.Rows(tab));
+            }
+        }
+
+        [Fact]
+        public void HostPortAndTopicAloneConnect()
+        {
+            using (var form = Ui.ShowMainForm())
+            {
+                var tab = Open(form, "sensors/door");
+                mBroker.Publish("sensors/door", "open");
+                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 1, 10000));
             }
         }
 

@@ -26,19 +26,8 @@ namespace TailExpert.Forms
 	public class SftpBrowserForm : System.Windows.Forms.Form
 	{
 		private string mHost;
-		private int mPort;
-		private string mUsername;
-		private string mPassword;
-		private byte[] mPrivateKeyFile;
-		private Preferences.eAuthMethod mAuthMethod;
 		private string mCurrentPath;
 		private string mStartPath;
-		private string mProxyHost;
-		private int mProxyPort;
-		private ProxyTypes mProxyType;
-		private string mProxyUsername;
-		private string mProxyPassword;
-		private bool mUseSystemProxy;
 		public string mFileName { get; set; }
 		public bool mIsConnected { get; set; }
 
@@ -110,22 +99,128 @@ namespace TailExpert.Forms
 			DIR
 		}
 
+		/// <summary>
+		/// An SFTP client for the credentials, built the one way the browser and the SFTP tail connect:
+		/// password and/or private key, through the stored or the system proxy. Null when none can be built.
+		/// </summary>
+		public static SftpClient CreateClient(Preferences.SftpCredentials sftpCredentials)
+		{
+			SftpClient client = null;
+			switch (sftpCredentials.Authentication.AuthMethod)
+			{
+				case Preferences.eAuthMethod.None:
+					_ = MessageBox.Show("Login without credentials is not implemented..", "Not Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					break;
+
+				case Preferences.eAuthMethod.Password:
+					if (sftpCredentials.Proxy.ProxyType == ProxyTypes.None)
+					{
+						client = new SftpClient(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, sftpCredentials.Authentication.Password);
+					}
+					else if (sftpCredentials.Proxy.UseSystemProxy)
+					{
+						//? https://learn.microsoft.com/en-us/dotnet/api/system.net.webrequest.defaultwebproxy?view=net-7.0
+						NetworkCredential myCred = CredentialCache.DefaultNetworkCredentials;
+						// Only this check reads DefaultWebProxy. Host and port still come from
+						// the stored proxy settings, the type is forced to HTTP, and the login
+						// is the current Windows credentials. If the check fails, no client is
+						// built.
+						if (((WebProxy)WebRequest.DefaultWebProxy).Address.AbsoluteUri != string.Empty)
+						{
+							ProxyTypes proxyType = ProxyTypes.Http;
+							client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, proxyType, sftpCredentials.Proxy.Host, sftpCredentials.Proxy.Port, myCred.UserName, myCred.Password, new PasswordAuthenticationMethod(sftpCredentials.Authentication.Username, sftpCredentials.Authentication.Password)));
+						}
+					}
+					else
+					{
+						client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, sftpCredentials.Proxy.ProxyType, sftpCredentials.Proxy.Host, sftpCredentials.Proxy.Port, sftpCredentials.Proxy.Username, sftpCredentials.Proxy.Password, new PasswordAuthenticationMethod(sftpCredentials.Authentication.Username, sftpCredentials.Authentication.Password)));
+					}
+					break;
+
+				case Preferences.eAuthMethod.Keyfile:
+					if (sftpCredentials.Authentication.PrivateKeyFile != null)
+					{
+						// The key is held as bytes, not as a path, so it is read through a
+						// stream over those bytes.
+						PrivateKeyFile[] keyFiles = new[] { new PrivateKeyFile(new MemoryStream(sftpCredentials.Authentication.PrivateKeyFile)) };
+						List<AuthenticationMethod> authenticationMethods = new()
+						{
+							new PrivateKeyAuthenticationMethod(sftpCredentials.Authentication.Username, keyFiles)
+						};
+
+						if (sftpCredentials.Proxy.ProxyType == ProxyTypes.None)
+						{
+							client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, authenticationMethods.ToArray()));
+						}
+						else if (sftpCredentials.Proxy.UseSystemProxy)
+						{
+							//? https://learn.microsoft.com/en-us/dotnet/api/system.net.webrequest.defaultwebproxy?view=net-7.0
+							NetworkCredential myCred = CredentialCache.DefaultNetworkCredentials;
+							if (((WebProxy)WebRequest.DefaultWebProxy).Address.AbsoluteUri != string.Empty)
+							{
+								ProxyTypes proxyType = ProxyTypes.Http;
+								client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, proxyType, sftpCredentials.Proxy.Host, sftpCredentials.Proxy.Port, myCred.UserName, myCred.Password, authenticationMethods.ToArray()));
+							}
+						}
+						else
+						{
+							client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, sftpCredentials.Proxy.ProxyType, sftpCredentials.Proxy.Host, sftpCredentials.Proxy.Port, sftpCredentials.Proxy.Username, sftpCredentials.Proxy.Password, authenticationMethods.ToArray()));
+						}
+					}
+					else
+					{
+						_ = MessageBox.Show("No valid private key specified.", "Private Key Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					}
+					break;
+
+				case Preferences.eAuthMethod.KeyfilePlusPassword:
+					if (sftpCredentials.Authentication.PrivateKeyFile != null)
+					{
+						PrivateKeyFile[] keyFiles = new[] { new PrivateKeyFile(new MemoryStream(sftpCredentials.Authentication.PrivateKeyFile)) };
+						// Both methods are offered on one connection, for servers that ask for
+						// a password as well as a key.
+						List<AuthenticationMethod> authenticationMethods = new()
+						{
+							new PasswordAuthenticationMethod(sftpCredentials.Authentication.Username, sftpCredentials.Authentication.Password),
+							new PrivateKeyAuthenticationMethod(sftpCredentials.Authentication.Username, keyFiles)
+						};
+
+						if (sftpCredentials.Proxy.ProxyType == ProxyTypes.None)
+						{
+							client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, authenticationMethods.ToArray()));
+						}
+						else if (sftpCredentials.Proxy.UseSystemProxy)
+						{
+							//? https://learn.microsoft.com/en-us/dotnet/api/system.net.webrequest.defaultwebproxy?view=net-7.0
+							NetworkCredential myCred = CredentialCache.DefaultNetworkCredentials;
+							if (((WebProxy)WebRequest.DefaultWebProxy).Address.AbsoluteUri != string.Empty)
+							{
+								ProxyTypes proxyType = ProxyTypes.Http;
+								client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, proxyType, sftpCredentials.Proxy.Host, sftpCredentials.Proxy.Port, myCred.UserName, myCred.Password, authenticationMethods.ToArray()));
+							}
+						}
+						else
+						{
+							client = new SftpClient(new ConnectionInfo(sftpCredentials.Host, sftpCredentials.Port, sftpCredentials.Authentication.Username, sftpCredentials.Proxy.ProxyType, sftpCredentials.Proxy.Host, sftpCredentials.Proxy.Port, sftpCredentials.Proxy.Username, sftpCredentials.Proxy.Password, authenticationMethods.ToArray()));
+						}
+					}
+					else
+					{
+						_ = MessageBox.Show("No private key specified.", "Private Key Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					}
+					break;
+
+				case Preferences.eAuthMethod.Other:
+					break;
+			}
+			return client;
+		}
+
 		public SftpBrowserForm(Preferences.SftpCredentials sftpCredentials)
 		{
 			this.mStartPath = sftpCredentials.LastUsedPath;
 			this.mCurrentPath = sftpCredentials.LastUsedPath;
 			this.mHost = sftpCredentials.Host;
-			this.mUsername = sftpCredentials.Authentication.Username;
-			this.mPassword = sftpCredentials.Authentication.Password;
-			this.mAuthMethod = sftpCredentials.Authentication.AuthMethod;
-			this.mPrivateKeyFile = sftpCredentials.Authentication.PrivateKeyFile;
-			this.mPort = sftpCredentials.Port;
-			this.mProxyHost = sftpCredentials.Proxy.Host;
-			this.mProxyPort = sftpCredentials.Proxy.Port;
-			this.mProxyType = sftpCredentials.Proxy.ProxyType;
-			this.mProxyUsername = sftpCredentials.Proxy.Username;
-			this.mProxyPassword = sftpCredentials.Proxy.Password;
-			this.mUseSystemProxy = sftpCredentials.Proxy.UseSystemProxy;
 			this.mIsConnected = false;
 
 			// The order of these images fixes their indices. ListDirectory uses 6 for folder, 7
@@ -172,113 +267,7 @@ namespace TailExpert.Forms
 			this.mPathList.Add(this.mStartPath);
 			try
 			{
-				switch (this.mAuthMethod)
-				{
-					case Preferences.eAuthMethod.None:
-						_ = MessageBox.Show("Login without credentials is not implemented..", "Not Implemented", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-						break;
-
-					case Preferences.eAuthMethod.Password:
-						if (this.mProxyType == ProxyTypes.None)
-						{
-							this.mSftpClient = new SftpClient(this.mHost, this.mPort, this.mUsername, this.mPassword);
-						}
-						else if (mUseSystemProxy)
-						{
-							//? https://learn.microsoft.com/en-us/dotnet/api/system.net.webrequest.defaultwebproxy?view=net-7.0
-							NetworkCredential myCred = CredentialCache.DefaultNetworkCredentials;
-							// Only this check reads DefaultWebProxy. Host and port still come from
-							// the stored proxy settings, the type is forced to HTTP, and the login
-							// is the current Windows credentials. If the check fails, no client is
-							// built.
-							if (((WebProxy)WebRequest.DefaultWebProxy).Address.AbsoluteUri != string.Empty)
-							{
-								ProxyTypes proxyType = ProxyTypes.Http;
-								this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, proxyType, this.mProxyHost, this.mProxyPort, myCred.UserName, myCred.Password, new PasswordAuthenticationMethod(this.mUsername, this.mPassword)));
-							}
-						}
-						else
-						{
-							this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, this.mProxyType, this.mProxyHost, this.mProxyPort, this.mProxyUsername, this.mProxyPassword, new PasswordAuthenticationMethod(this.mUsername, this.mPassword)));
-						}
-						break;
-
-					case Preferences.eAuthMethod.Keyfile:
-						if (this.mPrivateKeyFile != null)
-						{
-							// The key is held as bytes, not as a path, so it is read through a
-							// stream over those bytes.
-							PrivateKeyFile[] keyFiles = new[] { new PrivateKeyFile(new MemoryStream(this.mPrivateKeyFile)) };
-							List<AuthenticationMethod> authenticationMethods = new()
-							{
-								new PrivateKeyAuthenticationMethod(this.mUsername, keyFiles)
-							};
-
-							if (this.mProxyType == ProxyTypes.None)
-							{
-								this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, authenticationMethods.ToArray()));
-							}
-							else if (mUseSystemProxy)
-							{
-								//? https://learn.microsoft.com/en-us/dotnet/api/system.net.webrequest.defaultwebproxy?view=net-7.0
-								NetworkCredential myCred = CredentialCache.DefaultNetworkCredentials;
-								if (((WebProxy)WebRequest.DefaultWebProxy).Address.AbsoluteUri != string.Empty)
-								{
-									ProxyTypes proxyType = ProxyTypes.Http;
-									this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, proxyType, this.mProxyHost, this.mProxyPort, myCred.UserName, myCred.Password, authenticationMethods.ToArray()));
-								}
-							}
-							else
-							{
-								this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, this.mProxyType, this.mProxyHost, this.mProxyPort, this.mProxyUsername, this.mProxyPassword, authenticationMethods.ToArray()));
-							}
-						}
-						else
-						{
-							_ = MessageBox.Show("No valid private key specified.", "Private Key Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-						}
-						break;
-
-					case Preferences.eAuthMethod.KeyfilePlusPassword:
-						if (this.mPrivateKeyFile != null)
-						{
-							PrivateKeyFile[] keyFiles = new[] { new PrivateKeyFile(new MemoryStream(this.mPrivateKeyFile)) };
-							// Both methods are offered on one connection, for servers that ask for
-							// a password as well as a key.
-							List<AuthenticationMethod> authenticationMethods = new()
-							{
-								new PasswordAuthenticationMethod(this.mUsername, this.mPassword),
-								new PrivateKeyAuthenticationMethod(this.mUsername, keyFiles)
-							};
-
-							if (this.mProxyType == ProxyTypes.None)
-							{
-								this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, authenticationMethods.ToArray()));
-							}
-							else if (mUseSystemProxy)
-							{
-								//? https://learn.microsoft.com/en-us/dotnet/api/system.net.webrequest.defaultwebproxy?view=net-7.0
-								NetworkCredential myCred = CredentialCache.DefaultNetworkCredentials;
-								if (((WebProxy)WebRequest.DefaultWebProxy).Address.AbsoluteUri != string.Empty)
-								{
-									ProxyTypes proxyType = ProxyTypes.Http;
-									this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, proxyType, this.mProxyHost, this.mProxyPort, myCred.UserName, myCred.Password, authenticationMethods.ToArray()));
-								}
-							}
-							else
-							{
-								this.mSftpClient = new SftpClient(new ConnectionInfo(this.mHost, this.mPort, this.mUsername, this.mProxyType, this.mProxyHost, this.mProxyPort, this.mProxyUsername, this.mProxyPassword, authenticationMethods.ToArray()));
-							}
-						}
-						else
-						{
-							_ = MessageBox.Show("No private key specified.", "Private Key Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-						}
-						break;
-
-					case Preferences.eAuthMethod.Other:
-						break;
-				}
+				this.mSftpClient = CreateClient(sftpCredentials);
 			}
 			catch (Exception ex)
 			{
@@ -411,7 +400,7 @@ namespace TailExpert.Forms
 							tmpItem.ImageIndex = 6;
 						}
 						tmpItem.SubItems.Add(f.Length.ToString());
-						tmpItem.SubItems.Add(f.LastAccessTime.ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " HH:mm:ss"));
+						tmpItem.SubItems.Add(f.LastWriteTime.ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " HH:mm:ss"));
 						// The type letter comes first, then three rwx triples for owner, group and
 						// others. A plain folder with mode 755 gives "drwxr-xr-x", and a regular
 						// file with 644 gives "-rw-r--r--".
@@ -436,7 +425,7 @@ namespace TailExpert.Forms
 						tmpItem.ImageIndex = 7;
 					}
 					tmpItem.SubItems.Add(f.Length.ToString());
-					tmpItem.SubItems.Add(f.LastAccessTime.ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " HH:mm:ss"));
+					tmpItem.SubItems.Add(f.LastWriteTime.ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " HH:mm:ss"));
 					string attr = (f.IsDirectory ? "d" : "") + (f.IsSymbolicLink ? "l" : "") + (f.IsCharacterDevice ? "c" : "") + (f.IsBlockDevice ? "b" : "") + (f.IsNamedPipe ? "p" : "") + (f.IsRegularFile ? "-" : "") + (f.IsSocket ? "s" : "") + (f.OwnerCanRead ? "r" : "-") + (f.OwnerCanWrite ? "w" : "-") + (f.OwnerCanExecute ? "x" : "-") + (f.GroupCanRead ? "r" : "-") + (f.GroupCanWrite ? "w" : "-") + (f.GroupCanExecute ? "x" : "-") + (f.OthersCanRead ? "r" : "-") + (f.OthersCanWrite ? "w" : "-") + (f.OthersCanExecute ? "x" : "-");
 					tmpItem.SubItems.Add(attr);
 					tmpList.Add(tmpItem);
