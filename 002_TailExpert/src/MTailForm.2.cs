@@ -300,6 +300,9 @@ namespace TailExpert
 
                 if (keep == 0)
                 {
+                    // Back to the top first: the view keeps its scroll position when emptied.
+                    if (tab._mLogPanel._mlistview.VirtualListSize > 0)
+                        tab._mLogPanel._mlistview.EnsureVisible(0);
                     tab._mLogPanel._mlistview.BeginUpdate();
                     // The virtual size is zeroed before the cache is cleared. That way the list
                     // view never asks for an item that no longer exists.
@@ -654,6 +657,7 @@ namespace TailExpert
             tab._mLogPanel._mlistview.SelectedIndices.Clear();
             tab._mLogPanel._mlistview.SetVirtualListSize(tab._mLogPanel._mlistview._mItemsCache.Count);
             tab._mLogPanel._mlistview.EndUpdate();
+            RefreshActiveTab();
             log.Info("<<EXIT >> removeSelectedLoglinesToolStripMenuItem_Click()");
         }
 

@@ -630,6 +630,8 @@ namespace TailExpert
                                         // start again from zero.
                                         if (DontApplyToHistory == false)
                                         {
+                                            // from zero, so a rebuild does not count the history twice
+                                            Preferences.Instance.mStatisticsProperties[tab].ResetCounters();
                                             for (int i = 0; i < tab._mLogPanel._mlistview._mItemsCache.Count; i++)
                                             {
                                                 ListViewItem item = tab._mLogPanel._mlistview._mItemsCache[i];
@@ -673,6 +675,8 @@ namespace TailExpert
 
                                         if (DontApplyToHistory == false)
                                         {
+                                            // from empty, so a rebuild does not plot the history twice
+                                            Preferences.Instance.mPlotProperties[tab].mPlotItems.mDataset.Clear();
                                             for (int i = 0; i < tab._mLogPanel._mlistview._mItemsCache.Count; i++)
                                             {
                                                 ListViewItem item = tab._mLogPanel._mlistview._mItemsCache[i];

@@ -579,23 +579,6 @@ namespace TailExpert
                             // and the only processing is hex, replace and the hooks.
                             List<ListViewItem> lines;
 
-                            if (tab._mLogPanel._mLuaEventScripting)
-                            {
-                                try
-                                {
-                                    //Run the Lua script that peforms special actions before runing any filters
-                                    foreach (var handler in tab._mLogPanel._mLuaEventHandlers)
-                                    {
-                                        handler.Value.RunLua(ref buffer);
-                                    }
-                                }
-                                catch (Exception Ex)
-                                {
-                                    MessageBox.Show(Ex.Message, "Error in Lua script", MessageBoxButtons.OK,
-                                                    MessageBoxIcon.Error);
-                                }
-                            }
-
                             indx = -1;
                             {
                                 lines = new List<ListViewItem>();

@@ -551,6 +551,14 @@ namespace TailExpert
                 output._mLogPanel._mlistview.SetVirtualListSize(0);
             }
             AddLogLines(tab, new List<KeyValuePair<string, string>>(tab._mLogPanel._mLogText), false);
+            // removed lines stay removed; their new rows are what Unhide brings back
+            var hidden = new HashSet<int>(lv._mHiddenItems.Select(i => ((ItemProperties)i.Tag).mLineNr));
+            if (hidden.Count > 0)
+            {
+                lv._mHiddenItems = lv._mItemsCache.Where(i => hidden.Contains(((ItemProperties)i.Tag).mLineNr)).ToList();
+                lv._mItemsCache.RemoveAll(i => hidden.Contains(((ItemProperties)i.Tag).mLineNr));
+                lv.SetVirtualListSize(lv._mItemsCache.Count);
+            }
             if (tab == MActivatedTab)
             {
                 _mStatisticsForm.UpdateForm(tab);

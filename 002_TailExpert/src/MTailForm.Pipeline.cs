@@ -142,12 +142,67 @@ namespace TailExpert
             return active && level >= format.mActiveLogLevel ? text : null;
         }
 
-        private static bool RuleMatches(Preferences.FilterProperties rule, string text, out string matched)
+        /// <summary>
+        /// Whether the rule matches the text. As in the filter, the operation applies to a rule on
+        /// one column: numbers are compared when RegEx is on and both sides are numbers (hex with an
+        /// 'x'), text otherwise; a range takes "low-high" from the last word of the find text and
+        /// the first number in the text.
+        /// </summary>
+        private static bool RuleMatches(Preferences.FilterProperties rule, string text, bool oneColumn, out string matched)
         {
             int count = rule.mMatchCount;
             bool match = StringUtils.MatchString(text, rule.mFind, rule.mMatchCase, rule.mRegEx, ref count, out matched);
             rule.mMatchCount = count;
+            var operation = oneColumn ? rule.mOperation : Preferences.eOperation.CONTAINS;
+            if (operation == Preferences.eOperation.CONTAINSNOT)
+            {
+                match = !match;
+            }
+            else if (operation >= Preferences.eOperation.BETWEEN)
+            {
+                var bounds = rule.mFind.Trim().Split(' ').Last().Split('-', ',');
+                match = bounds.Length == 2 && TryNumber(Regex.Match(text, @"[+-]?\d+[\.]?\d*").Value, out double value) && TryNumber(bounds[0], out double low) && TryNumber(bounds[1], out double high) && Compare(operation, value, low, high);
+            }
+            else if (operation != Preferences.eOperation.CONTAINS)
+            {
+                match = rule.mRegEx && TryNumber(text, out double value) && TryNumber(rule.mFind, out double find)
+                    ? Compare(operation, value, find, find)
+                    : Compare(operation, string.Compare(text, rule.mFind), 0, 0);
+            }
             return rule.mInvert ? !match : match;
+        }
+
+        private static bool TryNumber(string text, out double number)
+        {
+            try
+            {
+                number = text.IndexOfAny(new[] { 'x', 'X' }) >= 0 ? Convert.ToInt64(text.Trim(), 16) : double.Parse(text, CultureInfo.InvariantCulture);
+                return true;
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
+            {
+                number = 0;
+                return false;
+            }
+        }
+
+        /// <summary>Whether the value stands to the bounds as the operation says; the single-value operations use low.</summary>
+        private static bool Compare(Preferences.eOperation operation, double value, double low, double high)
+        {
+            switch (operation)
+            {
+                case Preferences.eOperation.GREATER: return value > low;
+                case Preferences.eOperation.SMALLER: return value < low;
+                case Preferences.eOperation.GREATEREQUAL: return value >= low;
+                case Preferences.eOperation.SMALLEREQUAL: return value <= low;
+                case Preferences.eOperation.EQUAL: return value == low;
+                case Preferences.eOperation.NOTEQUAL: return value != low;
+                case Preferences.eOperation.BETWEEN: return value > low && value < high;
+                case Preferences.eOperation.BETWEENINCLUDING: return value >= low && value <= high;
+                case Preferences.eOperation.OUTSIDE: return value < low || value > high;
+                case Preferences.eOperation.OUTSIDEINCLUDING: return value <= low || value >= high;
+                default: return true;
+            }
         }
 
         private int RuleColumn(ExtendedTabPage tab, Preferences.FilterProperties rule)
@@ -195,7 +250,7 @@ namespace TailExpert
             {
                 int column = RuleColumn(tab, rule);
                 string text = column < 0 ? line : column < item.SubItems.Count ? item.SubItems[column].Text : string.Empty;
-                if (RuleMatches(rule, text, out _))
+                if (RuleMatches(rule, text, column >= 0, out _))
                 {
                     var props = (ItemProperties)item.Tag;
                     props.bNotify = true;
@@ -257,21 +312,7 @@ namespace TailExpert
                     continue;
                 }
                 double low = bounds[0], high = bounds.Length > 1 ? bounds[1] : bounds[0];
-                bool pass;
-                switch (rule.mOperation)
-                {
-                    case Preferences.eOperation.GREATER: pass = delta > low; break;
-                    case Preferences.eOperation.SMALLER: pass = delta < low; break;
-                    case Preferences.eOperation.GREATEREQUAL: pass = delta >= low; break;
-                    case Preferences.eOperation.SMALLEREQUAL: pass = delta <= low; break;
-                    case Preferences.eOperation.EQUAL: pass = delta == low; break;
-                    case Preferences.eOperation.NOTEQUAL: pass = delta != low; break;
-                    case Preferences.eOperation.BETWEEN: pass = delta > low && delta < high; break;
-                    case Preferences.eOperation.BETWEENINCLUDING: pass = delta >= low && delta <= high; break;
-                    case Preferences.eOperation.OUTSIDE: pass = delta < low || delta > high; break;
-                    case Preferences.eOperation.OUTSIDEINCLUDING: pass = delta <= low || delta >= high; break;
-                    default: pass = true; break;
-                }
+                bool pass = Compare(rule.mOperation, delta, low, high);
                 if (rule.mInvert ? pass : !pass)
                 {
                     return false;
@@ -370,10 +411,11 @@ namespace TailExpert
                 return;
             }
             int groupStart = -1;
+            var texts = LineTexts(tab);
             for (int i = Math.Max(0, firstGroupIndex); i < lv._mItemsCache.Count; i++)
             {
                 var props = (ItemProperties)lv._mItemsCache[i].Tag;
-                string text = Item2Text(lv._mItemsCache[i]);
+                string text = texts.TryGetValue(props.mLineNrStr, out var own) ? own : Item2Text(lv._mItemsCache[i]);
                 props.bGroup = conditions.Any(c => text.IndexOf(c, StringComparison.Ordinal) >= 0);
                 if (props.bGroup)
                 {
@@ -385,6 +427,17 @@ namespace TailExpert
                     tab._mLogPanel._mGroupProperties[groupStart].Add(props.mLineNr);
                 }
             }
+        }
+
+        /// <summary>Each line's own text by its key: what the view (order, time offset, Δt) does not change.</summary>
+        private static Dictionary<string, string> LineTexts(ExtendedTabPage tab)
+        {
+            var texts = new Dictionary<string, string>();
+            foreach (var line in tab._mLogPanel._mLogText)
+            {
+                texts[line.Key] = line.Value;
+            }
+            return texts;
         }
 
         /// <summary>Adds one line as a row of an output view (a filter's own tab).</summary>

@@ -113,7 +113,7 @@ namespace TailExpert
             UpdateLevelToolStripMenu(tab, level);
         }
 
-        /// <summary>The selected line's text becomes a group condition: the lines holding it are marked as group lines.</summary>
+        /// <summary>The selected line's own text becomes a group condition: the lines holding it are marked as group lines.</summary>
         private void groupSubToolStripMenuItem_Click(object sender, EventArgs e)
         {
             var tab = MActivatedTab;
@@ -122,7 +122,8 @@ namespace TailExpert
             {
                 return;
             }
-            string condition = Item2Text(lv._mItemsCache[lv.SelectedIndices[0]]);
+            var selected = lv._mItemsCache[lv.SelectedIndices[0]];
+            string condition = LineTexts(tab).TryGetValue(((ItemProperties)selected.Tag).mLineNrStr, out var own) ? own : Item2Text(selected);
             var conditions = tab._mLogPanel._mTabProperties.mGroupConditions;
             if (!conditions.Remove(condition))
             {

@@ -47,6 +47,7 @@ namespace TailExpert.Tests
                 Ui.Get<TextBox>(pane, "mKeyword").Text = "beta";
                 Ui.Call(pane, "AddKeyword");
                 var statistics = Preferences.Instance.mStatisticsProperties[tab].mStatistics;
+                form.RefreshActiveTab();
                 Assert.Equal(new[] { 1, 3 }, statistics["alpha"].mDot);
                 Assert.Equal(new[] { 2 }, statistics["beta"].mDot);
                 var points = Ui.Get<System.Windows.Forms.DataVisualization.Charting.Chart>(pane.Chart, "chart").Series["Stat"].Points;
@@ -65,6 +66,7 @@ namespace TailExpert.Tests
                 Ui.Get<TextBox>(pane, "mName").Text = "v";
                 Ui.Get<TextBox>(pane, "mRegEx").Text = @"v=(\d+)";
                 Ui.Call(pane, "AddRule");
+                form.RefreshActiveTab();
                 var data = Preferences.Instance.mPlotProperties[tab].mPlotItems.mDataset["v"].Value;
                 Assert.Equal(new[] { 1, 3, 4 }, data.Select(x => x.Key));
                 Assert.Equal(new object[] { 10.0, 30.0, 20.0 }, data.Select(x => x.Value));

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -69,11 +70,16 @@ namespace TailExpert.Tests
                 var lv = tab._mLogPanel._mlistview;
                 Assert.Equal("line 20", form.Item2Text(lv._mItemsCache[lv.SelectedIndices[0]]));
 
+                // with Scroll off, lines after a clear show from the top
+                lv.EnsureVisible(49);
+                Ui.Call(form, "toolStripButtonScroll_Click", Ui.Get<ToolStripButton>(form, "toolStripButtonScrollAll"), EventArgs.Empty);
+                Assert.False(tab._mLogPanel._mScroll);
                 Preferences.Instance.mGlobalSettings.mConfirmClear = false;
                 Ui.Click(form, "clearWindowToolStripMenuItem_Click");
                 Assert.Empty(Ui.Rows(tab));
                 Ui.Append(path, "after clear");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 1));
+                Assert.Equal(0, lv.TopItem?.Index);
             }
         }
     }

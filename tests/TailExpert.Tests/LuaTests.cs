@@ -16,16 +16,16 @@ namespace TailExpert.Tests
         [Fact]
         public void ScriptChangesAndDropsLines()
         {
-            var script = Script("function OnLine(line)\n  if string.find(line, 'debug') then return nil end\n  if string.find(line, 'warn') then return string.upper(line) end\n  return line\nend\n");
+            var script = Script("function OnLine(line)\n  if string.find(line, 'debug') then return nil end\n  if string.find(line, 'warn') then return '> ' .. line end\n  return line\nend\n");
             using (var form = Ui.ShowMainForm())
             {
                 var tab = Ui.OpenTab(form, "info a", "warn b", "debug c");
                 form.AttachLuaScript(tab, script);
                 Assert.True(tab._mLogPanel._mLuaEventScripting);
-                Assert.Equal(new[] { "info a", "WARN B" }, Ui.Rows(tab));
+                Assert.Equal(new[] { "info a", "> warn b" }, Ui.Rows(tab));
                 Ui.Append(tab._mLogPanel._mFilename, "debug d", "warn e");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 3));
-                Assert.Equal("WARN E", Ui.Rows(tab)[2]);
+                Assert.Equal("> warn e", Ui.Rows(tab)[2]);
             }
         }
 

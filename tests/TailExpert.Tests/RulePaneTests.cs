@@ -40,6 +40,9 @@ namespace TailExpert.Tests
                 var marked = tab._mLogPanel._mlistview._mItemsCache.Where(i => ((MTailForm.ItemProperties)i.Tag).bNotify).Select(form.Item2Text);
                 Assert.Equal(new[] { "beta 2" }, marked);
                 Assert.Equal(Lines.Length, Ui.Rows(tab).Length);
+                // a rule on one column keeps its operation
+                Ui.AddRule(Ui.Get<RuleListForm>(form, "_mNotifyForm"), "alpha", column: "Message", operation: (int)Preferences.eOperation.CONTAINSNOT);
+                Assert.Equal(new[] { "beta 2", "gamma 4" }, marked);
             }
         }
 

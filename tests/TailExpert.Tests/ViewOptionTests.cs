@@ -110,11 +110,15 @@ namespace TailExpert.Tests
         {
             using (var form = Ui.ShowMainForm())
             {
-                var tab = Ui.OpenTab(form, "request 1", "reply", "request 1", "other");
-                tab._mLogPanel._mlistview.SelectedIndices.Add(0);
+                var tab = OpenLogcat(form);
+                tab._mLogPanel._mlistview.SelectedIndices.Add(1);
                 Ui.Click(form, "groupSubToolStripMenuItem_Click");
                 var marked = tab._mLogPanel._mlistview._mItemsCache.Select(i => ((MTailForm.ItemProperties)i.Tag).bGroup);
-                Assert.Equal(new[] { true, false, true, false }, marked);
+                Assert.Equal(new[] { false, true, false, false }, marked);
+                // the condition is the line's own text, not its shifted time
+                form.SetTimeStampOffset(tab, TimeSpan.FromHours(1));
+                Ui.Click(form, "reverseOrderToolStripMenuItem_Click");
+                Assert.Equal(new[] { false, false, true, false }, marked);
             }
         }
 
@@ -128,6 +132,11 @@ namespace TailExpert.Tests
                 lv.SelectedIndices.Add(1);
                 lv.SelectedIndices.Add(2);
                 Ui.Click(form, "removeSelectedLoglinesToolStripMenuItem_Click");
+                Assert.Equal(new[] { "one", "four" }, Ui.Rows(tab));
+                Assert.True(Ui.Get<ToolStripMenuItem>(form, "unHideHiddenLoglinesToolStripMenuItem").Enabled);
+                // a rebuild keeps them hidden
+                Ui.Click(form, "reverseOrderToolStripMenuItem_Click");
+                Ui.Click(form, "reverseOrderToolStripMenuItem_Click");
                 Assert.Equal(new[] { "one", "four" }, Ui.Rows(tab));
                 Ui.Click(form, "unHideHiddenLoglinesToolStripMenuItem_Click");
                 Assert.Equal(new[] { "one", "two", "three", "four" }, Ui.Rows(tab));
