@@ -80,9 +80,25 @@ namespace TailExpert
         {
             using (var dialog = new SaveFileDialog { Title = "Save session", Filter = "Session files (*.xml)|*.xml|All files (*.*)|*.*", DefaultExt = "xml" })
             {
-                if (dialog.ShowDialog(this) == DialogResult.OK)
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                // each tab's format as it is now
+                foreach (var tab in fileTabsL.TabPages.Cast<ExtendedTabPage>().Concat(fileTabsR.TabPages.Cast<ExtendedTabPage>()))
+                {
+                    if (Session.Instance.MSessionData.TryGetValue(tab.Name, out var details))
+                    {
+                        details.mLogFormat = tab._mLogPanel._mTabProperties.mLogFormat.mName;
+                    }
+                }
+                try
                 {
                     Session.Instance.Save(dialog.FileName);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    MessageBox.Show(ex.Message, Properties.Resources.MTailForm_saveSelectedToolStripMenuItem_Click_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
@@ -112,7 +128,7 @@ namespace TailExpert
             try
             {
                 using (var document = CreatePrintDocument(MActivatedTab, selectedOnly))
-                using (var dialog = new PrintDialog { Document = document, AllowSomePages = true })
+                using (var dialog = new PrintDialog { Document = document })
                 {
                     if (dialog.ShowDialog(this) == DialogResult.OK)
                     {
@@ -147,13 +163,12 @@ namespace TailExpert
         }
     }
 
-    /// <summary>Prints lines of text page by page; Pages holds the lines each printed page got.</summary>
+    /// <summary>Prints lines of text page by page, as many on a page as fit in its margins.</summary>
     public class LogPrintDocument : PrintDocument
     {
         private readonly List<string> mLines;
         private readonly Font mFont;
         private int mNext;
-        public readonly List<List<string>> Pages = new List<List<string>>();
 
         public LogPrintDocument(string title, List<string> lines, Font font)
         {
@@ -166,23 +181,26 @@ namespace TailExpert
         {
             base.OnBeginPrint(e);
             mNext = 0;
-            Pages.Clear();
         }
 
         protected override void OnPrintPage(PrintPageEventArgs e)
         {
             base.OnPrintPage(e);
-            var page = new List<string>();
+            // A printer graphics with no visible area is Mono's over a CUPS page, which draws a page
+            // unit (1/100 in) as a point (1/72 in): scaled, the page really holds the margin bounds.
+            if (e.Graphics.VisibleClipBounds.IsEmpty)
+            {
+                e.Graphics.ScaleTransform(0.72f, 0.72f);
+            }
             float lineHeight = mFont.GetHeight(e.Graphics);
             float y = e.MarginBounds.Top;
-            while (mNext < mLines.Count && (page.Count == 0 || y + lineHeight <= e.MarginBounds.Bottom))
+            int first = mNext;
+            while (mNext < mLines.Count && (mNext == first || y + lineHeight <= e.MarginBounds.Bottom))
             {
                 string text = mLines[mNext++].Replace('\t', ' ');
                 e.Graphics.DrawString(text, mFont, Brushes.Black, new RectangleF(e.MarginBounds.Left, y, e.MarginBounds.Width, lineHeight), StringFormat.GenericTypographic);
-                page.Add(text);
                 y += lineHeight;
             }
-            Pages.Add(page);
             e.HasMorePages = mNext < mLines.Count;
         }
     }

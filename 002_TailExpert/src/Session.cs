@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace TailExpert
 {
-    /// <summary>What a tab was opened from, so that a session can be saved and opened again.</summary>
+    /// <summary>What a tab was opened from, and its format, as File > Save session writes it.</summary>
     public class SessionDetails
     {
         public TailType mType;

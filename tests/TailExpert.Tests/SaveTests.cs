@@ -1,6 +1,7 @@
-using System.Drawing.Printing;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
 
@@ -8,9 +9,9 @@ namespace TailExpert.Tests
 {
     public class SaveTests
     {
-        private static string SaveTo(MTailForm form, string handler)
+        private static string SaveTo(MTailForm form, string handler, string path = null)
         {
-            var path = Path.Combine(Path.GetTempPath(), "tailexpert-saved-" + System.Guid.NewGuid().ToString("N") + ".log");
+            path = path ?? Path.Combine(Path.GetTempPath(), "tailexpert-saved-" + System.Guid.NewGuid().ToString("N") + ".log");
             Ui.AnswerDialog<Form>(dialog =>
             {
                 Ui.All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
@@ -36,29 +37,40 @@ namespace TailExpert.Tests
         }
 
         [Fact]
-        public void PrintDocumentLaysTheLinesOutPageByPage()
+        public void SessionHoldsEachTabsFormatNowAndAnUnwritablePathIsReported()
         {
             using (var form = Ui.ShowMainForm())
             {
-                var tab = Ui.OpenTab(form, Enumerable.Range(1, 150).Select(i => "line " + i).ToArray());
-                using (var document = form.CreatePrintDocument(tab, false))
-                using (var page = new System.Drawing.Bitmap(850, 1100))
-                using (var graphics = System.Drawing.Graphics.FromImage(page))
-                {
-                    // No printer exists here: the pages are laid out as a printer would ask for them.
-                    Ui.Call(document, "OnBeginPrint", new PrintEventArgs());
-                    PrintPageEventArgs args;
-                    do
-                    {
-                        args = new PrintPageEventArgs(graphics, new System.Drawing.Rectangle(100, 100, 650, 900), new System.Drawing.Rectangle(0, 0, 850, 1100), null);
-                        Ui.Call(document, "OnPrintPage", args);
-                    }
-                    while (args.HasMorePages);
-                    Assert.Equal("line 1", document.Pages[0][0]);
-                    Assert.True(document.Pages.Count > 1);
-                    Assert.Equal(150, document.Pages.Sum(p => p.Count));
-                    Assert.Equal("line 150", document.Pages.Last().Last());
-                }
+                var tab = Ui.OpenTab(form, "12-14 03:13:30.123  1234  1240 I A: x");
+                Ui.Call(form, "Item_Click", Ui.Get<ToolStripMenuItem>(form, "formatToolStripMenuItem").DropDownItems["LogCatThreadTime"], System.EventArgs.Empty);
+                var saved = SaveTo(form, "saveSessionToolStripMenuItem_Click");
+                Assert.Contains("LogCatThreadTime", File.ReadAllText(saved));
+
+                bool reported = false;
+                Ui.AnswerDialog<Form>(dialog => { reported = true; dialog.Close(); }, dialog => dialog.Text == "Error");
+                SaveTo(form, "saveSessionToolStripMenuItem_Click", "/proc/tailexpert-session.xml");
+                Assert.True(Ui.WaitFor(() => reported, 5000));
+            }
+        }
+
+        [Fact]
+        public void PrintedPagesHoldEveryLineOnce()
+        {
+            // the PDF printer of the README's setup writes each job to ~/PDF
+            var folder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "PDF");
+            Directory.CreateDirectory(folder);
+            var before = Directory.GetFiles(folder, "*.pdf");
+            using (var form = Ui.ShowMainForm())
+            {
+                Ui.OpenTab(form, Enumerable.Range(1, 130).Select(i => "line " + i).ToArray());
+                Ui.AnswerDialog<Form>(dialog => dialog.AcceptButton.PerformClick(), dialog => dialog.Text == "Print");
+                Ui.Click(form, "printToolStripMenuItem_Click");
+                string pdf = null;
+                Assert.True(Ui.WaitFor(() => (pdf = Directory.GetFiles(folder, "*.pdf").Except(before).FirstOrDefault()) != null, 30000));
+                Ui.WaitFor(() => false, 2000);
+                var pdftotext = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+                var printed = Regex.Matches(pdftotext.StandardOutput.ReadToEnd(), @"line (\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value));
+                Assert.Equal(Enumerable.Range(1, 130), printed.OrderBy(n => n));
             }
         }
     }
