@@ -35,7 +35,6 @@ namespace TailExpert
 
         private long _mPosition;
         private Color prevTabColor;
-        private System.Windows.Forms.Timer _mReceiveTimeOutTimer = new System.Windows.Forms.Timer();
         private static AutoResetEvent _mFileEvent = new AutoResetEvent(false);
         #endregion
 
@@ -181,13 +180,6 @@ namespace TailExpert
                 RunGuard(false);
             }
             log.Info("<<EXIT >> UpdateTailSettings()");
-        }
-
-        /// <summary>Stops the guard timer too, so no guard fires for a stopped engine.</summary>
-        public override void Stop()
-        {
-            this._mReceiveTimeOutTimer.Stop();
-            base.Stop();
         }
 
         /// <summary>
@@ -547,9 +539,7 @@ namespace TailExpert
                                         time_taken += ts.TotalMilliseconds;
                                         lines_taken += (double)logLines.Count;
 
-                                        // Lines are handed to the view only once more than
-                                        // _mFileLinesThreshold have built up. Smaller batches stay
-                                        // in logLines across polls and keep growing.
+                                        // Every poll that read lines hands them to the view.
                                         if (!_Pauzed && logLines.Count() > 0)
                                         {
                                             _mTotalLines += logLines.Count;

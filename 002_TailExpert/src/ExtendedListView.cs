@@ -31,7 +31,6 @@ namespace TailExpert
 
         private const int WM_HSCROLL = 0x114;
         private const int WM_VSCROLL = 0x115;
-        private const int WM_MOUSEWHEEL = 0x20A;
 
         public ExtendedListView()
         {
@@ -192,13 +191,12 @@ namespace TailExpert
         /// <summary>Sorts the rows of a non-virtual list by the clicked column, text or number.</summary>
         public class ListViewColumnSorter : IComparer
         {
-            private readonly Form mOwner;
             public int SortColumn1 { get; set; }
             public SortOrder Order { get; set; } = SortOrder.None;
 
+            /// <summary>The callers hand in their form; the sorter needs nothing from it.</summary>
             public ListViewColumnSorter(Form owner)
             {
-                mOwner = owner;
             }
 
             public int Compare(object x, object y)

@@ -90,7 +90,6 @@ namespace TailExpert
             base.OnFireGuard(fireGuardEventArgs);
         }
 
-        System.Windows.Forms.Timer _mReceiveTimeOutTimer = new System.Windows.Forms.Timer();
         string _remainer = string.Empty;
 
         public FileTail(ExtendedTabPage parent) : base(parent) 
@@ -280,13 +279,6 @@ namespace TailExpert
 
             // Adds 10 characters of slack and caps the result at the global maximum line length.
             return Math.Min(Preferences.Instance.mGlobalSettings.mMaxLineLength, charsPerLine + 10);
-        }
-
-        /// <summary>Stops the guard timer too, so no guard fires for a stopped engine.</summary>
-        public override void Stop()
-        {
-            this._mReceiveTimeOutTimer.Stop();
-            base.Stop();
         }
 
         /// <summary>

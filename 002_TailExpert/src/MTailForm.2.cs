@@ -356,8 +356,7 @@ namespace TailExpert
                 _mDetailForm.Clear();
                 ResetLevelStatistics(tab);
                 // Script tails with event handlers are restarted. Output windows are emptied,
-                // OnEnter runs again, and only then is loading resumed. This is the only path here
-                // that resumes the engines stopped above.
+                // OnEnter runs again, and only then is loading resumed; other tabs resume below.
                 if (tab._mLogPanel._mTailType == TailType.LUASCRIPT_TAIL)
                 {
                     if (tab._mLogPanel._mLuaEventHandlers.Count > 0)

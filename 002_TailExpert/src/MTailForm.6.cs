@@ -148,8 +148,7 @@ namespace TailExpert
                 foreach (var kvp in new Dictionary<int, Preferences.CalloutProperties>(tab._mLogPanel._mTabProperties.mCallouts))
                 {
                     var idx = IndexOfLineNumber(tab._mLogPanel._mlistview, kvp.Key);
-                    // Index 0 fails this test, so a callout on the first cached line is removed
-                    // like one whose line is gone.
+                    // A callout whose line is gone (index -1) is removed.
                     if (idx >= 0 && idx < tab._mLogPanel._mlistview._mItemsCache.Count)
                     {
                         using (var md5 = MD5.Create())

@@ -24,7 +24,7 @@ namespace TailExpert
             log.Info("<<EXIT >> openAdbLogcatToolStripMenuItem_Click()");
         }
 
-        private List<ExtendedTabPage> OpenAdbTabs(AdbForm form)
+        private void OpenAdbTabs(AdbForm form)
         {
             var tabs = new List<ExtendedTabPage>();
             foreach (var device in form.SelectedDevices.Values)
@@ -39,7 +39,6 @@ namespace TailExpert
             {
                 MergeLogTab(tabs, false, false, null, Preferences.Side.Any);
             }
-            return tabs;
         }
 
         private AdbTail ActiveAdbTail()

@@ -174,11 +174,6 @@ namespace TailExpert
             log.Info("<<EXIT >> closeToolStripMenuItem_Click()");
         }
 
-        private void exitToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-            Close();
-        }
-
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             StopAllEngines();
@@ -315,7 +310,6 @@ namespace TailExpert
             }
         }
 
-        /// <summary>Brings menus, status bar and panes in line with the active tab.</summary>
         /// <summary>Shows or hides the severity pie chart of the active tab.</summary>
         private void showSeverityPieChartToolStripMenuItem_Click(object sender, EventArgs e)
         {

@@ -61,7 +61,6 @@ namespace TailExpert
             this.chkDontApplyToHistory = new System.Windows.Forms.CheckBox();
             this.graphPanel = new TailExpert.GraphPanel();
             this.panelMessages = new System.Windows.Forms.Panel();
-            this.labelCompareLegend = new System.Windows.Forms.Label();
             this.panelHideTimer = new System.Windows.Forms.Timer(this.components);
             this.fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
@@ -141,12 +140,7 @@ namespace TailExpert
             this.closeAllToolStripMenuItem.Name = "closeAllToolStripMenuItem";
             this.closeAllToolStripMenuItem.Text = "Close &all";
             this.closeAllToolStripMenuItem.Click += new System.EventHandler(this.closeAllToolStripMenuItem_Click);
-            this.toolStripSeparator4 = new System.Windows.Forms.ToolStripSeparator();
-            this.exitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
-            this.exitToolStripMenuItem.Text = "E&xit";
-            this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
-            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.openAdbLogcatToolStripMenuItem, this.openMqttToolStripMenuItem, this.openRttToolStripMenuItem, this.openSyslogToolStripMenuItem, this.openSerialPortToolStripMenuItem, this.openEventLogToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem, this.toolStripSeparator4, this.exitToolStripMenuItem });
+            this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.openToolStripMenuItem, this.openSftpFileToolStripMenuItem, this.openAdbLogcatToolStripMenuItem, this.openMqttToolStripMenuItem, this.openRttToolStripMenuItem, this.openSyslogToolStripMenuItem, this.openSerialPortToolStripMenuItem, this.openEventLogToolStripMenuItem, this.reloadFileToolStripMenuItem, this.toolStripSeparator1, this.saveToolStripMenuItem, this.saveSelectedToolStripMenuItem, this.saveAsAndReloadToolStripMenuItem, this.saveSessionToolStripMenuItem, this.toolStripSeparator2, this.printToolStripMenuItem, this.printSelectedToolStripMenuItem, this.printPreviewToolStripMenuItem, this.toolStripSeparator3, this.closeToolStripMenuItem, this.closeAllToolStripMenuItem });
             this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.editToolStripMenuItem.Name = "editToolStripMenuItem";
             this.editToolStripMenuItem.Text = "&Edit";
@@ -498,16 +492,11 @@ namespace TailExpert
             // graphPanel
             this.graphPanel.Dock = System.Windows.Forms.DockStyle.Fill;
             this.graphPanel.Name = "graphPanel";
-            // splitContainer5: log panes over the messages pane
+            // splitContainer5: log panes over a second panel, opened by a compare
             this.splitContainer5.Dock = System.Windows.Forms.DockStyle.Fill;
             this.splitContainer5.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainer5.Name = "splitContainer5";
             this.splitContainer5.Panel1.Controls.Add(this.splitContainer6);
-            this.splitContainer5.Panel2.Controls.Add(this.labelCompareLegend);
-            // labelCompareLegend
-            this.labelCompareLegend.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.labelCompareLegend.Name = "labelCompareLegend";
-            this.labelCompareLegend.Text = "Compare: left only | right only | changed | equal";
             this.splitContainer5.Panel2Collapsed = true;
             // splitContainer6: log panes | severity pie chart
             this.splitContainer6.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -634,7 +623,6 @@ namespace TailExpert
         private System.Windows.Forms.Button btnImport;
         private System.Windows.Forms.Button btnExport;
         private System.Windows.Forms.Panel panelMessages;
-        private System.Windows.Forms.Label labelCompareLegend;
         private System.Windows.Forms.CheckBox chkDontApplyToHistory;
         private System.Windows.Forms.Timer panelHideTimer;
         private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
@@ -659,8 +647,6 @@ namespace TailExpert
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
         private System.Windows.Forms.ToolStripMenuItem closeToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem closeAllToolStripMenuItem;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator4;
-        private System.Windows.Forms.ToolStripMenuItem exitToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem editToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem gotoToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem clearWindowToolStripMenuItem;

@@ -347,27 +347,8 @@ namespace TailExpert
             {
                 return;
             }
-            tab._mIsClosing = true;
-            foreach (var engine in tab._mLogPanel._mTail)
-            {
-                try
-                {
-                    engine.Stop();
-                }
-                catch (Exception ex)
-                {
-                    log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
-                }
-            }
+            StopEngines(tab);
             tab._mLogPanel._mTail.Clear();
-            if (tab._mLogPanel._mTag is Utils.AdbProperties adb)
-            {
-                // The logcat that writes the tab's file ends with the tab.
-                foreach (var connection in adb.connProperties.Values.Where(c => c.adbProcess != null && !c.adbProcess.HasExited))
-                {
-                    connection.adbProcess.Kill();
-                }
-            }
             foreach (var handler in tab._mLogPanel._mLuaEventHandlers.Values)
             {
                 handler.Dispose();
@@ -424,17 +405,30 @@ namespace TailExpert
         {
             foreach (var tab in fileTabsL.TabPages.Cast<ExtendedTabPage>().Concat(fileTabsR.TabPages.Cast<ExtendedTabPage>()))
             {
-                tab._mIsClosing = true;
-                foreach (var engine in tab._mLogPanel._mTail)
+                StopEngines(tab);
+            }
+        }
+
+        /// <summary>Stops the tab's engines and the logcat that writes its file.</summary>
+        private void StopEngines(ExtendedTabPage tab)
+        {
+            tab._mIsClosing = true;
+            foreach (var engine in tab._mLogPanel._mTail)
+            {
+                try
                 {
                     engine.Stop();
                 }
-                if (tab._mLogPanel._mTag is Utils.AdbProperties adb)
+                catch (Exception ex)
                 {
-                    foreach (var connection in adb.connProperties.Values.Where(c => c.adbProcess != null && !c.adbProcess.HasExited))
-                    {
-                        connection.adbProcess.Kill();
-                    }
+                    log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
+                }
+            }
+            if (tab._mLogPanel._mTag is Utils.AdbProperties adb)
+            {
+                foreach (var connection in adb.connProperties.Values.Where(c => c.adbProcess != null && !c.adbProcess.HasExited))
+                {
+                    connection.adbProcess.Kill();
                 }
             }
         }

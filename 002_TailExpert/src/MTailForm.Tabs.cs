@@ -284,14 +284,8 @@ namespace TailExpert
             {
                 return null;
             }
-            var session = Session.Instance;
             string source = string.Join("+", parents.Select(t => t.Text));
-            int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(source)).Count();
-            var floaterName = "{" + numSameSources + "}Merge[" + source + "]";
-            var tab = new ExtendedTabPage(floaterName, TailType.MERGE_TAIL);
-            var fileTabs = fileTabsL;
-            tab.side = SelectSide(side, ref fileTabs);
-            tab.mId = source;
+            var tab = NewTab(source, "Merge[" + source + "]", TailType.MERGE_TAIL, side, out var fileTabs);
             tab._mParentTabs = parents;
             // Rows are marked with their source tab's colour, so the sources get colours of their own.
             var colors = new[] { Color.LightSkyBlue, Color.LightGreen, Color.Khaki, Color.LightPink };
@@ -300,7 +294,7 @@ namespace TailExpert
                 parents[i].BackColor = colors[i % colors.Length];
             }
             SetTabProperties(tab, "Merge[" + source + "]", sources, TailType.MERGE_TAIL, parents[0]._mLogPanel._mTabProperties.mLogFormat.mName, addTimeStamp, addIdentifier, identifier, false, false, false, null, ref fileTabs);
-            return AddTab(tab, fileTabs, sources, TailType.MERGE_TAIL, false, floaterName);
+            return AddTab(tab, fileTabs, sources, TailType.MERGE_TAIL, false);
         }
 
         /// <summary>Compares the tabs shown on the left and right in two compare tabs with aligned, coloured rows.</summary>
@@ -347,33 +341,21 @@ namespace TailExpert
         /// <summary>Opens a tab that shows the messages published to the settings' topic, one line each.</summary>
         public ExtendedTabPage MQttLogTab(Preferences.MQttSettings settings, bool addTimeStamp, bool addIdentifier, string identifier, Preferences.Side side, bool pauzed)
         {
-            var session = Session.Instance;
             string source = settings.mLastUsedTopic + "@" + settings.mHost;
-            int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(source)).Count();
-            var floaterName = "{" + numSameSources + "}Mqtt[" + source + "]";
-            var tab = new ExtendedTabPage(floaterName, TailType.MQTT_TAIL);
-            var fileTabs = fileTabsL;
-            tab.side = SelectSide(side, ref fileTabs);
-            tab.mId = source;
+            var tab = NewTab(source, "Mqtt[" + source + "]", TailType.MQTT_TAIL, side, out var fileTabs);
             SetTabProperties(tab, "Mqtt[" + source + "]", new[] { settings.mLastUsedTopic }, TailType.MQTT_TAIL, null, addTimeStamp, addIdentifier, identifier, pauzed, false, false, null, ref fileTabs);
             tab._mLogPanel._mTabProperties.mMqttSettings = new Preferences.MQttSettings(settings);
-            return AddTab(tab, fileTabs, new[] { settings.mLastUsedTopic }, TailType.MQTT_TAIL, pauzed, floaterName);
+            return AddTab(tab, fileTabs, new[] { settings.mLastUsedTopic }, TailType.MQTT_TAIL, pauzed);
         }
 
         /// <summary>Opens a tab that shows the lines of a J-Link RTT channel.</summary>
         public ExtendedTabPage RttLogTab(Preferences.SeggerRttSettings settings, Preferences.Side side, bool pauzed)
         {
-            var session = Session.Instance;
             string source = "RTT" + settings.mChannel + "@" + settings.mHost + ":" + settings.mPort;
-            int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(source)).Count();
-            var floaterName = "{" + numSameSources + "}Rtt[" + source + "]";
-            var tab = new ExtendedTabPage(floaterName, TailType.RTT_TAIL);
-            var fileTabs = fileTabsL;
-            tab.side = SelectSide(side, ref fileTabs);
-            tab.mId = source;
+            var tab = NewTab(source, "Rtt[" + source + "]", TailType.RTT_TAIL, side, out var fileTabs);
             SetTabProperties(tab, "Rtt[" + source + "]", new[] { source }, TailType.RTT_TAIL, null, false, false, null, pauzed, false, false, null, ref fileTabs);
             tab._mLogPanel._mTabProperties.mSeggerRttSettings = settings;
-            return AddTab(tab, fileTabs, new[] { source }, TailType.RTT_TAIL, pauzed, floaterName);
+            return AddTab(tab, fileTabs, new[] { source }, TailType.RTT_TAIL, pauzed);
         }
 
         /// <summary>Opens each local file in a tab of its own and starts tailing it.</summary>
@@ -382,16 +364,21 @@ namespace TailExpert
             ExtendedTabPage tab = null;
             foreach (var filename in filenames.Where(f => !string.IsNullOrEmpty(f)))
             {
-                var session = Session.Instance;
-                int numSameSources = session.MSessionData.Where(sessionTab => sessionTab.Key.Equals(filename)).Count();
-                var floaterName = "{" + numSameSources + "}" + filename;
-                tab = new ExtendedTabPage(floaterName, TailType.NORMAL_TAIL);
-                var fileTabs = fileTabsL;
-                tab.side = SelectSide(side, ref fileTabs);
-                tab.mId = filename;
+                tab = NewTab(filename, filename, TailType.NORMAL_TAIL, side, out var fileTabs);
                 SetTabProperties(tab, Path.GetFileName(filename), new[] { filename }, TailType.NORMAL_TAIL, logFormatName, addTimeStamp, addIdentifier, identifier, pauzed, false, false, null, ref fileTabs);
-                tab = AddTab(tab, fileTabs, new[] { filename }, TailType.NORMAL_TAIL, pauzed, floaterName);
+                tab = AddTab(tab, fileTabs, new[] { filename }, TailType.NORMAL_TAIL, pauzed);
             }
+            return tab;
+        }
+
+        /// <summary>A new tab of the source on the chosen side, named "{n}" + name, n counting the session's tabs of that source.</summary>
+        private ExtendedTabPage NewTab(string source, string name, TailType type, Preferences.Side side, out TabControlDnD fileTabs)
+        {
+            int numSameSources = Session.Instance.MSessionData.Count(sessionTab => sessionTab.Key.Equals(source));
+            var tab = new ExtendedTabPage("{" + numSameSources + "}" + name, type);
+            fileTabs = fileTabsL;
+            tab.side = SelectSide(side, ref fileTabs);
+            tab.mId = source;
             return tab;
         }
 
@@ -408,7 +395,7 @@ namespace TailExpert
         }
 
         /// <summary>The common rest of opening a tab: list view, panels, tree node, engines, session entry, status.</summary>
-        private ExtendedTabPage AddTab(ExtendedTabPage tab, TabControlDnD fileTabs, string[] sources, TailType type, bool pauzed, string floaterName)
+        private ExtendedTabPage AddTab(ExtendedTabPage tab, TabControlDnD fileTabs, string[] sources, TailType type, bool pauzed)
         {
             var session = Session.Instance;
             var lv = AttachListView(tab);
@@ -430,9 +417,9 @@ namespace TailExpert
                 CloseTab(tab);
                 return null;
             }
-            if (!session.MSessionData.ContainsKey(floaterName))
+            if (!session.MSessionData.ContainsKey(tab.Name))
             {
-                session.MSessionData.Add(floaterName, CreateSessionDetails(tab, ref session, type, tab.side));
+                session.MSessionData.Add(tab.Name, CreateSessionDetails(tab, ref session, type, tab.side));
             }
             numTabs++;
             MPrevActivatedTab = MActivatedTab;

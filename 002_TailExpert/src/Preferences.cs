@@ -20,7 +20,7 @@ namespace TailExpert
         /// <summary>The log formats the program ships, by name.</summary>
         public static Dictionary<string, LogFormatProperties> mDefaultLogFormats = CreateDefaultLogFormats();
 
-        public static Preferences Instance { get; set; } = new Preferences();
+        public static Preferences Instance { get; } = new Preferences();
 
         public GlobalSettings mGlobalSettings = new GlobalSettings();
         [XmlIgnore]
@@ -374,6 +374,12 @@ namespace TailExpert
                 Username = user;
                 Password = password;
             }
+
+            public AuthenticationSettings(AuthenticationSettings other) : this(other.Username, other.Password)
+            {
+                AuthMethod = other.AuthMethod;
+                PrivateKeyFile = other.PrivateKeyFile;
+            }
         }
 
         public class ProxySettings
@@ -401,7 +407,7 @@ namespace TailExpert
                 Host = other.Host;
                 Port = other.Port;
                 LastUsedPath = other.LastUsedPath;
-                Authentication = new AuthenticationSettings(other.Authentication.Username, other.Authentication.Password) { AuthMethod = other.Authentication.AuthMethod, PrivateKeyFile = other.Authentication.PrivateKeyFile };
+                Authentication = new AuthenticationSettings(other.Authentication);
                 Proxy = new ProxySettings { Host = other.Proxy.Host, Port = other.Proxy.Port, ProxyType = other.Proxy.ProxyType, Username = other.Proxy.Username, Password = other.Proxy.Password, UseSystemProxy = other.Proxy.UseSystemProxy };
             }
         }
@@ -431,7 +437,7 @@ namespace TailExpert
                 mPort = other.mPort;
                 mTCP = other.mTCP;
                 mSecure = other.mSecure;
-                mAuthentication = new AuthenticationSettings(other.mAuthentication.Username, other.mAuthentication.Password) { AuthMethod = other.mAuthentication.AuthMethod, PrivateKeyFile = other.mAuthentication.PrivateKeyFile };
+                mAuthentication = new AuthenticationSettings(other.mAuthentication);
                 mTopics = new List<string>(other.mTopics);
                 mLastUsedTopic = other.mLastUsedTopic;
                 mCaCertificate = other.mCaCertificate;

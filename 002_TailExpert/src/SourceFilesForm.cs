@@ -231,9 +231,6 @@ namespace TailExpert
             if (_mTab == null) 
                 return;
                         
-            // The bookmark view needs one column plus the main view's columns from
-            // mFirstDynamicColumnIndex on, less 2 in plain-text mode. For example, 8 main columns
-            // with index 3 need 6 columns, or 4 in plain text.
             if (_mTab._mLogPanel._mTabProperties.mBookmarks != null &&
                 e.ItemIndex >= 0 && e.ItemIndex < _mTab._mLogPanel._mTabProperties.mBookmarks.Count)
             {
@@ -248,9 +245,7 @@ namespace TailExpert
                 if (index >= 0)
                 {
                     var item = new ListViewItem { Text = _mTab._mLogPanel._mlistview._mItemsCache[index].SubItems[2].Text, Tag = _mTab._mLogPanel._mlistview._mItemsCache[index].Tag };
-                    // Cells copy the main row's dynamic columns, starting 2 later in plain-text
-                    // mode. For example, index 3 copies from column 3, or from column 5 in plain
-                    // text.
+                    // Cells copy the main row's columns from mFirstDynamicColumnIndex on.
                     for (int s = _mTab._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex; s < _mTab._mLogPanel._mlistview.Columns.Count; s++)
                     {
                         item.SubItems.Add(_mTab._mLogPanel._mlistview._mItemsCache[index].SubItems[s].Text);

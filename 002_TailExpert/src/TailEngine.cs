@@ -40,6 +40,8 @@ namespace TailExpert
         public double _mLinesPerSecond { get; set; }
         public virtual int mTotalLines { get => _mTotalLines; }
         protected System.Threading.Thread _mWorker = null;
+        /// <summary>The guard timer of the file and logcat engines; Stop stops it.</summary>
+        protected System.Windows.Forms.Timer _mReceiveTimeOutTimer = new System.Windows.Forms.Timer();
         protected bool _Pauzed = true;
         protected System.Threading.ManualResetEvent threadStop = new System.Threading.ManualResetEvent(false);
         protected System.Threading.Mutex _mMutexStop = new System.Threading.Mutex(false);
@@ -676,6 +678,7 @@ namespace TailExpert
         /// </summary>
         public virtual void Stop()
         {
+            _mReceiveTimeOutTimer.Stop();
             try
             {
                 if (this.Running)

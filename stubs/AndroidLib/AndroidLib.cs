@@ -62,11 +62,6 @@ namespace AndroidLib
             return new AdbCommand(all);
         }
 
-        public static AdbCommand FormAdbCommand(string command, params string[] args)
-        {
-            return FormAdbCommand(null, command, args);
-        }
-
         private static string Quote(string arg)
         {
             if (arg == ">" || arg == ">>" || (arg.StartsWith("\"") && arg.EndsWith("\"")))
@@ -136,7 +131,7 @@ namespace AndroidLib
             var list = new List<string>();
             try
             {
-                string output = Adb.ExecuteAdbCommand(Adb.FormAdbCommand("devices").WithTimeout(5000), false);
+                string output = Adb.ExecuteAdbCommand(Adb.FormAdbCommand(null, "devices").WithTimeout(5000), false);
                 foreach (var line in output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     var parts = line.Split(new[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries);

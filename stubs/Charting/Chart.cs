@@ -16,16 +16,16 @@ using System.Xml.Linq;
 
 namespace System.Windows.Forms.DataVisualization.Charting
 {
-    public enum SeriesChartType { Point, FastPoint, Bubble, Line, Spline, StepLine, FastLine, Bar, StackedBar, StackedBar100, Column, StackedColumn, StackedColumn100, Area, SplineArea, StackedArea, StackedArea100, Pie, Doughnut, Stock, Candlestick, Range, SplineRange, RangeBar, RangeColumn, Radar, Polar, ErrorBar, BoxPlot, Renko, ThreeLineBreak, Kagi, PointAndFigure, Funnel, Pyramid }
+    public enum SeriesChartType { Point, FastPoint, Bubble, Line, Bar, StackedBar, StackedBar100, Column, StackedColumn, StackedColumn100, StackedArea, Pie, Doughnut, Stock, Candlestick, RangeBar, RangeColumn, Funnel, Pyramid }
     public enum MarkerStyle { None, Square, Circle, Diamond, Triangle, Cross, Star4, Star5, Star6, Star10 }
-    public enum ChartValueType { Auto, Double, Single, Int32, Int64, UInt32, UInt64, String, DateTime, Date, Time, DateTimeOffset }
-    public enum GradientStyle { None, LeftRight, TopBottom, Center, DiagonalLeft, DiagonalRight, HorizontalCenter, VerticalCenter }
+    public enum ChartValueType { Auto }
+    public enum GradientStyle { TopBottom }
     public enum BorderSkinStyle { None, Emboss, Raised, Sunken }
     public enum TextAntiAliasingQuality { Normal, High, SystemDefault }
     public enum ChartDashStyle { NotSet, Dash, DashDot, DashDotDot, Dot, Solid }
-    public enum DateTimeIntervalType { Auto, Number, Years, Months, Weeks, Days, Hours, Minutes, Seconds, Milliseconds, NotSet }
-    public enum ChartHatchStyle { None, BackwardDiagonal, Cross, DiagonalCross, OutlinedDiamond, Percent50, SolidDiamond }
-    public enum ChartElementType { Nothing, Title, PlottingArea, Axis, Gridlines, AxisLabels, DataPoint, DataPointLabel, LegendArea, LegendItem }
+    public enum DateTimeIntervalType { Auto }
+    public enum ChartHatchStyle { None, OutlinedDiamond }
+    public enum ChartElementType { Nothing, PlottingArea, DataPoint }
 
     /// <summary>A rectangle in percent of the parent element.</summary>
     public class ElementPosition
@@ -90,7 +90,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
         public double ViewMinimum => Min ?? mAxis.Minimum;
         public double ViewMaximum => Max ?? mAxis.Maximum;
-        public bool IsZoomed => Min.HasValue;
 
         public void Zoom(double from, double to)
         {
@@ -277,11 +276,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
             var point = new DataPoint { XValue = xv, YValues = y.Select(ToDouble).ToArray(), AxisLabel = axisLabel };
             Add(point);
             return Count - 1;
-        }
-
-        public int AddY(object y)
-        {
-            return AddXY(Count + 1, y);
         }
 
         internal static double ToDouble(object o)
@@ -562,12 +556,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
                 mBound = false;
                 Invalidate();
             }
-        }
-
-        public void DataBind()
-        {
-            mBound = false;
-            BindData();
         }
 
         public void BeginInit()

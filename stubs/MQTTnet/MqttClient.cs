@@ -30,7 +30,6 @@ namespace MQTTnet
     public class MqttTopicFilter
     {
         public string Topic { get; set; }
-        public int QualityOfServiceLevel { get; set; }
     }
 
     public class MqttTopicFilterBuilder
@@ -84,12 +83,10 @@ namespace MQTTnet.Client
     public class MqttClientDisconnectedEventArgs : EventArgs
     {
         public bool ClientWasConnected { get; }
-        public Exception Exception { get; }
 
-        public MqttClientDisconnectedEventArgs(bool wasConnected, Exception exception)
+        public MqttClientDisconnectedEventArgs(bool wasConnected)
         {
             ClientWasConnected = wasConnected;
-            Exception = exception;
         }
     }
 
@@ -183,7 +180,7 @@ namespace MQTTnet.Client
             body.WriteByte((byte)(id >> 8));
             body.WriteByte((byte)id);
             WriteString(body, filter.Topic);
-            body.WriteByte((byte)filter.QualityOfServiceLevel);
+            body.WriteByte(0); // QoS 0
             await SendAndWaitAsync(0x82, id, body.ToArray());
         }
 
@@ -283,7 +280,6 @@ namespace MQTTnet.Client
 
         private async Task ReadLoop()
         {
-            Exception error = null;
             try
             {
                 while (true)
@@ -301,16 +297,16 @@ namespace MQTTnet.Client
                     await HandlePacket(header, body);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                error = ex;
+                // a lost connection ends the loop
             }
             bool wasConnected = mConnected;
             Close();
             mConnAck?.TrySetResult(new byte[0]);
             if (wasConnected && DisconnectedAsync != null)
             {
-                await DisconnectedAsync(new MqttClientDisconnectedEventArgs(true, error));
+                await DisconnectedAsync(new MqttClientDisconnectedEventArgs(true));
             }
         }
 

@@ -50,7 +50,7 @@ namespace TailExpert.Tests
                 form.RefreshActiveTab();
                 Assert.Equal(new[] { 1, 3 }, statistics["alpha"].mDot);
                 Assert.Equal(new[] { 2 }, statistics["beta"].mDot);
-                var points = Ui.Get<System.Windows.Forms.DataVisualization.Charting.Chart>(pane.Chart, "chart").Series["Stat"].Points;
+                var points = Ui.Get<System.Windows.Forms.DataVisualization.Charting.Chart>(Ui.Get<StatForm>(pane, "mChart"), "chart").Series["Stat"].Points;
                 Assert.Equal(new[] { 2.0, 1.0 }, points.Select(p => p.YValues[0]));
             }
         }
@@ -70,7 +70,7 @@ namespace TailExpert.Tests
                 var data = Preferences.Instance.mPlotProperties[tab].mPlotItems.mDataset["v"].Value;
                 Assert.Equal(new[] { 1, 3, 4 }, data.Select(x => x.Key));
                 Assert.Equal(new object[] { 10.0, 30.0, 20.0 }, data.Select(x => x.Value));
-                Assert.NotNull(pane.Chart);
+                Assert.NotNull(Ui.Get<ChartForm>(pane, "mChart"));
 
                 Ui.Call(form, "GotoLine", tab, 3);
                 var lv = tab._mLogPanel._mlistview;
@@ -100,8 +100,8 @@ namespace TailExpert.Tests
                 var tab = Ui.OpenTab(form, "t 5", "t 7");
                 Ui.AnswerDialog<GraphWizardForm>(dialog =>
                 {
-                    dialog.PlotName = "numbers";
-                    dialog.Column = "Message";
+                    Ui.Get<TextBox>(dialog, "mName").Text = "numbers";
+                    Ui.Get<ComboBox>(dialog, "mColumn").SelectedItem = "Message";
                     dialog.AcceptButton.PerformClick();
                 });
                 Ui.Click(form, "graphWizardToolStripMenuItem_Click");

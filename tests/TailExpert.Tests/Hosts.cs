@@ -10,7 +10,7 @@ namespace TailExpert.Tests
     public abstract class LocalHost : IDisposable
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "tailexpert-host-" + Guid.NewGuid().ToString("N"));
-        private Process mProcess;
+        protected Process mProcess;
 
         protected void Start(string program, string arguments, int port)
         {

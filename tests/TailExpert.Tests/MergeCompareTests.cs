@@ -17,8 +17,9 @@ namespace TailExpert.Tests
                 var second = Ui.OpenTab(form, "b1");
                 Ui.AnswerDialog<MergeSelectorForm>(dialog =>
                 {
-                    dialog.Select(first, true);
-                    dialog.Select(second, true);
+                    var list = Ui.Get<CheckedListBox>(dialog, "mTabs");
+                    list.SetItemChecked(0, true);
+                    list.SetItemChecked(1, true);
                     dialog.AcceptButton.PerformClick();
                 });
                 Ui.Click(form, "mergeToolStripMenuItem_Click");
@@ -56,19 +57,6 @@ namespace TailExpert.Tests
                              left.graphResults.Select(r => r.resultStatus).ToArray());
                 Assert.Same(left.graphResults, Ui.Get<GraphPanel>(form, "graphPanel").graphResults);
             }
-        }
-
-        [Fact]
-        public void DiffSpansCoverEqualAddedDeletedAndReplacedLines()
-        {
-            List<KeyValuePair<string, string>> Lines(params string[] text) => text.Select((t, i) => new KeyValuePair<string, string>((i + 1).ToString(), t)).ToList();
-            var engine = new DiffEngine();
-            engine.ProcessDiff(new DiffList_TextFile(Lines("a", "b", "c", "d"), 0, false, false), new DiffList_TextFile(Lines("a", "x", "b", "C"), 0, false, false), DiffEngineLevel.Medium);
-            var spans = engine.DiffReport().Cast<DiffResultSpan>().Select(s => (s.Status, s.Length)).ToList();
-            Assert.Equal(new[] { (DiffResultSpanStatus.NoChange, 1), (DiffResultSpanStatus.AddDestination, 1), (DiffResultSpanStatus.NoChange, 1), (DiffResultSpanStatus.Replace, 1), (DiffResultSpanStatus.DeleteSource, 1) }, spans);
-
-            engine.ProcessDiff(new DiffList_TextFile(Lines("12:00 A", "12:01 b"), 6, true, true), new DiffList_TextFile(Lines("13:00 a", "13:01  b"), 6, true, true), DiffEngineLevel.Medium);
-            Assert.Equal(new[] { DiffResultSpanStatus.NoChange }, engine.DiffReport().Cast<DiffResultSpan>().Select(s => s.Status).ToArray());
         }
     }
 }

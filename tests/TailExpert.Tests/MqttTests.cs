@@ -52,6 +52,8 @@ namespace TailExpert.Tests
         {
             using (var form = Ui.ShowMainForm())
             {
+                // a host never used before
+                Preferences.Instance.mGlobalSettings.mMqttSettings.Clear();
                 var tab = Open(form, "sensors/door");
                 mBroker.Publish("sensors/door", "open");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 1, 10000));

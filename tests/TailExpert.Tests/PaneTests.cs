@@ -51,6 +51,7 @@ namespace TailExpert.Tests
             using (var form = Ui.ShowMainForm())
             {
                 var tab = Ui.OpenTab(form, "l1", "l2", "l3", "l4", "l5");
+                int scrollLines = Preferences.Instance.mGlobalSettings.mNumScrollLines;
                 Preferences.Instance.mGlobalSettings.mNumScrollLines = 5;
                 Select(tab, 3);
                 Ui.AnswerDialog<TextInputDialog>(dialog =>
@@ -59,7 +60,7 @@ namespace TailExpert.Tests
                     dialog.AcceptButton.PerformClick();
                 });
                 Ui.Click(form, "addCommentToolStripMenuItem_Click");
-                Assert.Equal(1, Ui.Get<CommentForm>(form, "_mCommentForm").Count);
+                Assert.Single(Ui.Get<ListView>(Ui.Get<CommentForm>(form, "_mCommentForm"), "mList").Items);
 
                 Ui.Append(tab._mLogPanel._mFilename, "l6", "l7");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Last() == "l7"));
@@ -70,6 +71,7 @@ namespace TailExpert.Tests
 
                 Ui.Click(form, "clearCommentsToolStripMenuItem_Click");
                 Assert.Empty(tab._mLogPanel._mTabProperties.mCallouts);
+                Preferences.Instance.mGlobalSettings.mNumScrollLines = scrollLines;
             }
         }
 

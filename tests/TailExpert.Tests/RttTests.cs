@@ -1,53 +1,35 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace TailExpert.Tests
 {
     public class RttTests
     {
-        /// <summary>A J-Link RTT telnet port on loopback: per connection it reads the config line, then sends the given lines.</summary>
-        private sealed class FakeProbe : System.IDisposable
+        /// <summary>stubs/rtt/rtt-server.py on a loopback port, streaming the given lines over and over; Configs are the config lines it got.</summary>
+        private sealed class Probe : LocalHost
         {
-            private readonly TcpListener mListener = new TcpListener(IPAddress.Loopback, 0);
+            public const int Port = 19031;
             public readonly List<string> Configs = new List<string>();
-            public int Port => ((IPEndPoint)mListener.LocalEndpoint).Port;
 
-            public FakeProbe(params string[][] connections)
+            public Probe(params string[] lines)
             {
-                mListener.Start();
-                new Thread(() =>
+                Directory.CreateDirectory(Folder);
+                File.WriteAllLines(Folder + "/lines", lines);
+                Start("python3", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/rtt/rtt-server.py")) + " " + Port + " " + Folder + "/lines", Port);
+                mProcess.OutputDataReceived += (s, e) =>
                 {
-                    try
+                    if (e.Data != null && e.Data.StartsWith("client config: "))
                     {
-                        foreach (var lines in connections)
+                        lock (Configs)
                         {
-                            using (var client = mListener.AcceptTcpClient())
-                            {
-                                var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
-                                lock (Configs)
-                                {
-                                    Configs.Add(reader.ReadLine());
-                                }
-                                var data = Encoding.ASCII.GetBytes(string.Join("\n", lines) + "\n");
-                                client.GetStream().Write(data, 0, data.Length);
-                                Thread.Sleep(300);
-                            }
+                            Configs.Add(e.Data.Substring("client config: ".Length));
                         }
                     }
-                    catch (SocketException)
-                    {
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Dispose()
-            {
-                mListener.Stop();
+                };
+                mProcess.BeginOutputReadLine();
             }
         }
 
@@ -59,34 +41,42 @@ namespace TailExpert.Tests
         [Fact]
         public void StreamedLinesAreShownAndTheConfigStringNamesChannelAndAddress()
         {
-            using (var probe = new FakeProbe(new[] { "boot ok", "tick 1" }, new[] { "tick 2" }))
-            using (var form = Ui.ShowMainForm())
+            using (var probe = new Probe("boot ok", "tick 1"))
             {
-                var tab = form.RttLogTab(Settings(probe.Port, "0x20000000"), Preferences.Side.Any, false);
-                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length >= 2, 10000));
-                Assert.Equal(new[] { "boot ok", "tick 1" }, new[] { Ui.Rows(tab)[0], Ui.Rows(tab)[1] });
-                Assert.Equal("$$SEGGER_TELNET_ConfigStr=RTTCh;1;SetRTTAddr 0x20000000;", probe.Configs[0]);
-            }
-            using (var probe = new FakeProbe(new[] { "range" }))
-            using (var form = Ui.ShowMainForm())
-            {
-                form.RttLogTab(Settings(probe.Port, "0x20000000 0x10000"), Preferences.Side.Any, false);
-                Assert.True(Ui.WaitFor(() => probe.Configs.Count > 0, 10000));
-                Assert.Equal("$$SEGGER_TELNET_ConfigStr=RTTCh;1;SetRTTSearchRanges 0x20000000 0x10000;", probe.Configs[0]);
+                using (var form = Ui.ShowMainForm())
+                {
+                    var tab = form.RttLogTab(Settings(Probe.Port, "0x20000000"), Preferences.Side.Any, false);
+                    Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length >= 2, 10000));
+                    Assert.Equal(new[] { "boot ok", "tick 1" }, new[] { Ui.Rows(tab)[0], Ui.Rows(tab)[1] });
+                    Assert.True(Ui.WaitFor(() => probe.Configs.Count == 1));
+                    Assert.Equal("$$SEGGER_TELNET_ConfigStr=RTTCh;1;SetRTTAddr 0x20000000;", probe.Configs[0]);
+                }
+                using (var form = Ui.ShowMainForm())
+                {
+                    form.RttLogTab(Settings(Probe.Port, "0x20000000 0x10000"), Preferences.Side.Any, false);
+                    Assert.True(Ui.WaitFor(() => probe.Configs.Count == 2, 10000));
+                    Assert.Equal("$$SEGGER_TELNET_ConfigStr=RTTCh;1;SetRTTSearchRanges 0x20000000 0x10000;", probe.Configs[1]);
+                }
             }
         }
 
         [Fact]
         public void DroppedConnectionIsMadeAgainAndLinesContinue()
         {
-            using (var probe = new FakeProbe(new[] { "first" }, new[] { "second" }))
             using (var form = Ui.ShowMainForm())
             {
-                var tab = form.RttLogTab(Settings(probe.Port, null), Preferences.Side.Any, false);
-                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 2, 15000));
-                Assert.Equal(new[] { "first", "second" }, Ui.Rows(tab));
-                Assert.Equal(2, probe.Configs.Count);
-                Assert.Equal("$$SEGGER_TELNET_ConfigStr=RTTCh;1;", probe.Configs[1]);
+                ExtendedTabPage tab;
+                using (new Probe("first"))
+                {
+                    tab = form.RttLogTab(Settings(Probe.Port, null), Preferences.Side.Any, false);
+                    Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length > 0, 10000));
+                }
+                using (var probe = new Probe("second"))
+                {
+                    Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Contains("second"), 15000));
+                    Assert.Equal("first", Ui.Rows(tab)[0]);
+                    Assert.Equal("$$SEGGER_TELNET_ConfigStr=RTTCh;1;", probe.Configs[0]);
+                }
             }
         }
     }

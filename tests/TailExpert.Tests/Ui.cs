@@ -149,7 +149,6 @@ namespace TailExpert.Tests
 
         public static MTailForm ShowMainForm()
         {
-            Preferences.Instance = new Preferences();
             Session.Instance.MSessionData.Clear();
             var form = new MTailForm();
             form.Show();

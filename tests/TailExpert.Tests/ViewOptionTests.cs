@@ -80,8 +80,8 @@ namespace TailExpert.Tests
                 var tab = OpenLogcat(form);
                 Ui.AnswerDialog<DateTimeFilterForm>(dialog =>
                 {
-                    dialog.From = DateTime.Today + new TimeSpan(0, 3, 13, 31);
-                    dialog.To = DateTime.Today + new TimeSpan(0, 3, 13, 33, 500);
+                    Ui.Get<DateTimePicker>(dialog, "mFrom").Value = DateTime.Today + new TimeSpan(0, 3, 13, 31);
+                    Ui.Get<DateTimePicker>(dialog, "mTo").Value = DateTime.Today + new TimeSpan(0, 3, 13, 33, 500);
                     dialog.AcceptButton.PerformClick();
                 });
                 Ui.Click(form, "filterOnDateTimeToolStripMenuItem_Click");
@@ -97,7 +97,7 @@ namespace TailExpert.Tests
                 var tab = OpenLogcat(form);
                 Ui.AnswerDialog<LevelForm>(dialog =>
                 {
-                    dialog.Level = Preferences.eLogLevel.WARNING;
+                    Ui.Get<ComboBox>(dialog, "mLevel").SelectedItem = Preferences.eLogLevel.WARNING;
                     dialog.AcceptButton.PerformClick();
                 });
                 Ui.Click(form, "selectMinVisibleLogLevelToolStripMenuItem_Click");

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 namespace TailExpert
 {
-    /// <summary>A small fixed dialog: labelled fields in two columns, then OK and Cancel.</summary>
+    /// <summary>A small fixed dialog; its rows, when it has any, are labelled fields in two columns, then OK and Cancel.</summary>
     public class DialogForm : Form
     {
         protected readonly TableLayoutPanel mLayout = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
@@ -16,11 +16,14 @@ namespace TailExpert
             MinimizeBox = false;
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Controls.Add(mLayout);
         }
 
         protected void Row(string label, Control control)
         {
+            if (mLayout.Parent == null)
+            {
+                Controls.Add(mLayout);
+            }
             mLayout.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
             mLayout.Controls.Add(control);
         }

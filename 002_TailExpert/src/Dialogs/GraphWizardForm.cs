@@ -30,29 +30,19 @@ namespace TailExpert
             FormClosing += (s, e) => { if (DialogResult == DialogResult.OK) { AddPlotRule(); } };
         }
 
-        public string PlotName { get { return mName.Text; } set { mName.Text = value; } }
-        public string Column { get { return mColumn.Text; } set { mColumn.SelectedItem = value; } }
-        public string RegEx { get { return mRegEx.Text; } set { mRegEx.Text = value; } }
-
         /// <summary>The rule: the regex as given, or one that takes the first number of the chosen column.</summary>
-        public void AddPlotRule()
+        private void AddPlotRule()
         {
             if (mTab == null || string.IsNullOrEmpty(mName.Text) || (string.IsNullOrEmpty(mRegEx.Text) && string.IsNullOrEmpty(mColumn.Text)))
             {
                 return;
             }
-            if (!Preferences.Instance.mPlotProperties.TryGetValue(mTab, out var properties))
-            {
-                properties = new Preferences.PlotProperties();
-                Preferences.Instance.mPlotProperties[mTab] = properties;
-            }
-            properties.mPlotSettings[mName.Text] = new Preferences.PlotSettings
+            PlotForm.AddSetting(mTab, new Preferences.PlotSettings
             {
                 mName = mName.Text,
                 mRegEx = string.IsNullOrEmpty(mRegEx.Text) ? @"([-+]?\d+(?:\.\d+)?)" : mRegEx.Text,
                 mColumn = string.IsNullOrEmpty(mRegEx.Text) ? mColumn.Text : string.Empty
-            };
-            MTailForm.This.ReloadListview(mTab);
+            });
             MTailForm.This.RefreshActiveTab();
         }
     }

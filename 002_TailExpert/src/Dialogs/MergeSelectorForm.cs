@@ -43,34 +43,10 @@ namespace TailExpert
 
         public IEnumerable<ExtendedTabPage> SelectedTabs => mTabs.CheckedItems.Cast<TabEntry>().Select(x => x.Tab).ToList();
 
-        /// <summary>Checks the tab in the list, as a click on it does.</summary>
-        public void Select(ExtendedTabPage tab, bool selected)
-        {
-            for (int i = 0; i < mTabs.Items.Count; i++)
-            {
-                if (((TabEntry)mTabs.Items[i]).Tab == tab)
-                {
-                    mTabs.SetItemChecked(i, selected);
-                }
-            }
-        }
+        public bool AddTimeStamp => mTimeStamp.Checked;
 
-        public bool AddTimeStamp
-        {
-            get { return mTimeStamp.Checked; }
-            set { mTimeStamp.Checked = value; }
-        }
+        public bool AddIdentifier => mIdentifier.Checked;
 
-        public bool AddIdentifier
-        {
-            get { return mIdentifier.Checked; }
-            set { mIdentifier.Checked = value; }
-        }
-
-        public string Identifier
-        {
-            get { return mIdentifierText.Text; }
-            set { mIdentifierText.Text = value; }
-        }
+        public string Identifier => mIdentifierText.Text;
     }
 }

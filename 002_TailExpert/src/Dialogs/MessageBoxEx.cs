@@ -8,18 +8,7 @@ namespace TailExpert
     {
         private static Form Create(string caption, string text, int milliseconds, FormStartPosition position)
         {
-            var form = new Form
-            {
-                Text = caption ?? string.Empty,
-                FormBorderStyle = FormBorderStyle.FixedDialog,
-                StartPosition = position,
-                MaximizeBox = false,
-                MinimizeBox = false,
-                ShowInTaskbar = false,
-                AutoSize = true,
-                AutoSizeMode = AutoSizeMode.GrowAndShrink,
-                MinimumSize = new Size(240, 100)
-            };
+            var form = new DialogForm(caption ?? string.Empty) { StartPosition = position, ShowInTaskbar = false, MinimumSize = new Size(240, 100) };
             var label = new Label { Text = text, AutoSize = true, Padding = new Padding(12), MaximumSize = new Size(600, 0) };
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
             form.Controls.Add(label);
@@ -43,14 +32,7 @@ namespace TailExpert
             }
         }
 
-        public static DialogResult ShowDialog(IWin32Window owner, string text, int milliseconds)
-        {
-            using (var form = Create(string.Empty, text, milliseconds, FormStartPosition.CenterParent))
-            {
-                return form.ShowDialog(owner);
-            }
-        }
-
+        /// <summary>As the compare's caller asks; the box has one OK button and no icon, whatever buttons and icon say.</summary>
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, FormStartPosition position, uint milliseconds)
         {
             using (var form = Create(caption, text, (int)milliseconds, position))

@@ -39,13 +39,13 @@ namespace TailExpert
             AddButtons();
         }
 
-        public string Host { get { return mHost.Text; } set { mHost.Text = value; } }
-        public int Port { get { return (int)mPort.Value; } set { mPort.Value = value; } }
-        public int Channel { get { return (int)mChannel.Value; } set { mChannel.Value = value; } }
-        public bool Auto { get { return mAuto.Checked; } set { mAuto.Checked = value; } }
-        public string Address { get { return mAddress.Text; } set { mAddress.Text = value; } }
-        public bool SaveToFile { get { return mSave.Checked; } set { mSave.Checked = value; } }
-        public string SaveFileName { get { return mFile.Text; } set { mFile.Text = value; } }
+        public string Host => mHost.Text;
+        public int Port => (int)mPort.Value;
+        public int Channel => (int)mChannel.Value;
+        public bool Auto => mAuto.Checked;
+        public string Address => mAddress.Text;
+        public bool SaveToFile => mSave.Checked;
+        public string SaveFileName => mFile.Text;
 
         /// <summary>The settings entered.</summary>
         public Preferences.SeggerRttSettings Settings => new Preferences.SeggerRttSettings

@@ -82,17 +82,13 @@ namespace TailExpert
             mSystemProxy.Checked = credentials.Proxy.UseSystemProxy;
         }
 
-        public string Host { get { return mHost.Text; } set { mHost.Text = value; } }
-        public int Port { get { return (int)mPort.Value; } set { mPort.Value = value; } }
-        public string User { get { return mUser.Text; } set { mUser.Text = value; } }
-        public string Password { get { return mPassword.Text; } set { mPassword.Text = value; } }
-        public string KeyFile { get { return mKeyFile.Text; } set { mKeyFile.Text = value; } }
+        public string Host => mHost.Text;
+        public int Port => (int)mPort.Value;
+        public string User => mUser.Text;
+        public string Password => mPassword.Text;
+        public string KeyFile => mKeyFile.Text;
 
-        public Preferences.eAuthMethod AuthMethod
-        {
-            get { return (Preferences.eAuthMethod)mMethod.SelectedItem; }
-            set { mMethod.SelectedItem = value; }
-        }
+        public Preferences.eAuthMethod AuthMethod => (Preferences.eAuthMethod)mMethod.SelectedItem;
 
         /// <summary>The credentials entered; the host is remembered (keeping its last folder).</summary>
         public Preferences.SftpCredentials Credentials

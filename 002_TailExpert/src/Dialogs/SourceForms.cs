@@ -40,13 +40,13 @@ namespace TailExpert
             AddButtons();
         }
 
-        public bool AddTimeStamp { get { return mTimeStamp.Checked; } set { mTimeStamp.Checked = value; } }
-        public bool AddIdentifier { get { return mIdentifier.Checked; } set { mIdentifier.Checked = value; } }
-        public string Identifier { get { return mIdentifierText.Text; } set { mIdentifierText.Text = value; } }
-        public bool StartPauzed { get { return mPauzed.Checked; } set { mPauzed.Checked = value; } }
-        public bool DisplayHex { get { return mHex.Checked; } set { mHex.Checked = value; } }
-        public bool SaveToFile { get { return mSave.Checked; } set { mSave.Checked = value; } }
-        public string SaveFile { get { return mSaveFile.Text; } set { mSaveFile.Text = value; } }
+        public bool AddTimeStamp => mTimeStamp.Checked;
+        public bool AddIdentifier => mIdentifier.Checked;
+        public string Identifier => mIdentifierText.Text;
+        public bool StartPauzed => mPauzed.Checked;
+        public bool DisplayHex => mHex.Checked;
+        public bool SaveToFile => mSave.Checked;
+        public string SaveFile => mSaveFile.Text;
     }
 
     /// <summary>The address and port to listen on for syslog messages, UDP or TCP.</summary>
@@ -66,9 +66,9 @@ namespace TailExpert
             AddOptions(true);
         }
 
-        public string Address { get { return mAddress.Text; } set { mAddress.Text = value; } }
-        public int Port { get { return (int)mPort.Value; } set { mPort.Value = value; } }
-        public System.Net.Sockets.ProtocolType Protocol { get { return (System.Net.Sockets.ProtocolType)mProtocol.SelectedItem; } set { mProtocol.SelectedItem = value; } }
+        public string Address => mAddress.Text;
+        public int Port => (int)mPort.Value;
+        public System.Net.Sockets.ProtocolType Protocol => (System.Net.Sockets.ProtocolType)mProtocol.SelectedItem;
     }
 
     /// <summary>The serial port and its line settings.</summary>
@@ -105,7 +105,7 @@ namespace TailExpert
             AddOptions(true);
         }
 
-        public string PortName { get { return mPortName.Text; } set { mPortName.Text = value; } }
+        public string PortName => mPortName.Text;
 
         public Preferences.SerialSettings Settings => new Preferences.SerialSettings
         {
@@ -143,6 +143,6 @@ namespace TailExpert
             AddOptions(false);
         }
 
-        public string LogName { get { return mLog.Text; } set { mLog.Text = value; } }
+        public string LogName => mLog.Text;
     }
 }

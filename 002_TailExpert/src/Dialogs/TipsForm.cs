@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace TailExpert
 {
     /// <summary>Short tips on the program's own commands, one at a time, with Next and Close.</summary>
-    public class TipsForm : Form
+    public class TipsForm : DialogForm
     {
         public static readonly string[] Tips =
         {
@@ -20,14 +20,10 @@ namespace TailExpert
         private readonly Label mTip = new Label { Dock = DockStyle.Fill, Padding = new Padding(10) };
         private int mIndex;
 
-        public TipsForm()
+        public TipsForm() : base("Tips")
         {
-            Text = "Tips";
+            AutoSize = false;
             ClientSize = new Size(420, 160);
-            StartPosition = FormStartPosition.CenterParent;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
             var bar = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 36 };
             var close = new Button { Text = "Close", DialogResult = DialogResult.Cancel };
             close.Click += (s, e) => Close();
@@ -40,8 +36,6 @@ namespace TailExpert
             CancelButton = close;
             ShowTip(0);
         }
-
-        public string CurrentTip => mTip.Text;
 
         public void ShowTip(int index)
         {

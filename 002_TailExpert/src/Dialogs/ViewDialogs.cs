@@ -22,9 +22,9 @@ namespace TailExpert
             AddButtons();
         }
 
-        public DateTime From { get { return mFrom.Value; } set { mFrom.Value = value; } }
-        public DateTime To { get { return mTo.Value; } set { mTo.Value = value; } }
-        public bool Active { get { return mActive.Checked; } set { mActive.Checked = value; } }
+        public DateTime From => mFrom.Value;
+        public DateTime To => mTo.Value;
+        public bool Active => mActive.Checked;
 
         public Preferences.DateTimeFilter Filter => new Preferences.DateTimeFilter { mFrom = From, mTo = To, mActive = Active };
     }
@@ -43,10 +43,6 @@ namespace TailExpert
             AddButtons();
         }
 
-        public Preferences.eLogLevel Level
-        {
-            get { return (Preferences.eLogLevel)mLevel.SelectedItem; }
-            set { mLevel.SelectedItem = value; }
-        }
+        public Preferences.eLogLevel Level => (Preferences.eLogLevel)mLevel.SelectedItem;
     }
 }

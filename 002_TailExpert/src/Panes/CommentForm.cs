@@ -6,7 +6,6 @@ namespace TailExpert
     /// <summary>The notes pane: the comments (callouts) of the active tab; a click goes to the line.</summary>
     public class CommentForm : SidePaneForm
     {
-        private readonly ListView mList;
 
         public CommentForm()
         {
@@ -18,11 +17,6 @@ namespace TailExpert
             bar.Controls.Add(CreateButton("Remove", (s, e) => RemoveSelected()));
             Controls.Add(mList);
             Controls.Add(bar);
-        }
-
-        public void ClearAll()
-        {
-            mList.Items.Clear();
         }
 
         public void UpdateListview(ExtendedTabPage tab)
@@ -39,7 +33,6 @@ namespace TailExpert
             }
         }
 
-        public int Count => mList.Items.Count;
 
         private void List_Click(object sender, EventArgs e)
         {

@@ -5,7 +5,6 @@ namespace TailExpert
     /// <summary>The detail pane: the columns of the selected line, one per row, header and value.</summary>
     public class DetailForm : SidePaneForm
     {
-        private readonly ListView mList;
 
         public DetailForm()
         {
@@ -38,7 +37,5 @@ namespace TailExpert
                 mList.Items.Add(new ListViewItem(new[] { header, item.SubItems[i].Text }));
             }
         }
-
-        public int Count => mList.Items.Count;
     }
 }

@@ -8,11 +8,9 @@ namespace TailExpert
     /// <summary>The guard pane: the guard events of the active tab (text expected, timeout, auto reset, active) with their remaining time.</summary>
     public class GuardForm : SidePaneForm
     {
-        private readonly ListView mList;
         private readonly TextBox mName = new TextBox { Width = 200 };
         private readonly NumericUpDown mSeconds = new NumericUpDown { Minimum = 1, Maximum = 86400, Value = 10, Width = 70 };
         private readonly CheckBox mAutoReset = new CheckBox { Text = "Auto reset", AutoSize = true, Checked = true };
-        private bool mFilling;
 
         public GuardForm()
         {

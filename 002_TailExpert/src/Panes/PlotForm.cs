@@ -9,10 +9,8 @@ namespace TailExpert
         /// <summary>Held while a chart reads or changes the plot data.</summary>
         public static readonly object lockChart = new object();
 
-        private readonly ListView mList;
         private readonly TextBox mName = new TextBox { Width = 120 };
         private readonly TextBox mRegEx = new TextBox { Width = 220 };
-        private bool mFilling;
         private readonly SplitContainer mSplit = new SplitContainer { Dock = DockStyle.Fill };
         private ChartForm mChart;
 
@@ -34,9 +32,6 @@ namespace TailExpert
             Controls.Add(bar);
         }
 
-        /// <summary>The chart of the shown tab's plot data; null until a tab has plot data.</summary>
-        public ChartForm Chart => mChart;
-
         /// <summary>Draws the tab's plot data in the chart beside the rules; a click on a point goes to its line.</summary>
         private void DrawChart(ExtendedTabPage tab, Preferences.PlotProperties properties)
         {
@@ -55,13 +50,6 @@ namespace TailExpert
             mChart.mTab = tab;
             mChart.UpdateChart(properties, Preferences.Instance.mGlobalSettings.mPlotChartType, Preferences.Instance.mGlobalSettings.mPlotMarkerStyle);
             mChart.Invalidate(true);
-        }
-
-        public void ClearAll()
-        {
-            mFilling = true;
-            mList.Items.Clear();
-            mFilling = false;
         }
 
         public void SetVisible(bool visible)
@@ -100,14 +88,20 @@ namespace TailExpert
             {
                 return;
             }
-            if (!Preferences.Instance.mPlotProperties.TryGetValue(mTab, out var properties))
+            AddSetting(mTab, new Preferences.PlotSettings { mName = mName.Text, mRegEx = mRegEx.Text });
+            UpdateListView(mTab, false, true);
+        }
+
+        /// <summary>Adds (or replaces) a plot rule of the tab and plots the tab's lines again.</summary>
+        public static void AddSetting(ExtendedTabPage tab, Preferences.PlotSettings setting)
+        {
+            if (!Preferences.Instance.mPlotProperties.TryGetValue(tab, out var properties))
             {
                 properties = new Preferences.PlotProperties();
-                Preferences.Instance.mPlotProperties[mTab] = properties;
+                Preferences.Instance.mPlotProperties[tab] = properties;
             }
-            properties.mPlotSettings[mName.Text] = new Preferences.PlotSettings { mName = mName.Text, mRegEx = mRegEx.Text };
-            MTailForm.This.ReloadListview(mTab);
-            UpdateListView(mTab, false, true);
+            properties.mPlotSettings[setting.mName] = setting;
+            MTailForm.This.ReloadListview(tab);
         }
 
         private void RemoveSelected()

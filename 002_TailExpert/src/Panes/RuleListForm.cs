@@ -12,7 +12,6 @@ namespace TailExpert
     public class RuleListForm : SidePaneForm
     {
         private readonly Func<TabProperties, List<Preferences.FilterProperties>> mRules;
-        private readonly ListView mList;
         private readonly ComboBox mColumn = new ComboBox { Width = 110 };
         private readonly ComboBox mOperation = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
         private readonly TextBox mFind = new TextBox { Width = 160 };
@@ -23,7 +22,6 @@ namespace TailExpert
         private readonly CheckBox mShowOnlyMatch = new CheckBox { Text = "Only match", AutoSize = true };
         private readonly CheckBox mNewView = new CheckBox { Text = "New view", AutoSize = true };
         private readonly bool mWithReplace;
-        private bool mFilling;
 
         public RuleListForm(string name, Func<TabProperties, List<Preferences.FilterProperties>> rules, bool withReplace)
         {
@@ -73,13 +71,6 @@ namespace TailExpert
         public bool Active(ExtendedTabPage tab)
         {
             return tab != null && mRules(tab._mLogPanel._mTabProperties).Any(r => r.mActive);
-        }
-
-        public void ClearAll()
-        {
-            mFilling = true;
-            mList.Items.Clear();
-            mFilling = false;
         }
 
         /// <summary>Writes the active marks of the list back into the tab's rules.</summary>

@@ -7,6 +7,9 @@ namespace TailExpert
     public class SidePaneForm : Form
     {
         protected ExtendedTabPage mTab;
+        protected ListView mList;
+        /// <summary>Set while the list is filled, so its check handlers leave the rules alone.</summary>
+        protected bool mFilling;
 
         public SidePaneForm()
         {
@@ -14,6 +17,13 @@ namespace TailExpert
             FormBorderStyle = FormBorderStyle.None;
             Dock = DockStyle.Fill;
             ShowInTaskbar = false;
+        }
+
+        public void ClearAll()
+        {
+            mFilling = true;
+            mList.Items.Clear();
+            mFilling = false;
         }
 
         public void Enable(bool enable)

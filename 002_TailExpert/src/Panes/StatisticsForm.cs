@@ -8,13 +8,11 @@ namespace TailExpert
     /// <summary>The statistics pane: keywords counted in the active tab's lines.</summary>
     public class StatisticsForm : SidePaneForm
     {
-        private readonly ListView mList;
         private readonly TextBox mKeyword = new TextBox { Width = 200 };
         private readonly CheckBox mLifeUpdate = new CheckBox { Text = "Live update", AutoSize = true, Checked = true };
         private readonly ComboBox mChartType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90 };
         private readonly SplitContainer mSplit = new SplitContainer { Dock = DockStyle.Fill };
         private StatForm mChart;
-        private bool mFilling;
 
         public StatisticsForm()
         {
@@ -41,9 +39,6 @@ namespace TailExpert
             Controls.Add(bar);
         }
 
-        /// <summary>The chart of the shown tab's counts; null until a tab has keywords.</summary>
-        public StatForm Chart => mChart;
-
         private void DrawChart(ExtendedTabPage tab, Preferences.StatisticsProperties properties)
         {
             if (mChart == null)
@@ -60,13 +55,6 @@ namespace TailExpert
 
         /// <summary>Whether the counts follow each new batch.</summary>
         public bool LifeUpdate => mLifeUpdate.Checked;
-
-        public void ClearAll()
-        {
-            mFilling = true;
-            mList.Items.Clear();
-            mFilling = false;
-        }
 
         public void SetVisible(bool visible)
         {
