@@ -816,7 +816,9 @@ namespace TailExpert
                 _mMutexGuard.WaitOne();
                 // Items are built on the UI thread while _mMutexGuard is held, so guard checks
                 // from different tails never overlap. The prepend flag is passed on as the reverse
-                // flag.
+                // flag. The mutex is released even when the form is gone and Invoke throws.
+                try
+                {
                 this.Invoke(
                        (Action)(() =>
                        {
@@ -825,7 +827,11 @@ namespace TailExpert
 
                        )
                    );
+                }
+                finally
+                {
                 _mMutexGuard.ReleaseMutex();
+                }
 
               
                 Cursor.Current = Cursors.Default;

@@ -627,7 +627,20 @@ namespace TailExpert
 
         protected virtual void receiveTimeOutTimer_Tick(object sender, System.EventArgs e)
         {
-            RunGuard(true);
+            // The tick runs on the UI thread, which may be inside a batch a worker handed on while
+            // holding the guard mutex; waiting for it there would deadlock, so such a tick is skipped.
+            if (!MTailForm._mMutexGuard.WaitOne(0))
+            {
+                return;
+            }
+            try
+            {
+                RunGuard(true);
+            }
+            finally
+            {
+                MTailForm._mMutexGuard.ReleaseMutex();
+            }
         }
 
         public virtual bool Open(string filename, int loadAtStartup, ref Preferences preferences)

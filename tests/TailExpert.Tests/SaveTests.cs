@@ -11,7 +11,8 @@ namespace TailExpert.Tests
     {
         private static string SaveTo(MTailForm form, string handler, string path = null)
         {
-            path = path ?? Path.Combine(Path.GetTempPath(), "tailexpert-saved-" + System.Guid.NewGuid().ToString("N") + ".log");
+            // short enough for the file name box: a text that has to scroll there can hang Mono's X11 driver
+            path = path ?? "/tmp/te-" + System.Guid.NewGuid().ToString("N").Substring(0, 8) + ".log";
             Ui.AnswerDialog<Form>(dialog =>
             {
                 Ui.All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
@@ -48,7 +49,7 @@ namespace TailExpert.Tests
 
                 bool reported = false;
                 Ui.AnswerDialog<Form>(dialog => { reported = true; dialog.Close(); }, dialog => dialog.Text == "Error");
-                SaveTo(form, "saveSessionToolStripMenuItem_Click", "/proc/tailexpert-session.xml");
+                SaveTo(form, "saveSessionToolStripMenuItem_Click", "/proc/te.xml");
                 Assert.True(Ui.WaitFor(() => reported, 5000));
             }
         }

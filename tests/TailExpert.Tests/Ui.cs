@@ -150,10 +150,23 @@ namespace TailExpert.Tests
         public static MTailForm ShowMainForm()
         {
             Session.Instance.MSessionData.Clear();
-            var form = new MTailForm();
+            var form = new MainWindow();
             form.Show();
             WaitFor(() => form.Visible, 2000);
             return form;
+        }
+
+        /// <summary>The main window; disposed by a test, it first stops its engines as closing it does, so none outlives it.</summary>
+        private sealed class MainWindow : MTailForm
+        {
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                {
+                    Call(this, "StopAllEngines");
+                }
+                base.Dispose(disposing);
+            }
         }
     }
 }
