@@ -75,6 +75,7 @@ namespace TailExpert.Tests
                 {
                     Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Contains("second"), 15000));
                     Assert.Equal("first", Ui.Rows(tab)[0]);
+                    Assert.True(Ui.WaitFor(() => probe.Configs.Count > 0));
                     Assert.Equal("$$SEGGER_TELNET_ConfigStr=RTTCh;1;", probe.Configs[0]);
                 }
             }
