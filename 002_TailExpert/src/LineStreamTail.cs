@@ -66,7 +66,7 @@ namespace TailExpert
                     string text = Receive(_mSampleTime);
                     if (!string.IsNullOrEmpty(text))
                     {
-                        // text after the last line end waits for the rest of its line
+                        // The text after the last line end waits for the rest of its line.
                         text = _mRemainer + text;
                         int end = text.LastIndexOf('\n') + 1;
                         _mRemainer = text.Substring(end);

@@ -309,6 +309,8 @@ namespace TailExpert
                     tab._mLogPanel._mlistview.SetVirtualListSize(0);
                     tab._mLogPanel._mlistview._mItemsCache.Clear();
                     tab._mLogPanel._mLogText.Clear();
+                    tab._mLogPanel._mlistview._mHiddenItems.Clear();
+                    ResetCounts(tab);
                     // Line counters restart at 0, so numbering begins again with the next loaded
                     // line.
                     foreach (TailEngine t in tab._mLogPanel._mTail)

@@ -630,7 +630,7 @@ namespace TailExpert
                                         // start again from zero.
                                         if (DontApplyToHistory == false)
                                         {
-                                            // from zero, so a rebuild does not count the history twice
+                                            // From zero, so a rebuild does not count the history twice.
                                             Preferences.Instance.mStatisticsProperties[tab].ResetCounters();
                                             for (int i = 0; i < tab._mLogPanel._mlistview._mItemsCache.Count; i++)
                                             {
@@ -675,15 +675,15 @@ namespace TailExpert
 
                                         if (DontApplyToHistory == false)
                                         {
-                                            // from empty, so a rebuild does not plot the history twice
+                                            // From empty, so a rebuild does not plot the history twice.
                                             Preferences.Instance.mPlotProperties[tab].mPlotItems.mDataset.Clear();
+                                            var texts = LineTexts(tab);
                                             for (int i = 0; i < tab._mLogPanel._mlistview._mItemsCache.Count; i++)
                                             {
                                                 ListViewItem item = tab._mLogPanel._mlistview._mItemsCache[i];
-                                                // Plot input is taken from _mLogText at the same
-                                                // index as the cache item, so the two lists must
-                                                // stay index-aligned.
-                                                string Text = tab._mLogPanel._mLogText[i].Value;
+                                                // Plot input is the row's own line from _mLogText,
+                                                // found by its line key.
+                                                string Text = texts.TryGetValue(((ItemProperties)item.Tag).mLineNrStr, out var own) ? own : Item2Text(item);
 
                                                 RunPlotter(tab, Text, ref item);
                                             }

@@ -819,18 +819,18 @@ namespace TailExpert
                 // flag. The mutex is released even when the form is gone and Invoke throws.
                 try
                 {
-                this.Invoke(
-                       (Action)(() =>
-                       {
-                           AddLogLines(tab, buffer, prepend);
-                       }
+                    this.Invoke(
+                           (Action)(() =>
+                           {
+                               AddLogLines(tab, buffer, prepend);
+                           }
 
-                       )
-                   );
+                           )
+                       );
                 }
                 finally
                 {
-                _mMutexGuard.ReleaseMutex();
+                    _mMutexGuard.ReleaseMutex();
                 }
 
               

@@ -523,6 +523,32 @@ namespace TailExpert
             lv._mItemsCache.Clear();
             lv.SetVirtualListSize(0);
             ResetLevelStatistics(tab);
+            ResetCounts(tab);
+            foreach (var output in tab._mLogPanel._mOutputWindows.Values)
+            {
+                output._mLogPanel._mLogText.Clear();
+                output._mLogPanel._mlistview._mItemsCache.Clear();
+                output._mLogPanel._mlistview.SetVirtualListSize(0);
+            }
+            AddLogLines(tab, new List<KeyValuePair<string, string>>(tab._mLogPanel._mLogText), false);
+            // Removed lines stay removed; their new rows are what Unhide brings back.
+            var hidden = new HashSet<string>(lv._mHiddenItems.Select(i => ((ItemProperties)i.Tag).mLineNrStr));
+            if (hidden.Count > 0)
+            {
+                lv._mHiddenItems = lv._mItemsCache.Where(i => hidden.Contains(((ItemProperties)i.Tag).mLineNrStr)).ToList();
+                lv._mItemsCache.RemoveAll(i => hidden.Contains(((ItemProperties)i.Tag).mLineNrStr));
+                lv.SetVirtualListSize(lv._mItemsCache.Count);
+            }
+            if (tab == MActivatedTab)
+            {
+                _mStatisticsForm.UpdateForm(tab);
+                _mPlotForm.UpdateListView(tab, false, true);
+            }
+        }
+
+        /// <summary>Sets the tab's statistics counters, plot points and last time stamp back to none.</summary>
+        private void ResetCounts(ExtendedTabPage tab)
+        {
             if (Preferences.Instance.mStatisticsProperties.TryGetValue(tab, out var statistics))
             {
                 statistics.ResetCounters();
@@ -538,26 +564,6 @@ namespace TailExpert
                 }
             }
             tab._mLogPanel._mTabProperties.mPrevTimeStamp = DateTime.MinValue;
-            foreach (var output in tab._mLogPanel._mOutputWindows.Values)
-            {
-                output._mLogPanel._mLogText.Clear();
-                output._mLogPanel._mlistview._mItemsCache.Clear();
-                output._mLogPanel._mlistview.SetVirtualListSize(0);
-            }
-            AddLogLines(tab, new List<KeyValuePair<string, string>>(tab._mLogPanel._mLogText), false);
-            // removed lines stay removed; their new rows are what Unhide brings back
-            var hidden = new HashSet<int>(lv._mHiddenItems.Select(i => ((ItemProperties)i.Tag).mLineNr));
-            if (hidden.Count > 0)
-            {
-                lv._mHiddenItems = lv._mItemsCache.Where(i => hidden.Contains(((ItemProperties)i.Tag).mLineNr)).ToList();
-                lv._mItemsCache.RemoveAll(i => hidden.Contains(((ItemProperties)i.Tag).mLineNr));
-                lv.SetVirtualListSize(lv._mItemsCache.Count);
-            }
-            if (tab == MActivatedTab)
-            {
-                _mStatisticsForm.UpdateForm(tab);
-                _mPlotForm.UpdateListView(tab, false, true);
-            }
         }
 
         /// <summary>Selects the row of the given line number and scrolls to it.</summary>
@@ -570,6 +576,10 @@ namespace TailExpert
                 return;
             }
             tab._mLogPanel._mScroll = false;
+            if (tab == MActivatedTab)
+            {
+                UpdateToolButtons(tab);
+            }
             lv.SelectedIndices.Clear();
             lv.Items[index].Selected = true;
             lv.EnsureVisible(index);

@@ -143,10 +143,10 @@ namespace TailExpert
         }
 
         /// <summary>
-        /// Whether the rule matches the text. As in the filter, the operation applies to a rule on
-        /// one column: numbers are compared when RegEx is on and both sides are numbers (hex with an
-        /// 'x'), text otherwise; a range takes "low-high" from the last word of the find text and
-        /// the first number in the text.
+        /// Whether the rule matches the text. The operation applies to a rule on one column: numbers
+        /// are compared when RegEx is on and both sides are numbers (hex with an 'x'), text
+        /// otherwise; a range takes "low-high" from the last word of the find text and the first
+        /// number in the text.
         /// </summary>
         private static bool RuleMatches(Preferences.FilterProperties rule, string text, bool oneColumn, out string matched)
         {
@@ -349,7 +349,16 @@ namespace TailExpert
                     }
                     int column = string.IsNullOrEmpty(setting.Value.mColumn) ? -1 : tab._mLogPanel._mlistview.Columns.IndexOfKey(setting.Value.mColumn);
                     string text = column >= 0 && column < item.SubItems.Count ? item.SubItems[column].Text : line;
-                    var match = Regex.Match(text, setting.Value.mRegEx);
+                    Match match;
+                    try
+                    {
+                        match = Regex.Match(text, setting.Value.mRegEx);
+                    }
+                    catch (ArgumentException)
+                    {
+                        // As in StringUtils.MatchString, an invalid pattern simply does not match.
+                        continue;
+                    }
                     if (!match.Success)
                     {
                         continue;

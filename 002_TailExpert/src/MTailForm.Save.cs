@@ -84,7 +84,7 @@ namespace TailExpert
                 {
                     return;
                 }
-                // each tab's format as it is now
+                // Each tab's entry records the format the tab shows now.
                 foreach (var tab in fileTabsL.TabPages.Cast<ExtendedTabPage>().Concat(fileTabsR.TabPages.Cast<ExtendedTabPage>()))
                 {
                     if (Session.Instance.MSessionData.TryGetValue(tab.Name, out var details))
@@ -188,6 +188,8 @@ namespace TailExpert
             base.OnPrintPage(e);
             // A printer graphics with no visible area is Mono's over a CUPS page, which draws a page
             // unit (1/100 in) as a point (1/72 in): scaled, the page really holds the margin bounds.
+            // Mono hands every page the same graphics, so the scale is undone after the page.
+            var state = e.Graphics.Save();
             if (e.Graphics.VisibleClipBounds.IsEmpty)
             {
                 e.Graphics.ScaleTransform(0.72f, 0.72f);
@@ -201,6 +203,7 @@ namespace TailExpert
                 e.Graphics.DrawString(text, mFont, Brushes.Black, new RectangleF(e.MarginBounds.Left, y, e.MarginBounds.Width, lineHeight), StringFormat.GenericTypographic);
                 y += lineHeight;
             }
+            e.Graphics.Restore(state);
             e.HasMorePages = mNext < mLines.Count;
         }
     }

@@ -219,7 +219,8 @@ namespace TailExpert
                 }
                 else
                 {
-                    PrintStatusLine(new TailEngine.PrintStatusLineEventArgs(tab, source + " could not be opened", 5000));
+                    // Posted, so it comes after the status update of the tab being added, which empties the line.
+                    BeginInvoke(new Action(() => PrintStatusLine(new TailEngine.PrintStatusLineEventArgs(tab, source + " could not be opened", 5000))));
                 }
             }
         }
@@ -371,7 +372,7 @@ namespace TailExpert
             return tab;
         }
 
-        /// <summary>A new tab of the source on the chosen side, named "{n}" + name, n counting the session's tabs of that source.</summary>
+        /// <summary>A new tab of the source on the chosen side, named "{n}" + name, n being the number of session entries whose key is the source.</summary>
         private ExtendedTabPage NewTab(string source, string name, TailType type, Preferences.Side side, out TabControlDnD fileTabs)
         {
             int numSameSources = Session.Instance.MSessionData.Count(sessionTab => sessionTab.Key.Equals(source));

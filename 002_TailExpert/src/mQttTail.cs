@@ -76,12 +76,12 @@ namespace TailExpert
 			try
 			{
 				// The tab is closed: leave the broker.
+				this._mContinue = false;
 				this._mClient?.DisconnectAsync();
 
 				ir.Stop();
 				ir.Enabled = false;
 
-				this._mContinue = false;
 				this._Pauzed = true;
 
 				DateTime now = DateTime.Now;
@@ -206,8 +206,13 @@ namespace TailExpert
 						//avoid exceptions when mosquitto filter = # and we close the tab
 						this._mClient.DisconnectedAsync += async e =>
 						{
-							// This handler runs on every disconnect, including the failed connect
-							// attempts, so the dialog can appear more than once.
+							// A disconnect that Stop asked for is neither reported nor made good.
+							if (!this._mContinue)
+							{
+								return;
+							}
+							// This handler runs on every other disconnect, including the failed
+							// connect attempts, so the dialog can appear more than once.
 							MessageBox.Show("Unable to connect", "Connection Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
 							if (e.ClientWasConnected)

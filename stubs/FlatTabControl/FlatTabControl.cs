@@ -38,7 +38,7 @@ namespace FlatTabControl
                 }
                 g.DrawRectangle(SystemPens.ControlDark, r.X, r.Y, r.Width - 1, r.Height - (selected ? 0 : 1));
                 var textRect = new Rectangle(r.X + 18, r.Y, r.Width - 34, r.Height);
-                TextRenderer.DrawText(g, tab.Text, tab.Font ?? Font, textRect, SystemColors.ControlText, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
+                TextRenderer.DrawText(g, tab.Text, tab.Font ?? Font, textRect, tab.ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
                 if (selected)
                 {
                     int x = r.Right - 14, y = r.Top + 6;

@@ -52,6 +52,10 @@ namespace TailExpert.Tests
                 Assert.Equal(new[] { 2 }, statistics["beta"].mDot);
                 var points = Ui.Get<System.Windows.Forms.DataVisualization.Charting.Chart>(Ui.Get<StatForm>(pane, "mChart"), "chart").Series["Stat"].Points;
                 Assert.Equal(new[] { 2.0, 1.0 }, points.Select(p => p.YValues[0]));
+                // Reload file counts the lines once, as the first open did
+                Ui.Click(form, "reloadFileToolStripMenuItem_Click");
+                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 3));
+                Assert.Equal(new[] { 1, 3 }, statistics["alpha"].mDot);
             }
         }
 
@@ -71,6 +75,9 @@ namespace TailExpert.Tests
                 Assert.Equal(new[] { 1, 3, 4 }, data.Select(x => x.Key));
                 Assert.Equal(new object[] { 10.0, 30.0, 20.0 }, data.Select(x => x.Value));
                 Assert.NotNull(Ui.Get<ChartForm>(pane, "mChart"));
+                Ui.Click(form, "reloadFileToolStripMenuItem_Click");
+                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 4));
+                Assert.Equal(new[] { 1, 3, 4 }, data.Select(x => x.Key));
 
                 Ui.Call(form, "GotoLine", tab, 3);
                 var lv = tab._mLogPanel._mlistview;

@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using DifferenceEngine;
 using Xunit;
 
 namespace TailExpert.Tests

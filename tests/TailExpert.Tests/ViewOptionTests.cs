@@ -140,6 +140,16 @@ namespace TailExpert.Tests
                 Assert.Equal(new[] { "one", "four" }, Ui.Rows(tab));
                 Ui.Click(form, "unHideHiddenLoglinesToolStripMenuItem_Click");
                 Assert.Equal(new[] { "one", "two", "three", "four" }, Ui.Rows(tab));
+                // after a clear no earlier line stays hidden: the new line 2 is shown
+                lv.SelectedIndices.Clear();
+                lv.SelectedIndices.Add(1);
+                Ui.Click(form, "removeSelectedLoglinesToolStripMenuItem_Click");
+                Preferences.Instance.mGlobalSettings.mConfirmClear = false;
+                Ui.Click(form, "clearWindowToolStripMenuItem_Click");
+                Ui.Append(tab._mLogPanel._mFilename, "five", "six");
+                Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 2));
+                Ui.Click(form, "reverseOrderToolStripMenuItem_Click");
+                Assert.Equal(new[] { "six", "five" }, Ui.Rows(tab));
             }
         }
     }

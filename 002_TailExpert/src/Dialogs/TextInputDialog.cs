@@ -17,7 +17,6 @@ namespace TailExpert
         public string Value
         {
             get { return mText.Text; }
-            set { mText.Text = value; }
         }
     }
 }

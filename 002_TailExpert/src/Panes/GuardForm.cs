@@ -92,7 +92,9 @@ namespace TailExpert
             {
                 return;
             }
-            var reload = TimeSpan.FromSeconds((double)mSeconds.Value);
+            // Mono's NumericUpDown does not take typed text into Value, so the number the box shows is stored.
+            decimal seconds = decimal.TryParse(mSeconds.Text, out var shown) ? Math.Max(mSeconds.Minimum, Math.Min(mSeconds.Maximum, shown)) : mSeconds.Value;
+            var reload = TimeSpan.FromSeconds((double)seconds);
             var ev = new Preferences.GuardEvent { mName = mName.Text, mTimeoutReload = reload, mTimeRemaining = reload, mRefTime = DateTime.Now, mTimeout = DateTime.Now + reload, mAutoReset = mAutoReset.Checked, mTimerEvent = true };
             mTab._mLogPanel._mTabProperties.mGuard.mEvents.Add(ev.mGuid, ev);
             UpdateActive();

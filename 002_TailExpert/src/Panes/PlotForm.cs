@@ -64,6 +64,7 @@ namespace TailExpert
             ClearAll();
             if (tab == null || !Preferences.Instance.mPlotProperties.TryGetValue(tab, out var properties))
             {
+                mChart?.ClearCharts();
                 return;
             }
             mFilling = true;
