@@ -181,7 +181,7 @@ namespace TailExpert
             Cursor.Current = Cursors.Default;
             tab._mLogPanel._mlistview.SelectedIndices.Clear();
             tab._mLogPanel._mScroll = false;
-            toolStripButtonScrollLeft.Image = Properties.Resources.Scrolloff;
+            UpdateToolButtons(tab);
 
             // Loading can finish asynchronously. This polls up to 10 times, 100 ms apart, pumping
             // messages so the load can post its items. That is about one second at most before

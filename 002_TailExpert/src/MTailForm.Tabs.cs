@@ -197,6 +197,8 @@ namespace TailExpert
             toolStripStatusMessages.Text = message;
             _mMessagesForm.AddLine(e.Parent, message);
             e.Parent.ForeColor = Color.Red;
+            // The header is drawn by the tab control, which repaints it in the new colour.
+            e.Parent.Parent?.Invalidate();
             if (mTreeNodes.TryGetValue(e.Parent, out var node))
             {
                 node.ForeColor = Color.Red;
