@@ -73,13 +73,10 @@ namespace TailExpert.Tests
                 var words = pdftotext.StandardOutput.ReadToEnd();
                 var printed = Regex.Matches(words, @">line</word>\s*<word[^>]*>(\d+)<").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value));
                 Assert.Equal(Enumerable.Range(1, 130), printed.OrderBy(n => n));
-                // every page is drawn at the size of the first: its first line has the same left edge and height
-                var firstLines = words.Split(new[] { "<page " }, System.StringSplitOptions.None).Skip(1)
-                    .Select(page => Regex.Match(page, @"xMin=""([\d.]+)"" yMin=""([\d.]+)"" xMax=""[\d.]+"" yMax=""([\d.]+)"""))
-                    .Select(m => new[] { m.Groups[1].Value, m.Groups[3].Value, m.Groups[2].Value }.Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray())
-                    .Select(box => new { left = box[0], height = box[1] - box[2] }).ToList();
-                Assert.Equal(3, firstLines.Count);
-                Assert.All(firstLines, line => { Assert.Equal(firstLines[0].left, line.left, 1); Assert.Equal(firstLines[0].height, line.height, 1); });
+                // every page is drawn as the first: the first word of each page has the same box
+                var firstWords = Regex.Matches(words, @"<page[^>]*>\s*<word ([^>]*)>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+                Assert.Equal(3, firstWords.Count);
+                Assert.All(firstWords, box => Assert.Equal(firstWords[0], box));
             }
         }
     }
