@@ -199,11 +199,11 @@ namespace TailExpert
                 return;
             }
 
-            // Index 0 or an index past the cache falls back to the last visible row. That keeps
+            // An index past the cache falls back to the last visible row. That keeps
             // TopItem inside the cache.
-            tab._mLogPanel._mlistview.TopItem = tab._mLogPanel._mlistview._mItemsCache[(index > 0 && index < tab._mLogPanel._mlistview._mItemsCache.Count) ? index : tab._mLogPanel._mlistview.GetVisibleCount() - 1];
+            tab._mLogPanel._mlistview.TopItem = tab._mLogPanel._mlistview._mItemsCache[(index >= 0 && index < tab._mLogPanel._mlistview._mItemsCache.Count) ? index : tab._mLogPanel._mlistview.GetVisibleCount() - 1];
 
-            if (index > 0)
+            if (index >= 0)
             {
                 tab._mLogPanel._mlistview._mItemsCache[index].Selected = true;
 
@@ -357,6 +357,12 @@ namespace TailExpert
                 _mCommentForm.UpdateListview(tab);
                 _mDetailForm.Clear();
                 ResetLevelStatistics(tab);
+                if (tab == MActivatedTab)
+                {
+                    _mStatisticsForm.UpdateForm(tab);
+                    _mPlotForm.UpdateListView(tab, false, true);
+                    unHideHiddenLoglinesToolStripMenuItem.Enabled = tab._mLogPanel._mlistview._mHiddenItems.Count > 0;
+                }
                 // Script tails with event handlers are restarted. Output windows are emptied,
                 // OnEnter runs again, and only then is loading resumed; other tabs resume below.
                 if (tab._mLogPanel._mTailType == TailType.LUASCRIPT_TAIL)

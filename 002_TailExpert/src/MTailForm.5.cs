@@ -683,7 +683,7 @@ namespace TailExpert
                                                 ListViewItem item = tab._mLogPanel._mlistview._mItemsCache[i];
                                                 // Plot input is the row's own line from _mLogText,
                                                 // found by its line key.
-                                                string Text = texts.TryGetValue(((ItemProperties)item.Tag).mLineNrStr, out var own) ? own : Item2Text(item);
+                                                string Text = texts.TryGetValue(((ItemProperties)item.Tag).mKey, out var own) ? own : Item2Text(item);
 
                                                 RunPlotter(tab, Text, ref item);
                                             }

@@ -107,7 +107,7 @@ namespace TailExpert
                             {
                                 var rawMessage = buffer[indx].Value;
                                 // The 'a'/'b' origin marker is removed so the key can be used as a
-                                // line number and item name.
+                                // line number and item name; the row keeps the whole key as mKey.
                                 var tag = buffer[indx].Key.TrimEnd(new char[] { 'a', 'b' });
                                
 
@@ -163,6 +163,7 @@ namespace TailExpert
                                         log.Error("Exception: " + err.Message + "," + err.StackTrace);
                                     }
                                     ((ItemProperties)lvi.Tag).mLineNrStr = tag;
+                                    ((ItemProperties)lvi.Tag).mKey = buffer[indx].Key;
                                     lvi.ForeColor = tab._mLogPanel._mTabProperties.mFgColor;
                                     lvi.BackColor = tab._mLogPanel._mTabProperties.mBgColor;
 
@@ -348,6 +349,7 @@ namespace TailExpert
                                         log.Error("Exception: " + err.Message + "," + err.StackTrace);
                                     }
                                     ((ItemProperties)lvi.Tag).mLineNrStr = tag;
+                                    ((ItemProperties)lvi.Tag).mKey = buffer[indx].Key;
                                     lvi.ForeColor = tab._mLogPanel._mTabProperties.mFgColor;
                                     lvi.BackColor = tab._mLogPanel._mTabProperties.mBgColor;
 
@@ -494,6 +496,7 @@ namespace TailExpert
                                         log.Error("Exception: " + err.Message + "," + err.StackTrace);
                                     }
                                     ((ItemProperties)lvi.Tag).mLineNrStr = tag;
+                                    ((ItemProperties)lvi.Tag).mKey = buffer[indx].Key;
                                     lvi.ForeColor = tab._mLogPanel._mTabProperties.mFgColor;
                                     lvi.BackColor = tab._mLogPanel._mTabProperties.mBgColor;
 
@@ -632,6 +635,7 @@ namespace TailExpert
                                             log.Error("Exception: " + err.Message + "," + err.StackTrace);
                                         }
                                         ((ItemProperties)lvi.Tag).mLineNrStr = tag;
+                                        ((ItemProperties)lvi.Tag).mKey = buffer[indx].Key;
                                         lvi.ForeColor = tab._mLogPanel._mTabProperties.mFgColor;
                                         lvi.BackColor = tab._mLogPanel._mTabProperties.mBgColor;
 

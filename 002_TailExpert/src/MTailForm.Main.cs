@@ -532,11 +532,11 @@ namespace TailExpert
             }
             AddLogLines(tab, new List<KeyValuePair<string, string>>(tab._mLogPanel._mLogText), false);
             // Removed lines stay removed; their new rows are what Unhide brings back.
-            var hidden = new HashSet<string>(lv._mHiddenItems.Select(i => ((ItemProperties)i.Tag).mLineNrStr));
+            var hidden = new HashSet<string>(lv._mHiddenItems.Select(i => ((ItemProperties)i.Tag).mKey));
             if (hidden.Count > 0)
             {
-                lv._mHiddenItems = lv._mItemsCache.Where(i => hidden.Contains(((ItemProperties)i.Tag).mLineNrStr)).ToList();
-                lv._mItemsCache.RemoveAll(i => hidden.Contains(((ItemProperties)i.Tag).mLineNrStr));
+                lv._mHiddenItems = lv._mItemsCache.Where(i => hidden.Contains(((ItemProperties)i.Tag).mKey)).ToList();
+                lv._mItemsCache.RemoveAll(i => hidden.Contains(((ItemProperties)i.Tag).mKey));
                 lv.SetVirtualListSize(lv._mItemsCache.Count);
             }
             if (tab == MActivatedTab)

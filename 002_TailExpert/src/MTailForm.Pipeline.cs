@@ -424,7 +424,7 @@ namespace TailExpert
             for (int i = Math.Max(0, firstGroupIndex); i < lv._mItemsCache.Count; i++)
             {
                 var props = (ItemProperties)lv._mItemsCache[i].Tag;
-                string text = texts.TryGetValue(props.mLineNrStr, out var own) ? own : Item2Text(lv._mItemsCache[i]);
+                string text = texts.TryGetValue(props.mKey, out var own) ? own : Item2Text(lv._mItemsCache[i]);
                 props.bGroup = conditions.Any(c => text.IndexOf(c, StringComparison.Ordinal) >= 0);
                 if (props.bGroup)
                 {
@@ -452,7 +452,7 @@ namespace TailExpert
         /// <summary>Adds one line as a row of an output view (a filter's own tab).</summary>
         private void AddLineToListview(ExtendedListView lv, string line, bool plainText, bool reverse, string lineCount)
         {
-            var item = new ListViewItem(string.Empty) { Tag = new ItemProperties { mLineNrStr = lineCount, bVisible = true } };
+            var item = new ListViewItem(string.Empty) { Tag = new ItemProperties { mLineNrStr = lineCount, mKey = lineCount, bVisible = true } };
             int.TryParse(lineCount, out ((ItemProperties)item.Tag).mLineNr);
             item.SubItems.Add(string.Empty);
             item.SubItems.Add(lineCount);

@@ -197,11 +197,19 @@ namespace TailExpert
             float lineHeight = mFont.GetHeight(e.Graphics);
             float y = e.MarginBounds.Top;
             int first = mNext;
-            while (mNext < mLines.Count && (mNext == first || y + lineHeight <= e.MarginBounds.Bottom))
+            while (mNext < mLines.Count)
             {
-                string text = mLines[mNext++].Replace('\t', ' ');
-                e.Graphics.DrawString(text, mFont, Brushes.Black, new RectangleF(e.MarginBounds.Left, y, e.MarginBounds.Width, lineHeight), StringFormat.GenericTypographic);
-                y += lineHeight;
+                string text = mLines[mNext].Replace('\t', ' ');
+                // A line wider than the page is drawn over as many lines as it needs.
+                e.Graphics.MeasureString(text, mFont, new SizeF(e.MarginBounds.Width, float.MaxValue), StringFormat.GenericTypographic, out _, out int lines);
+                float height = lineHeight * Math.Max(1, lines);
+                if (mNext > first && y + height > e.MarginBounds.Bottom)
+                {
+                    break;
+                }
+                e.Graphics.DrawString(text, mFont, Brushes.Black, new RectangleF(e.MarginBounds.Left, y, e.MarginBounds.Width, height), StringFormat.GenericTypographic);
+                y += height;
+                mNext++;
             }
             e.Graphics.Restore(state);
             e.HasMorePages = mNext < mLines.Count;

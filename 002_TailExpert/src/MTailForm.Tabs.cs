@@ -151,7 +151,7 @@ namespace TailExpert
                 engine.CloseTab += e => OnUi(() => CloseTab(e.Parent));
                 engine.UpdateProgress += e => UpdateProgress(e.TabPage, e.Progress);
                 engine.SetTotalLines += (t, lines) => OnUi(() => UpdateStatusBarLineNr(t, lines, lines));
-                engine.UpdateGuardMsgs += events => OnUi(() => _mGuardForm.UpdateGuardMsgs(tab, events));
+                engine.UpdateGuardMsgs += events => OnUi(() => { _mGuardForm.UpdateGuardMsgs(tab, events); UpdateGuardColour(tab); });
                 engine.FireGuard += Tail_FireGuard;
                 engine.PrintGuardLine += e => OnUi(() => toolStripStatusMessages.Text = e.Message);
                 engine.RunLua += RunLua;
@@ -202,6 +202,18 @@ namespace TailExpert
             if (mTreeNodes.TryGetValue(e.Parent, out var node))
             {
                 node.ForeColor = Color.Red;
+            }
+        }
+
+        /// <summary>Gives the tab's header its colour back once no active guard event of the tab is expired.</summary>
+        public void UpdateGuardColour(ExtendedTabPage tab)
+        {
+            var guard = tab._mLogPanel._mTabProperties.mGuard;
+            var now = DateTime.Now;
+            if (tab.ForeColor == Color.Red && !(guard.mActive && guard.mEvents.Values.Any(x => x.mActive && x.mTimerEvent && x.mTimeout < now)))
+            {
+                tab.ResetForeColor();
+                tab.Parent?.Invalidate();
             }
         }
 

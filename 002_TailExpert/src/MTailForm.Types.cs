@@ -9,6 +9,8 @@ namespace TailExpert
         {
             public int mLineNr;
             public string mLineNrStr = string.Empty;
+            /// <summary>The line's key in the tab's history, with a merged source's letter.</summary>
+            public string mKey = string.Empty;
             public int mLineLength;
             public bool bVisible = true;
             public bool bGroup;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
@@ -123,7 +124,7 @@ namespace TailExpert
                 return;
             }
             var selected = lv._mItemsCache[lv.SelectedIndices[0]];
-            string condition = LineTexts(tab).TryGetValue(((ItemProperties)selected.Tag).mLineNrStr, out var own) ? own : Item2Text(selected);
+            string condition = LineTexts(tab).TryGetValue(((ItemProperties)selected.Tag).mKey, out var own) ? own : Item2Text(selected);
             var conditions = tab._mLogPanel._mTabProperties.mGroupConditions;
             if (!conditions.Remove(condition))
             {
@@ -149,7 +150,7 @@ namespace TailExpert
             RefreshActiveTab();
         }
 
-        /// <summary>Brings back the lines removed from the view, in line order.</summary>
+        /// <summary>Brings back the lines removed from the view, in the order the history shows them.</summary>
         private void unHideHiddenLoglinesToolStripMenuItem_Click(object sender, EventArgs e)
         {
             var tab = MActivatedTab;
@@ -160,11 +161,13 @@ namespace TailExpert
             var lv = tab._mLogPanel._mlistview;
             lv._mItemsCache.AddRange(lv._mHiddenItems);
             lv._mHiddenItems.Clear();
-            var ordered = lv._mItemsCache.OrderBy(i => ((ItemProperties)i.Tag).mLineNr).ToList();
-            if (tab._mLogPanel._mTabProperties.mReverseOrder)
+            // The history is kept in the shown order (reversed with the view), a merged tab's sources as they came.
+            var position = new Dictionary<string, int>();
+            for (int index = 0; index < tab._mLogPanel._mLogText.Count; index++)
             {
-                ordered.Reverse();
+                position[tab._mLogPanel._mLogText[index].Key] = index;
             }
+            var ordered = lv._mItemsCache.OrderBy(i => position.TryGetValue(((ItemProperties)i.Tag).mKey, out var index) ? index : -1).ToList();
             lv._mItemsCache.Clear();
             lv._mItemsCache.AddRange(ordered);
             lv.SetVirtualListSize(lv._mItemsCache.Count);

@@ -33,6 +33,16 @@ namespace TailExpert.Tests
                 Assert.Equal(first.BackColor, colours["a3"]);
                 Assert.Equal(second.BackColor, colours["b2"]);
                 Assert.NotEqual(colours["a3"], colours["b2"]);
+
+                // a removed line stays removed in a rebuild, the other source's line of that number stays shown
+                var shown = Ui.Rows(merged);
+                var lv = merged._mLogPanel._mlistview;
+                lv.SelectedIndices.Add(lv._mItemsCache.FindIndex(i => form.Item2Text(i) == "a2"));
+                Ui.Click(form, "removeSelectedLoglinesToolStripMenuItem_Click");
+                form.ReloadListview(merged);
+                Assert.Equal(shown.Where(x => x != "a2"), Ui.Rows(merged));
+                Ui.Click(form, "unHideHiddenLoglinesToolStripMenuItem_Click");
+                Assert.Equal(shown, Ui.Rows(merged));
             }
         }
 

@@ -56,7 +56,7 @@ namespace TailExpert.Tests
                 Select(tab, 3);
                 Ui.AnswerDialog<TextInputDialog>(dialog =>
                 {
-                    Ui.All(dialog).OfType<TextBox>().First().Text = "look here";
+                    Ui.Get<TextBox>(dialog, "mText").Text = "look here";
                     dialog.AcceptButton.PerformClick();
                 });
                 Ui.Click(form, "addCommentToolStripMenuItem_Click");

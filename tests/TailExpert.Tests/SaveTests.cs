@@ -63,7 +63,7 @@ namespace TailExpert.Tests
             var before = Directory.GetFiles(folder, "*.pdf");
             using (var form = Ui.ShowMainForm())
             {
-                Ui.OpenTab(form, Enumerable.Range(1, 130).Select(i => "line " + i).ToArray());
+                Ui.OpenTab(form, Enumerable.Range(1, 130).Select(i => "line " + i).Concat(new[] { string.Join(" ", Enumerable.Repeat("wide", 60)) + " widest" }).ToArray());
                 Ui.AnswerDialog<Form>(dialog => dialog.AcceptButton.PerformClick(), dialog => dialog.Text == "Print");
                 Ui.Click(form, "printToolStripMenuItem_Click");
                 string pdf = null;
@@ -73,6 +73,8 @@ namespace TailExpert.Tests
                 var words = pdftotext.StandardOutput.ReadToEnd();
                 var printed = Regex.Matches(words, @">line</word>\s*<word[^>]*>(\d+)<").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value));
                 Assert.Equal(Enumerable.Range(1, 130), printed.OrderBy(n => n));
+                // a line wider than the page goes on over the next lines
+                Assert.Contains(">widest<", words);
                 // every page is drawn as the first: the first word of each page has the same box
                 var firstWords = Regex.Matches(words, @"<page[^>]*>\s*<word ([^>]*)>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
                 Assert.Equal(3, firstWords.Count);

@@ -84,6 +84,7 @@ namespace TailExpert
         {
             var guard = mTab._mLogPanel._mTabProperties.mGuard;
             guard.mActive = guard.mEvents.Values.Any(x => x.mActive);
+            MTailForm.This.UpdateGuardColour(mTab);
         }
 
         private void AddEvent()
@@ -92,7 +93,7 @@ namespace TailExpert
             {
                 return;
             }
-            // Mono's NumericUpDown does not take typed text into Value, so the number the box shows is stored.
+            // Mono's NumericUpDown can miss a typed change made after Value was read, so the number the box shows is stored.
             decimal seconds = decimal.TryParse(mSeconds.Text, out var shown) ? Math.Max(mSeconds.Minimum, Math.Min(mSeconds.Maximum, shown)) : mSeconds.Value;
             var reload = TimeSpan.FromSeconds((double)seconds);
             var ev = new Preferences.GuardEvent { mName = mName.Text, mTimeoutReload = reload, mTimeRemaining = reload, mRefTime = DateTime.Now, mTimeout = DateTime.Now + reload, mAutoReset = mAutoReset.Checked, mTimerEvent = true };
