@@ -777,13 +777,17 @@ namespace TailExpert
 
                 //Append the new text to the end and kepp the same history
                 tab._mLogPanel._mNumPrevLogMessages = tab._mLogPanel._mLogText.Count();
-                if (!prepend)
+                // The engines of a merged tab add from their own threads, so one adds at a time.
+                lock (tab._mLogPanel._mLogText)
                 {
-                    tab._mLogPanel._mLogText.AddRange(buffer);
-                }
-                else {
-                    //Reverse order can be prepended
-                    tab._mLogPanel._mLogText.InsertRange(0, buffer);
+                    if (!prepend)
+                    {
+                        tab._mLogPanel._mLogText.AddRange(buffer);
+                    }
+                    else {
+                        //Reverse order can be prepended
+                        tab._mLogPanel._mLogText.InsertRange(0, buffer);
+                    }
                 }
                
                 //Reduce number of lines in Logwindow
@@ -798,6 +802,7 @@ namespace TailExpert
                        (Action)(() =>
                        {
                            if (t._mIsClosing == false)
+                           lock (tab._mLogPanel._mLogText)
                            {
                                if (tab._mLogPanel._mTabProperties.mReverseOrder == false && prepend == false)
                                {

@@ -168,6 +168,9 @@ namespace TailExpert
     {
         private readonly List<string> mLines;
         private readonly Font mFont;
+        // GenericTypographic's flags, in a format of its own: under Mono every StringFormat.GenericTypographic
+        // is one shared format that other drawing changes (it can be left with NoWrap).
+        private static readonly StringFormat mFormat = new StringFormat(StringFormatFlags.FitBlackBox | StringFormatFlags.LineLimit | StringFormatFlags.NoClip);
         private int mNext;
 
         public LogPrintDocument(string title, List<string> lines, Font font)
@@ -201,13 +204,13 @@ namespace TailExpert
             {
                 string text = mLines[mNext].Replace('\t', ' ');
                 // A line wider than the page is drawn over as many lines as it needs.
-                e.Graphics.MeasureString(text, mFont, new SizeF(e.MarginBounds.Width, float.MaxValue), StringFormat.GenericTypographic, out _, out int lines);
+                e.Graphics.MeasureString(text, mFont, new SizeF(e.MarginBounds.Width, e.MarginBounds.Height), mFormat, out _, out int lines);
                 float height = lineHeight * Math.Max(1, lines);
                 if (mNext > first && y + height > e.MarginBounds.Bottom)
                 {
                     break;
                 }
-                e.Graphics.DrawString(text, mFont, Brushes.Black, new RectangleF(e.MarginBounds.Left, y, e.MarginBounds.Width, height), StringFormat.GenericTypographic);
+                e.Graphics.DrawString(text, mFont, Brushes.Black, new RectangleF(e.MarginBounds.Left, y, e.MarginBounds.Width, height), mFormat);
                 y += height;
                 mNext++;
             }

@@ -35,6 +35,7 @@ namespace TailExpert.Tests
                 Assert.NotEqual(colours["a3"], colours["b2"]);
 
                 // a removed line stays removed in a rebuild, the other source's line of that number stays shown
+                form.ReloadListview(merged);
                 var shown = Ui.Rows(merged);
                 var lv = merged._mLogPanel._mlistview;
                 lv.SelectedIndices.Add(lv._mItemsCache.FindIndex(i => form.Item2Text(i) == "a2"));
