@@ -623,9 +623,8 @@ namespace TailExpert
             }
             # endregion
 
-            // _mPosition is set to the file end, not to the returned position, so content past
-            // toposition is not read on the next poll.
-            this._mPosition = stream.Seek(0, SeekOrigin.End);
+            // _mPosition is left to the tail loop, which sets it from the returned position, so
+            // a readback of an earlier range skips no appended lines.
             stream.Close();
             this.Loading = false;
 
@@ -647,8 +646,8 @@ namespace TailExpert
 
             if (File.Exists(this._mFilename))
             {
-                // The index is built once, before the first load. Reloads through _mReloadFile do
-                // not rebuild it.
+                // The index is built before the first load; a reload through _mReloadFile rebuilds
+                // it.
                 this._crIndices = IndexFile(this._mFilename);
                 OnSetTotaLines(this._mParent, this._crIndices.Count);
             }
@@ -668,6 +667,13 @@ namespace TailExpert
 
                             string orgRemainer = string.Empty;
 
+                            // A reload indexes the file again, since it may have been truncated or
+                            // replaced.
+                            if (this._mReloadFile)
+                            {
+                                this._crIndices = IndexFile(this._mFilename);
+                                OnSetTotaLines(this._mParent, this._crIndices.Count);
+                            }
                             this._mReloadFile = false;
 
 
@@ -715,10 +721,10 @@ namespace TailExpert
 
                                     if (orgRemainer.Length > 0)
                                     {
-                                        // A partial line with no new data for longer than the time
-                                        // threshold is closed with the tab's first line end, or
-                                        // "\n" when none is set, so it is shown instead of waiting
-                                        // forever.
+                                        // A partial line still held longer than the time threshold
+                                        // after the last batch is closed with the tab's first line
+                                        // end, or "\n" when none is set, so it is shown instead of
+                                        // waiting forever.
                                         if ((DateTime.Now - this._mnow).TotalMilliseconds > _mFileTimeThreshold)
                                         {
                                             orgRemainer += (this._mParent._mLogPanel._mTabProperties.mLineEnd.Count > 0) ? this._mParent._mLogPanel._mTabProperties.mLineEnd[0] : "\n";
@@ -727,29 +733,30 @@ namespace TailExpert
                                     }
                                 }
 
+                                // _mnow is the time the last batch was sent.
                                 TimeSpan elappsed = DateTime.Now - this._mnow;
-
-                                this._mnow = DateTime.Now;
-                                _mOrgduration += elappsed.TotalMilliseconds;
-                                _mOrgnumberOfLines += orgLogLines.Count;
 
                                 if (orgLogLines.Count > 0)
                                 {
-                                    if (_mOrgduration > 1000)
-                                    {
-                                        // Lines per second are recomputed once more than 1 s has
-                                        // gathered. For example, 300 lines over 1,500 ms gives
-                                        // 200.
-                                        this._mLinesPerSecond = _mOrgnumberOfLines / _mOrgduration * 1000;
-                                        _mOrgduration = 0;
-                                        _mOrgnumberOfLines = 0;
-                                    }
-
                                     // Lines are sent in batches, once there are more than the line
-                                    // threshold or the time since the last poll is over the time
+                                    // threshold or the time since the last batch is over the time
                                     // threshold.
                                     if ((orgLogLines.Count > this._mFileLinesThreshold) || (elappsed.TotalMilliseconds > this._mFileTimeThreshold))
                                         {
+                                        this._mnow = DateTime.Now;
+                                        _mOrgduration += elappsed.TotalMilliseconds;
+                                        _mOrgnumberOfLines += orgLogLines.Count;
+
+                                        if (_mOrgduration > 1000)
+                                        {
+                                            // Lines per second are recomputed once more than 1 s
+                                            // has gathered. For example, 300 lines over 1,500 ms
+                                            // gives 200.
+                                            this._mLinesPerSecond = _mOrgnumberOfLines / _mOrgduration * 1000;
+                                            _mOrgduration = 0;
+                                            _mOrgnumberOfLines = 0;
+                                        }
+
                                         // notify that we have read som new lines
                                         PrintLineEventArgs printLineEventArgs = new PrintLineEventArgs(this._mParent,
                                         this, orgLogLines, fileInfo.Length, this._mLinesPerSecond, false);
@@ -872,6 +879,11 @@ namespace TailExpert
                     stream.Seek(0, SeekOrigin.Begin);
                 }
 
+                // Offsets are byte positions: each newline's offset is the byte count of the text
+                // before it, and the decoder joins characters split across pieces.
+                Decoder decoder = this._mEncoding.GetDecoder();
+                long bytePos = 0;
+
                 using (BinaryReader binaryReader = new BinaryReader(stream))
                 {
                     while (this._mContinue && (offset < stream.Length))
@@ -882,7 +894,10 @@ namespace TailExpert
                         }
 
                         byte[] buffer = binaryReader.ReadBytes((int)sampleSize);
-                        string s = this._mEncoding.GetString(buffer);
+                        char[] chars = new char[decoder.GetCharCount(buffer, 0, buffer.Length)];
+                        decoder.GetChars(buffer, 0, buffer.Length, chars, 0);
+                        string s = new string(chars);
+                        int counted = 0;
 
                         // The scan starts at index 2, so newlines in the first two characters of
                         // each piece are not recorded.
@@ -897,14 +912,15 @@ namespace TailExpert
 
                             if (s[i] == '\n')
                             {
-                                // The character index inside the piece is added to the byte count
-                                // of the earlier pieces.
-                                index.Add(i + offset);
+                                bytePos += this._mEncoding.GetByteCount(chars, counted, i - counted);
+                                counted = i;
+                                index.Add(bytePos);
                                 // hti is only written here and never read back.
                                 hti.Add(index.Count, true);
                             }
                         }
 
+                        bytePos += this._mEncoding.GetByteCount(chars, counted, chars.Length - counted);
                         offset += buffer.Length;
                     }
 
@@ -983,7 +999,8 @@ namespace TailExpert
                 count++;
             }
 
-            return count == length;
+            // An empty preamble (UTF-7 has none) matches nothing.
+            return length > 0 && count == length;
         }
         
         public static Encoding GetStringEncoding(string msg)

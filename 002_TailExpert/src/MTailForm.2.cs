@@ -26,19 +26,19 @@ namespace TailExpert
             {
                 showPanelToolStripMenuItem.Text = Properties.Resources.MTailForm_collapseBtn_MouseClick_Hide_Panel;
                 splitContainer2.Panel2Collapsed = false;
-                if (tcConfig.SelectedTab != null)
+                if (tcConfig.SelectedTab == null)
                 {
                     tcConfig.SelectedTab = tpFilter;
                 }
                 else
                 {
                     if (numTabs > 0 &&
-                        tcConfig.SelectedTab == tpFilter ||
+                        (tcConfig.SelectedTab == tpFilter ||
                         tcConfig.SelectedTab == tpNotify ||
                         tcConfig.SelectedTab == tpGuard ||
                         tcConfig.SelectedTab == tpStatistics ||
                         tcConfig.SelectedTab == tpPlotter ||
-                        tcConfig.SelectedTab == tpTranslate)
+                        tcConfig.SelectedTab == tpTranslate))
                     {
                         btnApply.Enabled = true;
                         btnApplyAll.Enabled = true;
@@ -320,13 +320,13 @@ namespace TailExpert
                 else
                 {
                     tab._mLogPanel._mlistview.BeginUpdate();
-                    while (tab._mLogPanel._mlistview._mItemsCache.Count - keep >= 0)
+                    while (tab._mLogPanel._mlistview._mItemsCache.Count - keep > 0)
                     {
-                        tab._mLogPanel._mlistview._mItemsCache.RemoveAt(tab._mLogPanel._mlistview._mItemsCache.Count - keep);
+                        tab._mLogPanel._mlistview._mItemsCache.RemoveAt(tab._mLogPanel._mlistview._mItemsCache.Count - keep - 1);
                     }
-                    while (tab._mLogPanel._mLogText.Count - keep >= 0)
+                    while (tab._mLogPanel._mLogText.Count - keep > 0)
                     {
-                        tab._mLogPanel._mLogText.RemoveAt(tab._mLogPanel._mLogText.Count - keep);
+                        tab._mLogPanel._mLogText.RemoveAt(tab._mLogPanel._mLogText.Count - keep - 1);
                     }
                     // The virtual list size must match the trimmed cache, or the view would ask
                     // for removed rows.
@@ -526,9 +526,9 @@ namespace TailExpert
             try
             {
                 busyDlg = new BusyDlg(This, busyDlgSema);
-                Application.Run(busyDlg);
                 busyDlg.Owner = This;
                 busyDlg.BringToFront();
+                Application.Run(busyDlg);
                 busyDlgSema.Release();
             }
             catch (Exception e)

@@ -52,7 +52,7 @@ namespace TailExpert
                 var d = new SetAddLogLinesCallback(AddLogLines);
                 try
                 {
-                    Invoke(d, new object[] { tab, buffer });
+                    Invoke(d, new object[] { tab, buffer, reverse, updateprogress });
                 }
                 catch (Exception) { }
                 
@@ -720,13 +720,20 @@ namespace TailExpert
         /// <summary>
         /// The new lines are written to a temp file first, then the existing file contents are
         /// added after them. File.Replace swaps the result in and keeps the old file as
-        /// "&lt;name&gt;.bck".
+        /// "&lt;name&gt;.bck"; a file that does not exist yet is the temp file itself.
         /// </summary>
         private void Prepend(string filename, List<string> lines) {
             var tempFilename = Path.GetTempFileName();
             File.WriteAllLines(tempFilename, lines.ToArray());
-            CombineMultipleFilesIntoSingleFile(filename, tempFilename);
-            File.Replace(tempFilename, filename, filename + ".bck");
+            if (File.Exists(filename))
+            {
+                CombineMultipleFilesIntoSingleFile(filename, tempFilename);
+                File.Replace(tempFilename, filename, filename + ".bck");
+            }
+            else
+            {
+                File.Move(tempFilename, filename);
+            }
         }
 
         /// <summary>
@@ -863,7 +870,9 @@ namespace TailExpert
                 var d = new SetRunLuaCallback(RunLua);
                 try
                 {
-                    Invoke(d, new object[] { handler,buffer });
+                    object[] args = new object[] { handler, buffer };
+                    Invoke(d, args);
+                    buffer = (List<KeyValuePair<string, string>>)args[1];
                 }
                 catch (Exception ex)
                 {

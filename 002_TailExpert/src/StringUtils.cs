@@ -101,10 +101,6 @@ namespace TailExpert
                 // splits into "a", "&", "b".
                 string[] searchStrings = SplitQuoted(second.Replace("&&", " & ").Replace("||", " | "), null);
                 
-                // Duplicates go away, so "a | b | c" becomes "a", "|", "b", "c" and the shown
-                // positions shift.
-                searchStrings = searchStrings.Distinct().ToArray();
-
                 if (searchStrings.Length == 0)
                 {
                     return match;
@@ -291,17 +287,17 @@ namespace TailExpert
                     if (matchCase)
                     {
                         // matchCount 0 means outside the range, so look for the start term;
-                        // otherwise count down on the end term. The counts feed Regex, so terms
-                        // are read as patterns there.
+                        // otherwise count down on the end term. The terms are plain text, so they
+                        // are escaped before they feed Regex.
                         if (matchCount == 0)
                         {
                             match = first.Contains(matchStr1);
-                            matchCount += Regex.Match(first, matchStr1).Captures.Count;
+                            matchCount += Regex.Match(first, Regex.Escape(matchStr1)).Captures.Count;
                         }
                         else
                         {
                             match = first.Contains(matchStr2);
-                            matchCount -= Regex.Match(first, matchStr2).Captures.Count;
+                            matchCount -= Regex.Match(first, Regex.Escape(matchStr2)).Captures.Count;
                         }
                     }
                     else
@@ -309,12 +305,12 @@ namespace TailExpert
                         if (matchCount == 0)
                         {
                             match = first.Contains(matchStr1);
-                            matchCount += Regex.Match(first.ToLower(), matchStr1.ToLower()).Captures.Count;
+                            matchCount += Regex.Match(first.ToLower(), Regex.Escape(matchStr1.ToLower())).Captures.Count;
                         }
                         else
                         {
                             match = first.Contains(matchStr2);
-                            matchCount -= Regex.Match(first.ToLower(), matchStr2.ToLower()).Captures.Count;
+                            matchCount -= Regex.Match(first.ToLower(), Regex.Escape(matchStr2.ToLower())).Captures.Count;
                         }
 
                         match = matchCount > 0;
@@ -391,8 +387,8 @@ namespace TailExpert
         }
 
         /// <summary>
-        /// Regex-escapes the text between occurrences of each exclusion, leaving the exclusions as
-        /// they are. Each exclusion appends its own pass to result.
+        /// Regex-escapes the text between occurrences of the exclusions, leaving the exclusions as
+        /// they are. The text after the last exclusion is escaped too.
         /// </summary>
         public static string EscapeString(string source, List<string> exclusions)
         {
@@ -401,28 +397,29 @@ namespace TailExpert
 
             string result = string.Empty;
 
-            foreach (string exclusion in exclusions)
+            do
             {
-                string subString = source;
-                do
+                // The nearest exclusion at or after start comes next.
+                index = -1;
+                string exclusion = null;
+                foreach (string candidate in exclusions)
                 {
-                    index = subString.IndexOf(exclusion);
-                    if (index >= 0)
+                    int found = source.IndexOf(candidate, start);
+                    if (found >= 0 && (index < 0 || found < index))
                     {
-                        string tmp = subString.Substring(start, index);
-                        string escaped = Regex.Escape(tmp);
-                        start = index + exclusion.Length;
-                        result += escaped + exclusion;
-
-                        if (start < source.Length)
-                        {
-                            subString = source.Substring(index + exclusion.Length);
-                        }
+                        index = found;
+                        exclusion = candidate;
                     }
-                } while (index >= 0 && start < source.Length);
-            }
+                }
 
-            return result;
+                if (index >= 0)
+                {
+                    result += Regex.Escape(source.Substring(start, index - start)) + exclusion;
+                    start = index + exclusion.Length;
+                }
+            } while (index >= 0 && start < source.Length);
+
+            return result + Regex.Escape(source.Substring(start));
         }
 
         /// <summary>
@@ -503,7 +500,7 @@ namespace TailExpert
             replaced = replaced.Replace("{TIMESTAMP}", "\0xa0\0x02");
             replaced = replaced.Replace("{DATETIME}", "\0xa0\0x03");
 
-            string simpleSymbols = "(){}[]\"',.\\-+^$#?*";
+            string simpleSymbols = "(){}[]\"',.\\-+^$#?*|";
 
             foreach (char c in replaced)
             {

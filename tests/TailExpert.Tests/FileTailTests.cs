@@ -82,5 +82,57 @@ namespace TailExpert.Tests
                 Assert.Equal(0, lv.TopItem?.Index);
             }
         }
+
+        [Fact]
+        public void TextWithoutMarkKeepsItsCharactersAndHistoryStartsOnALineAlsoAfterTruncation()
+        {
+            var lines = Enumerable.Range(1, 20).Select(i => "größe+" + i + "-x line " + i).ToArray();
+            var path = Ui.TempLog(lines);
+            using (var form = Ui.ShowMainForm())
+            {
+                var settings = Preferences.Instance.mGlobalSettings;
+                int scroll = settings.mNumScrollLines;
+                settings.mNumScrollLines = 5;
+                try
+                {
+                    var tab = form.FileLogTab(new[] { path }, false, false, null, Preferences.Side.Any, false);
+                    Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Contains(lines[19])));
+                    Assert.All(Ui.Rows(tab).Where(r => r.Length > 0), r => Assert.Contains(r, lines));
+
+                    // a shorter file in its place is indexed again and its last lines show
+                    System.IO.File.WriteAllText(path, string.Join("\n", Enumerable.Range(1, 8).Select(i => "new " + i)) + "\n");
+                    Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Contains("new 8")));
+                    Assert.Contains("new 6", Ui.Rows(tab));
+                }
+                finally
+                {
+                    settings.mNumScrollLines = scroll;
+                }
+            }
+        }
+
+        [Fact]
+        public void FewAppendedLinesShowOnceTheTimeThresholdPasses()
+        {
+            var path = Ui.TempLog("first");
+            using (var form = Ui.ShowMainForm())
+            {
+                var settings = Preferences.Instance.mGlobalSettings;
+                int threshold = settings.mFileTimeThreshold;
+                settings.mFileTimeThreshold = 1000;
+                try
+                {
+                    var tab = form.FileLogTab(new[] { path }, false, false, null, Preferences.Side.Any, false);
+                    Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 1));
+                    Ui.WaitFor(() => false, 1000);
+                    Ui.Append(path, "second");
+                    Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 2, 5000));
+                }
+                finally
+                {
+                    settings.mFileTimeThreshold = threshold;
+                }
+            }
+        }
     }
 }
