@@ -534,31 +534,32 @@ namespace TailExpert
                                             RunGuard(false);
                                             _mPosition = OpenFileAndRead(_mFilename, _mPosition, ref logLines, ref remainer);
                                         }
+                                        // _mnow is the time the last batch was handed on.
                                         TimeSpan ts = DateTime.Now - _mnow;
-                                        _mnow = DateTime.Now;
-                                        time_taken += ts.TotalMilliseconds;
-                                        lines_taken += (double)logLines.Count;
 
-                                        // Every poll that read lines hands them to the view.
+                                        // Read lines are handed to the view once there are more
+                                        // than the line threshold or the last batch is older than
+                                        // the time threshold.
                                         if (!_Pauzed && logLines.Count() > 0)
                                         {
-                                            _mTotalLines += logLines.Count;
-                                            // Lines per second is recomputed only once more than a
-                                            // second of samples has accumulated, which smooths out
-                                            // single short polls. For example 300 lines over 1,500
-                                            // ms gives 200 lines per second.
-                                            if (time_taken > 1000)
-                                            {
-                                                _mLinesPerSecond = ((lines_taken / time_taken) * 1000);
-                                                time_taken = 0;
-                                                lines_taken = 0;
-                                            }
-
-                                            // The print condition matches the enclosing condition,
-                                            // so the time threshold never triggers a print on its
-                                            // own here.
                                             if (logLines.Count > _mFileLinesThreshold || ts.TotalMilliseconds > _mFileTimeThreshold)
                                             {
+                                                _mnow = DateTime.Now;
+                                                time_taken += ts.TotalMilliseconds;
+                                                lines_taken += (double)logLines.Count;
+                                                _mTotalLines += logLines.Count;
+                                                // Lines per second is recomputed only once more
+                                                // than a second of samples has accumulated, which
+                                                // smooths out single short batches. For example
+                                                // 300 lines over 1,500 ms gives 200 lines per
+                                                // second.
+                                                if (time_taken > 1000)
+                                                {
+                                                    _mLinesPerSecond = ((lines_taken / time_taken) * 1000);
+                                                    time_taken = 0;
+                                                    lines_taken = 0;
+                                                }
+
                                                 PrintLineEventArgs printLineArgs = new PrintLineEventArgs(_mParent, this, logLines, fileInfo.Length, _mLinesPerSecond, false);
                                                 OnPrintLine(printLineArgs);
                                                 logLines.Clear();

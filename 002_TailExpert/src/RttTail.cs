@@ -458,7 +458,6 @@ namespace TailExpert
                                     /* Print the lines */
                                     PrintLineEventArgs printLineEventArgs = new PrintLineEventArgs(_mParent, this, _logLines, 0, _mLinesPerSecond, false);
                                     OnPrintLine(printLineEventArgs);
-                                    _logLines.Clear();
 
                                     _mParent.BeginInvoke((MethodInvoker)delegate ()
                                     {
@@ -468,8 +467,11 @@ namespace TailExpert
                                     trayIconUpdateEventArgs = new TrayIconUpdateEventArgs(_mParent, false);
                                     OnTrayIconUpdate(trayIconUpdateEventArgs);
 
+                                    // The thresholds follow the batch just printed, so the list is
+                                    // cleared after them.
                                     _mRttTimeThreshold += (_logLines.Count > _mRttLinesThreshold) ? 1 : -1;
                                     _mRttLinesThreshold += _logLines.Count - _mRttLinesThreshold;
+                                    _logLines.Clear();
 
                                 }
                             }
@@ -494,79 +496,84 @@ namespace TailExpert
                     {
                         /* Stop any write in the timer events */
                         _mMutexStop.WaitOne();
-
-                        /* Cleanup */
-                        if (mRttSettings.mClient != null)
-                            mRttSettings.mClient.Dispose();
-                        // The client is cleared only after it has been disposed. The loop
-                        // conditions and the timer check the field for null, so they never see a
-                        // disposed client here.
-                        mRttSettings.mClient = null;
-
-                        // This pause gives the probe time to release the old session before the
-                        // new client connects.
-                        Thread.Sleep(_mConnectionDestroyedDelay);
-
-                        /* Try to reconnect */
-                        mRttSettings.mClient = new Client(
-                            mRttSettings.mHost,
-                            mRttSettings.mPort,
-                            new CancellationToken()
-                        );
-
-                        /* If OK, resend command */
-                        if ((mRttSettings.mClient != null) && mRttSettings.mClient.IsConnected)
+                        try
                         {
-                            // A new telnet session starts without configuration, so the channel
-                            // and address have to be sent again before any data arrives.
-                            SendAddress(mRttSettings);
+                            /* Cleanup */
+                            if (mRttSettings.mClient != null)
+                                mRttSettings.mClient.Dispose();
+                            // The client is cleared only after it has been disposed. The loop
+                            // conditions and the timer check the field for null, so they never see a
+                            // disposed client here.
+                            mRttSettings.mClient = null;
 
-                            /* Check after set address, but in case we are a server e.g. device we cannot check this before the command is send */
-                            if ((mRttSettings.mClient == null) || !mRttSettings.mClient.IsConnected)
+                            // This pause gives the probe time to release the old session before the
+                            // new client connects.
+                            Thread.Sleep(_mConnectionDestroyedDelay);
+
+                            /* Try to reconnect */
+                            mRttSettings.mClient = new Client(
+                                mRttSettings.mHost,
+                                mRttSettings.mPort,
+                                new CancellationToken()
+                            );
+
+                            /* If OK, resend command */
+                            if ((mRttSettings.mClient != null) && mRttSettings.mClient.IsConnected)
                             {
-                                // The reconnect back-off grows by 500 ms with each failed attempt.
-                                // With a 100 ms sample time the maximum count is 20, so the delays
-                                // run 500, 1000, 1500 ms and so on.
-                                _mConnectionDestroyedDelay = 500 + 500 * (exceededTimeCountMax - exceededTimeCount);
+                                // A new telnet session starts without configuration, so the channel
+                                // and address have to be sent again before any data arrives.
+                                SendAddress(mRttSettings);
 
-                                // The "connection lost" message appears only after
-                                // exceededTimeCountMax + 1 failed attempts in a row, so a brief
-                                // drop does not flood the status line. The count then starts over.
-                                if (--exceededTimeCount < 0)
+                                /* Check after set address, but in case we are a server e.g. device we cannot check this before the command is send */
+                                if ((mRttSettings.mClient == null) || !mRttSettings.mClient.IsConnected)
                                 {
-                                    exceededTimeCount = exceededTimeCountMax;
+                                    // The reconnect back-off grows by 500 ms with each failed attempt.
+                                    // With a 100 ms sample time the maximum count is 20, so the delays
+                                    // run 500, 1000, 1500 ms and so on.
+                                    _mConnectionDestroyedDelay = 500 + 500 * (exceededTimeCountMax - exceededTimeCount);
 
-                                    /* Notify user that we lost our connection */
-                                    PrintStatusLineEventArgs printStatusLineEventArgs = new PrintStatusLineEventArgs(_mParent, "Rtt connection Lost", 5000);
-                                    OnPrintStatusLine(printStatusLineEventArgs);
+                                    // The "connection lost" message appears only after
+                                    // exceededTimeCountMax + 1 failed attempts in a row, so a brief
+                                    // drop does not flood the status line. The count then starts over.
+                                    if (--exceededTimeCount < 0)
+                                    {
+                                        exceededTimeCount = exceededTimeCountMax;
+
+                                        /* Notify user that we lost our connection */
+                                        PrintStatusLineEventArgs printStatusLineEventArgs = new PrintStatusLineEventArgs(_mParent, "Rtt connection Lost", 5000);
+                                        OnPrintStatusLine(printStatusLineEventArgs);
+                                    }
+                                }
+                                else
+                                {
+                                    /* Save our latest delay */
+                                    mRttSettings.mConnectionDestroyedDelay = _mConnectionDestroyedDelay;
+
+                                    /* To be used in a new connection */
+                                    _mParent._mLogPanel._mTabProperties.mSeggerRttSettings.CopyFrom(mRttSettings);
+                                }
+
+                                /* Check to see if we have to save received data to file */
+                                if ((_sw == null) && mRttSettings.mSaveToFile && !string.IsNullOrEmpty(mRttSettings.mSaveFileName))
+                                {
+                                    try
+                                    {
+                                        _sw = new StreamWriter(mRttSettings.mSaveFileName, mRttSettings.mAppend);
+                                        _sw.AutoFlush = true;
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
+                                    }
                                 }
                             }
-                            else
-                            {
-                                /* Save our latest delay */
-                                mRttSettings.mConnectionDestroyedDelay = _mConnectionDestroyedDelay;
-
-                                /* To be used in a new connection */
-                                _mParent._mLogPanel._mTabProperties.mSeggerRttSettings.CopyFrom(mRttSettings);
-                            }
-
-                            /* Check to see if we have to save received data to file */
-                            if ((_sw == null) && mRttSettings.mSaveToFile && !string.IsNullOrEmpty(mRttSettings.mSaveFileName))
-                            {
-                                try
-                                {
-                                    _sw = new StreamWriter(mRttSettings.mSaveFileName, mRttSettings.mAppend);
-                                    _sw.AutoFlush = true;
-                                }
-                                catch (Exception ex)
-                                {
-                                    log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
-                                }
-                            }
+                            /* Reconnection done */
                         }
-                        /* Reconnection done */
-
-                        _mMutexStop.ReleaseMutex();
+                        finally
+                        {
+                            // Released even when the new client cannot be built.
+                            _mMutexStop.ReleaseMutex();
+                        }
                     }
                 }
                 catch (System.Net.Sockets.SocketException)

@@ -394,11 +394,12 @@ namespace TailExpert
         {
             if (_mTab == null)
                 return;
-            // Only the first selected row is handled. The main row's bookmark image is reset only
-            // if that line is still cached, but the bookmark entry is removed either way.
-            if (mListView._mItemsCache.Count > 0 && mListView.SelectedItems.Count > 0)
+            // Only the first selected row is handled. Row i is the i-th bookmark, so its line
+            // number is that bookmark's key. The main row's bookmark image is reset only if that
+            // line is still cached, but the bookmark entry is removed either way.
+            if (mListView._mItemsCache.Count > 0 && mListView.SelectedIndices.Count > 0)
             {
-                int nr = ((MTailForm.ItemProperties)(mListView.SelectedItems[0].Tag)).mLineNr;
+                int nr = _mTab._mLogPanel._mTabProperties.mBookmarks.ElementAt(mListView.SelectedIndices[0]).Key;
                 int index = IndexOfLineNumber(_mTab._mLogPanel._mlistview, true, nr.ToString());
                 if (index >= 0 && index < _mTab._mLogPanel._mlistview._mItemsCache.Count)
                 {

@@ -28,8 +28,12 @@ namespace TailExpert.Tests
         {
             using (var form = Ui.ShowMainForm())
             {
+                // a time threshold above the sample time still hands on a slow log in batches
+                int threshold = Preferences.Instance.mGlobalSettings.mFileTimeThreshold;
+                Preferences.Instance.mGlobalSettings.mFileTimeThreshold = 1000;
                 var tab = OpenLogcat(form);
-                Assert.True(Ui.WaitFor(() => tab._mLogPanel._mlistview._mItemsCache.Count >= 3, 15000), "rows: " + tab._mLogPanel._mlistview._mItemsCache.Count + " log: " + tab._mLogPanel._mLogText.Count + " file: " + File.ReadAllText(tab._mLogPanel._mFilename).Length);
+                Preferences.Instance.mGlobalSettings.mFileTimeThreshold = threshold;
+                Assert.True(Ui.WaitFor(() => tab._mLogPanel._mlistview._mItemsCache.Count >= 8, 15000), "rows: " + tab._mLogPanel._mlistview._mItemsCache.Count + " log: " + tab._mLogPanel._mLogText.Count + " file: " + File.ReadAllText(tab._mLogPanel._mFilename).Length);
                 var lv = tab._mLogPanel._mlistview;
                 var camera = lv._mItemsCache.First(i => i.SubItems[lv.Columns.IndexOfKey("Tag")].Text == "CameraService");
                 Assert.Equal("Application", lv.Columns[lv.Columns.IndexOfKey("Pid")].Text);

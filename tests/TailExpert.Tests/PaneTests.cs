@@ -35,6 +35,10 @@ namespace TailExpert.Tests
                 Ui.Click(pane, "filterOnSelectedToolStripMenuItem_Click");
                 Assert.Equal(new[] { "two", "four" }, Ui.Rows(tab));
 
+                // the row of a bookmark whose line left the view removes that bookmark too
+                Select(tab, 0);
+                Ui.Click(form, "removeSelectedLoglinesToolStripMenuItem_Click");
+                pane.UpdateListview(tab);
                 list.SelectedIndices.Add(0);
                 Ui.Click(pane, "removeToolStripMenuItem_Click");
                 Assert.Equal(new[] { 4 }, tab._mLogPanel._mTabProperties.mBookmarks.Keys);
