@@ -89,7 +89,7 @@ namespace TailExpert
                 webClient.DownloadFileCompleted += new AsyncCompletedEventHandler((s, e) =>
                 {
                     DownloadInstallerInfo downloadInstallInfo = default(DownloadInstallerInfo);
-                    downloadInstallInfo.error = false;
+                    downloadInstallInfo.error = e.Error != null || e.Cancelled;
                     downloadInstallInfo.path = filePath;
                     ((CheckForUpdate)o).mainApp.BeginInvoke(new DelegateDownloadInstallerFinished(((CheckForUpdate)o).mainApp.OnDownloadInstallerinished), downloadInstallInfo);
                 });
@@ -224,7 +224,15 @@ namespace TailExpert
                 }
             }
 
-            DownloadAsync(this, downloadedversion.installerUrl64, Path.Combine(Path.GetTempPath(), Path.GetFileName(downloadedversion.installerUrl64))).Wait();
+            try
+            {
+                DownloadAsync(this, downloadedversion.installerUrl64, Path.Combine(Path.GetTempPath(), Path.GetFileName(downloadedversion.installerUrl64))).Wait();
+            }
+            catch (AggregateException e)
+            {
+                // A failed download is logged; this worker thread has no other handler.
+                log.Error("Exception: " + e.InnerException?.Message + "," + e.StackTrace);
+            }
         }
 
         private readonly MTailForm mainApp;

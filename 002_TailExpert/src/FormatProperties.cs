@@ -14,7 +14,7 @@ namespace TailExpert
     {
         [XmlAttribute("Format")]
         public string Format = string.Empty;
-        [XmlAttribute("ActiveColumns")]
+        [XmlElement("ActiveColumns")]
         public SerializableDictionary<string, int> ActiveColumns = null;
 
         public FormatPropertySet()

@@ -205,18 +205,18 @@ namespace TailExpert
                 // cmbMethod items must stay in the enum's numeric order.
                 MqttSettings.mAuthentication.AuthMethod = (eAuthMethod)cmbMethod.SelectedIndex;
                 MqttSettings.mLastUsedTopic = cmbInitialPath.Text;
-                // mTopics is rebuilt from what lbItems shows now, which after filtering may be a
-                // subset of the stored topics.
-                MqttSettings.mTopics.Clear();
+                // Topics that lbItems shows and mTopics lacks are added; lbItems may show only a
+                // filtered part of the stored topics, or none.
                 foreach (var item in lbItems.Items)
                 {
-                    MqttSettings.mTopics.Add((string)item);
+                    if (!MqttSettings.mTopics.Contains((string)item)) MqttSettings.mTopics.Add((string)item);
                 }
                 Preferences.Instance.mGlobalSettings.mLastUsedHost = MqttSettings.mHost;
 
                 Merge = chkMerge.Checked;
                 AddIdentifier = chkBoxIdentifier.Checked;
                 AddTimeStamp = chkBoxTimeStamp.Checked;
+                StartPauzed = chkBoxPauzed.Checked;
                 Identifier = txtBoxIdentifier.Text;
                 DefaultDelimiter = cmbDelimiter.Text;
                 Encoding = cmbEncoding.Text;
@@ -245,11 +245,11 @@ namespace TailExpert
                     MQttSettings settings = Preferences.Instance.mGlobalSettings.mMqttSettings[MqttSettings.mHost];
                     // Keeps the last used topic in the topic list so it can be picked again.
                     if (!MqttSettings.mTopics.Contains(MqttSettings.mLastUsedTopic)) MqttSettings.mTopics.Add(MqttSettings.mLastUsedTopic);
-                    if (    !MqttSettings.mLastUsedTopic.Equals(MqttSettings.mLastUsedTopic) 
-                        || !MqttSettings.mAuthentication.Username.Equals(MqttSettings.mAuthentication.Username)
-                        || MqttSettings.mAuthentication.PrivateKeyFile != MqttSettings.mAuthentication.PrivateKeyFile
-                        || !MqttSettings.mAuthentication.Password.Equals(MqttSettings.mAuthentication.Password)
-                        || MqttSettings.mPort != MqttSettings.mPort)
+                    if (    !settings.mLastUsedTopic.Equals(MqttSettings.mLastUsedTopic) 
+                        || !settings.mAuthentication.Username.Equals(MqttSettings.mAuthentication.Username)
+                        || settings.mAuthentication.PrivateKeyFile != MqttSettings.mAuthentication.PrivateKeyFile
+                        || !settings.mAuthentication.Password.Equals(MqttSettings.mAuthentication.Password)
+                        || settings.mPort != MqttSettings.mPort)
                     {
                         if (MessageBox.Show($"Replace existing credentials for {MqttSettings.mHost}", "Credentials", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                         {

@@ -52,8 +52,9 @@ namespace TailExpert
                 doc.Load(filename);
                 MLoadedFiles = (List<string>)CustomXmlDeserializer.Deserialize(doc.OuterXml, 1, new TypeConverter());
             }
-            catch (IOException)
+            catch (Exception)
             {
+                // A missing, empty or malformed session file gives an empty file list.
                 MLoadedFiles = new List<string>();
             }
         }

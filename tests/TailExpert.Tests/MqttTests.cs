@@ -14,7 +14,7 @@ namespace TailExpert.Tests
             mBroker = broker;
         }
 
-        private static ExtendedTabPage Open(MTailForm form, string topic, int? method = null, string user = "", string password = "")
+        private static ExtendedTabPage Open(MTailForm form, string topic, int? method = null, string user = "", string password = "", Action<MQttForm> more = null)
         {
             Ui.AnswerDialog<MQttForm>(dialog =>
             {
@@ -27,6 +27,7 @@ namespace TailExpert.Tests
                     Ui.Get<TextBox>(dialog, "txtPassword").Text = password;
                 }
                 Ui.Get<TextBox>(dialog, "cmbInitialPath").Text = topic;
+                more?.Invoke(dialog);
                 Ui.Call(dialog, "btnOk_Click", dialog, EventArgs.Empty);
             });
             Ui.Click(form, "openMqttToolStripMenuItem_Click");
@@ -57,6 +58,23 @@ namespace TailExpert.Tests
                 var tab = Open(form, "sensors/door");
                 mBroker.Publish("sensors/door", "open");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 1, 10000));
+            }
+        }
+
+        [Fact]
+        public void StartPausedAndTheStoredTopicsAreKept()
+        {
+            using (var form = Ui.ShowMainForm())
+            {
+                Preferences.Instance.mGlobalSettings.mMqttSettings.Clear();
+                var tab = Open(form, "sensors/window", 1, "tailuser", "tailpass", dialog =>
+                {
+                    Ui.Get<CheckBox>(dialog, "chkBoxPauzed").Checked = true;
+                    // the topic list, shown while typing, is closed by its button and left empty
+                    Ui.Call(dialog, "btnDropDown_Click", dialog, EventArgs.Empty);
+                });
+                Assert.True(tab._mLogPanel._mTail[0].Pauzed);
+                Assert.Contains("sensors/window", Preferences.Instance.mGlobalSettings.mMqttSettings["127.0.0.1"].mTopics);
             }
         }
 

@@ -66,9 +66,11 @@ namespace ExtensibleDialog
             ofd.InitialDirectory = !string.IsNullOrEmpty(InitialDirectory) && Directory.Exists(InitialDirectory) ? InitialDirectory : "C:\\";
             ofd.SelectionChanged += Ofd_SelectionChanged;
 
-            // These items are added on every call, and the controls are fields. So a second
-            // ShowDialog on the same instance appends duplicate entries; the switch indexes still
-            // point at the first six.
+            // The controls are fields, so what an earlier ShowDialog on this instance added is
+            // cleared first; the switch indexes below point at these six.
+            cmbEncoding.Items.Clear();
+            grp1.Items.Clear();
+            grp2.Items.Clear();
             cmbEncoding.Items.Add(new CommonFileDialogComboBoxItem(Encoding.ASCII.WebName.ToUpper()));
             cmbEncoding.Items.Add(new CommonFileDialogComboBoxItem(Encoding.Unicode.WebName.ToUpper()));
             cmbEncoding.Items.Add(new CommonFileDialogComboBoxItem(Encoding.UTF7.WebName.ToUpper()));
@@ -142,6 +144,7 @@ namespace ExtensibleDialog
                 ofd.Controls.Add(grp2);
             }
 
+            string range = Range;
             var result = ofd.ShowDialog();
 
             // The properties are updated only on Ok. On cancel, the caller's previous values stay
@@ -160,6 +163,11 @@ namespace ExtensibleDialog
                 // an Encoding. This relies on GetEncoding accepting each listed name regardless of
                 // case.
                 this.Encoding = Encoding.GetEncoding(cmbEncoding.Items[cmbEncoding.SelectedIndex].Text);
+            }
+            else
+            {
+                // Range followed the text box while the dialog was open.
+                this.Range = range;
             }
 
             return result;
