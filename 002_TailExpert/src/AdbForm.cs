@@ -399,8 +399,13 @@ namespace TailExpert
                     {
                         // An empty alias falls back to the device id.
                         device.Alias = string.IsNullOrEmpty(alias) ? deviceId : alias;
-                        // A file name already set on the device is kept. Only a missing one is
+                        // The file field names the file of the device it shows. Otherwise a file
+                        // name already set on the device is kept, and only a missing one is
                         // built, in the "<alias>_<timestamp>.log" form.
+                        if (androidDevice != null && device.SerialNumber == androidDevice.SerialNumber && !string.IsNullOrEmpty(mLogcatFilename))
+                        {
+                            device.LogcatFilename = mLogcatFilename;
+                        }
                         if (string.IsNullOrEmpty(device.LogcatFilename))
                         {
                             string fileName = device.Alias.Replace(".", "_").Replace(":", "_") + "_" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") + ".log";
@@ -443,6 +448,10 @@ namespace TailExpert
 
                         if (!cancel)
                         {
+                            if (androidDevice != null && device.SerialNumber == androidDevice.SerialNumber && !string.IsNullOrEmpty(mLogcatFilename))
+                            {
+                                device.LogcatFilename = mLogcatFilename;
+                            }
                             if (string.IsNullOrEmpty(device.LogcatFilename))
                             {
                                 string fileName = device.Alias.Replace(".", "_").Replace(":", "_") + "_" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") + ".log";
@@ -493,6 +502,8 @@ namespace TailExpert
                 {
                     MessageBox.Show("Please enter a valid filename for logcat", "Invalid filename", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     txtFilename.Focus();
+                    // The dialog stays open for a valid name.
+                    DialogResult = DialogResult.None;
                     return;
                 }
 

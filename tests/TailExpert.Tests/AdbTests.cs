@@ -14,9 +14,16 @@ namespace TailExpert.Tests
             Environment.SetEnvironmentVariable("PATH", stub + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
-        private static ExtendedTabPage OpenLogcat(MTailForm form)
+        private static ExtendedTabPage OpenLogcat(MTailForm form, string file = null)
         {
-            Ui.AnswerDialog<AdbForm>(dialog => Ui.Call(dialog, "bntOk_Click", dialog, EventArgs.Empty));
+            Ui.AnswerDialog<AdbForm>(dialog =>
+            {
+                if (file != null)
+                {
+                    Ui.Get<TextBox>(dialog, "txtFilename").Text = file;
+                }
+                Ui.Call(dialog, "bntOk_Click", dialog, EventArgs.Empty);
+            });
             Ui.Click(form, "openAdbLogcatToolStripMenuItem_Click");
             var tab = form.MActivatedTab;
             Assert.Equal(TailType.ADB_TAIL, tab._mLogPanel._mTailType);
@@ -31,8 +38,11 @@ namespace TailExpert.Tests
                 // a time threshold above the sample time still hands on a slow log in batches
                 int threshold = Preferences.Instance.mGlobalSettings.mFileTimeThreshold;
                 Preferences.Instance.mGlobalSettings.mFileTimeThreshold = 1000;
-                var tab = OpenLogcat(form);
+                // the logcat goes to the file typed into the dialog
+                var file = Path.Combine(Path.GetTempPath(), "tailexpert-logcat-" + Guid.NewGuid().ToString("N") + ".log");
+                var tab = OpenLogcat(form, file);
                 Preferences.Instance.mGlobalSettings.mFileTimeThreshold = threshold;
+                Assert.Equal(file, tab._mLogPanel._mFilename);
                 Assert.True(Ui.WaitFor(() => tab._mLogPanel._mlistview._mItemsCache.Count >= 8, 15000), "rows: " + tab._mLogPanel._mlistview._mItemsCache.Count + " log: " + tab._mLogPanel._mLogText.Count + " file: " + File.ReadAllText(tab._mLogPanel._mFilename).Length);
                 var lv = tab._mLogPanel._mlistview;
                 var camera = lv._mItemsCache.First(i => i.SubItems[lv.Columns.IndexOfKey("Tag")].Text == "CameraService");

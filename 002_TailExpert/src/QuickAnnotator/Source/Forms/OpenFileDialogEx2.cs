@@ -149,13 +149,20 @@ namespace QuickAnnotator.Source.Forms
         #endregion
 
         #region Construction
-        /// <summary>
-        /// Controls are filled from the field defaults here, before a caller can set any property;
-        /// properties set afterwards are not copied into the controls.
-        /// </summary>
         public OpenFileDialogEx2()
         {
             InitializeComponent();
+            Load += new EventHandler(OpenFileDialogEx2_Load);
+        }
+        #endregion
+
+        #region Event handlers
+        /// <summary>
+        /// Controls are filled from the properties when the dialog loads, so the values a caller
+        /// set after construction are shown and kept by Select.
+        /// </summary>
+        private void OpenFileDialogEx2_Load(object sender, EventArgs e)
+        {
             chkAddTimestamp.Checked = _mAddTimeStamp;
             chkAddIdentifier.Checked = _mAddIdentifier;
             chkStartPauzed.Checked = _mStartPauzed;
@@ -168,20 +175,25 @@ namespace QuickAnnotator.Source.Forms
             {
                 cmbDelimiter.Text = "DEFAULT";
             }
-            if( string.Compare(_mDefaultDelimiter, " ", true) == 0 )
+            else if( string.Compare(_mDefaultDelimiter, " ", true) == 0 )
             {
                 cmbDelimiter.Text = "SPACE";
             }
+            else
+            {
+                cmbDelimiter.Text = _mDefaultDelimiter;
+            }
         }
-        #endregion
 
-        #region Event handlers
         /// <summary>
         /// Options reach the public properties only here; Cancel leaves them at their earlier
         /// values.
         /// </summary>
         private void btnSelect_Click(object sender, EventArgs e)
         {
+            // The file name box holds the chosen file.
+            _mFileName = cmbFilenames.Text;
+            _mFileNames = new List<string> { _mFileName };
             _mAddTimeStamp = chkAddTimestamp.Checked;
             _mAddIdentifier = chkAddIdentifier.Checked;
             _mStartPauzed = chkStartPauzed.Checked;
