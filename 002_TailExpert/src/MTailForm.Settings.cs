@@ -17,8 +17,7 @@ namespace TailExpert
     {
         private bool CanPanelsBeSynced(ExtendedTabPage tabLeft, ExtendedTabPage tabRight)
         {
-            // Stays true when all checks pass. If an exception is logged, it is also returned as
-            // true unless a check had already set it to false.
+            // Stays true when all checks pass; an exception gives false.
             bool bRet = true;
             try
             {
@@ -178,8 +177,9 @@ namespace TailExpert
 
                         nLeftTimeStampIndex++;
 
-                        // Reset here so the right-side result decides the checks below. The left
-                        // result is not kept in the flag.
+                        // Reset here for the right-side scan; the left result is kept and both
+                        // must hold for the checks below.
+                        bool bIsLeftTimestampValid = bIsTimestampValid;
                         bIsTimestampValid = false;
                         if (tabRight._mLogPanel._mlistview.SelectedIndices.Count > 0)
                         {
@@ -282,16 +282,17 @@ namespace TailExpert
                         }
 
                         nRightTimeStampIndex++;
+                        bIsTimestampValid = bIsTimestampValid && bIsLeftTimestampValid;
 
 
-                        // The parsed DateTimes have Unspecified kind, so DateTimeOffset takes the
-                        // local offset. Both sides are converted the same way, which keeps their
-                        // seconds comparable. Sub-second parts are dropped, so values within one
-                        // second compare as equal.
-                        nLeftTimeStampV1 = new DateTimeOffset(dtLeftTimeStampV1).ToUnixTimeSeconds();
-                        nLeftTimeStampV2 = new DateTimeOffset(dtLeftTimeStampV2).ToUnixTimeSeconds();
-                        nRightTimeStampV1 = new DateTimeOffset(dtRightTimeStampV1).ToUnixTimeSeconds();
-                        nRightTimeStampV2 = new DateTimeOffset(dtRightTimeStampV2).ToUnixTimeSeconds();
+                        // The parsed DateTimes are read with a zero offset, so a time-only value
+                        // (year 1) cannot fall before the first valid date. Both sides are
+                        // converted the same way, which keeps their seconds comparable. Sub-second
+                        // parts are dropped, so values within one second compare as equal.
+                        nLeftTimeStampV1 = new DateTimeOffset(dtLeftTimeStampV1, TimeSpan.Zero).ToUnixTimeSeconds();
+                        nLeftTimeStampV2 = new DateTimeOffset(dtLeftTimeStampV2, TimeSpan.Zero).ToUnixTimeSeconds();
+                        nRightTimeStampV1 = new DateTimeOffset(dtRightTimeStampV1, TimeSpan.Zero).ToUnixTimeSeconds();
+                        nRightTimeStampV2 = new DateTimeOffset(dtRightTimeStampV2, TimeSpan.Zero).ToUnixTimeSeconds();
 
                         // Stops the search once either start index has passed the end of its
                         // cache. This is the only exit when no overlapping pair turns up.
@@ -346,8 +347,10 @@ namespace TailExpert
             }
             catch (Exception ex)
             {
-                // Errors are only logged, and the method returns whatever bRet held at that point.
+                // An error means the panels cannot be synced.
                 log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
+                bRet = false;
+                Cursor.Current = Cursors.Default;
             }
 
             return bRet;

@@ -118,11 +118,8 @@ namespace TailExpert
                     // starts at 1.
                     int count = tabLeft._mLogPanel._mlistview._mItemsCache.Count + 1;
                     int tabHeight = graphPanel.Size.Height;
-                    // Seeds the missing-line counts with the length difference. The span loop
-                    // below then adds one per one-sided span, not one per line. Example: left 10
-                    // lines, right 8 lines gives numMissedLeft = 2 before the loop.
-                    numMissedLeft = oldText.Count() > newText.Count() ? oldText.Count() - newText.Count() : 0;
-                    numMissedRight = newText.Count() > oldText.Count() ? newText.Count() - oldText.Count() : 0;
+                    // The missing-line counts add the lines of each one-sided span. Example: a
+                    // two-line span only in the left file gives numMissedLeft = 2.
 
                     foreach (DiffResultSpan drs in diffReport)
                     {
@@ -130,8 +127,8 @@ namespace TailExpert
                         // numAdds ends as the total number of paired rows built below, since every
                         // span status yields one row pair per line.
                         numAdds += drs.Length;
-                        numMissedLeft += drs.Status == DiffResultSpanStatus.DeleteSource ? 1 : 0;
-                        numMissedRight += drs.Status == DiffResultSpanStatus.AddDestination ? 1 : 0;
+                        numMissedLeft += drs.Status == DiffResultSpanStatus.DeleteSource ? drs.Length : 0;
+                        numMissedRight += drs.Status == DiffResultSpanStatus.AddDestination ? drs.Length : 0;
                     }
 
                     // Pixels of graph height per compared row. Example: a 600 px panel and 1200
@@ -588,7 +585,8 @@ namespace TailExpert
                 uint popupCloseDelay;
                 text = String.Empty;
                 popupCloseDelay = 0;
-                if (numAdds == 0)
+                // No differing rows, or no rows at all, means the files are equal.
+                if (_mNumdiffLines == 0)
                 {
                     // Trailing spaces widen the short message box.
                     text = "Files are equal                           ";

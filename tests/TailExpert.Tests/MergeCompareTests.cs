@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -65,6 +66,30 @@ namespace TailExpert.Tests
                 Assert.Equal(new[] { MTailForm.ResultStatus.None, MTailForm.ResultStatus.Left, MTailForm.ResultStatus.None, MTailForm.ResultStatus.Both, MTailForm.ResultStatus.Right },
                              left.graphResults.Select(r => r.resultStatus).ToArray());
                 Assert.Same(left.graphResults, Ui.Get<GraphPanel>(form, "graphPanel").graphResults);
+            }
+        }
+
+        [Fact]
+        public void CompareReportsMissingLinesAndEqualFiles()
+        {
+            using (var form = Ui.ShowMainForm())
+            {
+                string report = null;
+                Action<string[], string[]> compare = (leftLines, rightLines) =>
+                {
+                    form.MVisibleTabLeft = Ui.OpenTab(form, leftLines);
+                    form.MVisibleTabRight = form.FileLogTab(new[] { Ui.TempLog(rightLines) }, false, false, null, Preferences.Side.Right, false);
+                    Assert.True(Ui.WaitFor(() => form.MVisibleTabRight._mLogPanel._mlistview._mItemsCache.Count == rightLines.Length));
+                    Ui.AnswerDialog<Form>(dialog => { report = Ui.All(dialog).OfType<Label>().First().Text; dialog.Close(); }, dialog => dialog.Text == "Compare results");
+                    Ui.Click(form, "compareTabsToolStripMenuItem_Click");
+                    Assert.True(Ui.WaitFor(() => report != null));
+                };
+
+                compare(new[] { "one", "two", "three", "four" }, new[] { "one", "four" });
+                Assert.Contains("Number of missing lines Right:\t2", report);
+                report = null;
+                compare(new[] { "same", "lines" }, new[] { "same", "lines" });
+                Assert.StartsWith("Files are equal", report);
             }
         }
     }

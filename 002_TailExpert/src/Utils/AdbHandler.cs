@@ -38,7 +38,9 @@ namespace TailExpert.Utils
                         Verb = "runas",
                         CreateNoWindow = true,
                         FileName = "cmd.exe",
-                        Arguments = "/C " + Preferences.Instance.mGlobalSettings.mAdbPath + " " + arguments
+                        // The adb path is quoted, and the whole command too, so cmd keeps a path
+                        // with spaces in one piece.
+                        Arguments = "/C \"\"" + Preferences.Instance.mGlobalSettings.mAdbPath + "\" " + arguments + "\""
 
                     };
                     // The started process is kept in adbProcess so the caller can stop the capture
@@ -85,10 +87,9 @@ namespace TailExpert.Utils
             var output = RunAdb("devices");
             foreach (string line in output.Split('\n'))
             {
-                // Keeps only lines that begin with a digit, so the "List of devices attached"
-                // header and blank lines are skipped. Each kept line must contain a tab, or
-                // Substring throws.
-                if (line.Length > 0 && Char.IsDigit(line[0]))
+                // Keeps only "<serial>\t<state>" lines, so the "List of devices attached" header
+                // and blank lines are skipped.
+                if (line.IndexOf('\t') > 0)
                 {
                     devices.Add(line.Substring(0, line.IndexOf('\t')));
                 }
@@ -104,12 +105,13 @@ namespace TailExpert.Utils
 
         public void RunLogcat(string device, string format, string filename, string filters, bool append)
         {
-            // Device, format, filters and filename are caret-escaped for cmd.exe; only the
+            // Device, format and filters are caret-escaped for cmd.exe; the filename is quoted
+            // (a file name holds no quote), so a path with spaces stays one target. Only the
             // redirect token stays raw so cmd treats it as output redirection (">>" appends, ">"
             // overwrites).
-            RunAdbAsAdmin(string.Format("-s {0} logcat -v {1} {2} {3} {4}",
+            RunAdbAsAdmin(string.Format("-s {0} logcat -v {1} {2} {3} \"{4}\"",
                 EscapeCmdArgument(device), EscapeCmdArgument(format), EscapeCmdArgument(filters),
-                append ? ">>" : ">", EscapeCmdArgument(filename)));
+                append ? ">>" : ">", filename.Replace("\"", string.Empty)));
         }
 
         /// <summary>
