@@ -272,16 +272,14 @@ namespace TailExpert
             {
                 lock (PlotForm.lockChart)
                 {
+                    // One legend per plot, named after it, added once.
                     foreach (var key in mDataSet.mDataset.Keys)
                     {
-                        for (int n = 0; n < mDataSet.mDataset.Count; n++)
+                        if (properties.mPlotSettings.ContainsKey(mDataSet.mGuid) && properties.mPlotSettings[mDataSet.mGuid].mActive)
                         {
-                            if (properties.mPlotSettings.ContainsKey(mDataSet.mGuid) && properties.mPlotSettings[mDataSet.mGuid].mActive)
+                            if (chart.Legends.FindByName(key) == null)
                             {
-                                if (chart.Legends.FindByName(key + mDataSet.mDataset[key].Value[n].Value?.ToString()) != null)
-                                {
-                                    chart.Legends.Add(key + mDataSet.mDataset[key].Value?.ToString());
-                                }
+                                chart.Legends.Add(key);
                             }
                         }
                     }
@@ -408,21 +406,25 @@ namespace TailExpert
                         mDataTable.Rows.Add(row);
                     }
 
+                    // The max and min rows need points bound to the first series; each plot
+                    // column of the two rows takes the value.
                     var series = chart.Series[0];
-                    var maxYValue = series.Points.FindMaxByValue().YValues[0];
-                    var minYValue = series.Points.FindMinByValue().YValues[0];
-
-                    var max = mDataTable.NewRow();
-                    max[0] = 0;
-                    var min = mDataTable.NewRow();
-                    min[0] = 0;
-                    for (int iLine = 0; iLine < maxlines; iLine++)
+                    var maxPoint = series.Points.FindMaxByValue();
+                    var minPoint = series.Points.FindMinByValue();
+                    if (maxPoint != null && minPoint != null)
                     {
-                        max[iLine] = maxYValue;
-                        min[iLine] = minYValue;
+                        var max = mDataTable.NewRow();
+                        max[0] = 0;
+                        var min = mDataTable.NewRow();
+                        min[0] = 0;
+                        for (int iColumn = 1; iColumn < mDataTable.Columns.Count; iColumn++)
+                        {
+                            max[iColumn] = maxPoint.YValues[0];
+                            min[iColumn] = minPoint.YValues[0];
+                        }
+                        mDataTable.Rows.Add(max);
+                        mDataTable.Rows.Add(min);
                     }
-                    mDataTable.Rows.Add(max);
-                    mDataTable.Rows.Add(min);
 
                     // Fixes the glitch in the chart to update and display
                     chart.Update();

@@ -188,9 +188,9 @@ namespace TailExpert
             chart.ChartAreas[0].AxisX.ScaleView.Zoomable = true;
             chart.ChartAreas[0].AxisY.ScaleView.Zoomable = true;
 
+            dt.Columns.Add("Count", typeof(int));
             foreach (KeyValuePair<string, Statistics> s in mStatistics.mStatistics)
             {
-                dt.Columns.Add("Count", typeof(int));
                 dt.Columns.Add(s.Key, typeof(int));
                 chart.Series.Add(s.Key);
                 // Each series takes X from the shared "Count" column and Y from the column named
@@ -201,8 +201,9 @@ namespace TailExpert
                 chart.Series[s.Key].Enabled = true;
                 chart.Series[s.Key].IsValueShownAsLabel = true;
                 chart.Series[s.Key].IsVisibleInLegend = true;
-                dt.Rows.Add(new object[] { mStatistics.mStatistics.Count() });
             }
+            // One row: the entry count, then each key's number of matched lines in its column.
+            dt.Rows.Add(new object[] { mStatistics.mStatistics.Count() }.Concat(mStatistics.mStatistics.Values.Select(v => (object)v.mDot.Count)).ToArray());
             chart.Update();
         }
 
@@ -211,7 +212,7 @@ namespace TailExpert
             foreach (System.Windows.Forms.DataVisualization.Charting.Series s in chart.Series)
             {
                 s.Points.Clear();
-                chart.DataSource = 0;
+                chart.DataSource = null;
             }
             chart.Update();
         }

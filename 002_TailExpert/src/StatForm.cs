@@ -122,9 +122,8 @@ namespace TailExpert
             if (e.HitTestResult.ChartElementType == ChartElementType.DataPoint)
             {
                 DataPoint dataPoint = e.HitTestResult.Series.Points[e.HitTestResult.PointIndex];
-                // The X text is the key at the same position in mDataSet as the point's index in
-                // its series.
-                e.Text = string.Format("X:\t{0}\nY:\t{1}", mDataSet.ElementAt(e.HitTestResult.PointIndex).Key, dataPoint.YValues[0]);
+                // The X text is the key at the point's X value, which is its position in mDataSet.
+                e.Text = string.Format("X:\t{0}\nY:\t{1}", mDataSet.ElementAt((int)dataPoint.XValue).Key, dataPoint.YValues[0]);
             }
         }
 
@@ -132,7 +131,7 @@ namespace TailExpert
         {
             chart.EnableZoomAndPanControls(ChartCursorSelected, ChartCursorMoved);
             // The redraw event is static, so every StatForm that subscribed redraws when it fires,
-            // each with its own mDataSet.
+            // each with its own mDataSet; Dispose unsubscribes.
             MSChartExtension.redraw += new MSChartExtension.RedrawChartDelegate(this.redraw);
         }
 
@@ -256,9 +255,9 @@ namespace TailExpert
         //
         public void UpdateChart(Dictionary<string, Preferences.Statistics> dataSet, SeriesChartType chartType)
         {
-            mDataSet = dataSet;
-            // An empty or null dataset only clears the chart when a DataSource is already set.
-            // Otherwise it falls through and builds an empty chart.
+            // A null dataset is taken as an empty one. An empty dataset only clears the chart when a
+            // DataSource is already set. Otherwise it falls through and builds an empty chart.
+            mDataSet = dataSet ?? new Dictionary<string, Preferences.Statistics>();
             if (mDataSet == null || mDataSet.Count == 0)
             {
                 if (chart.DataSource != null)
@@ -277,6 +276,9 @@ namespace TailExpert
                 chart = new Chart();
             if (chart.ChartAreas.Count <= 0)
                 chart.ChartAreas.Add(new ChartArea("Statistics"));
+            // ClearCharts removes the legends, so one is added back.
+            if (chart.Legends.Count <= 0)
+                chart.Legends.Add(new Legend());
             chart.ChartAreas[0].AxisX.MajorGrid.LineColor = Color.Gray;
             chart.ChartAreas[0].AxisY.MajorGrid.LineColor = Color.Gray;
 
@@ -533,11 +535,13 @@ namespace TailExpert
                 // Draws a tooltip whenever a new point is selected to allow stepping through points as mouse is moved
                 if (selectedPoint.PointIndex >= 0 && selectedPoint.Series != null)
                 {
-                    // Labels start with the key followed by a space. For keys containing a space,
-                    // the text before the label's first space is used as the name.
-                    string name = mDataSet.ElementAt(selectedPoint.PointIndex).Key.IndexOf(' ') > 0
+                    // A point's X value is its position in mDataSet. Labels start with the key
+                    // followed by a space. For keys containing a space, the text before the
+                    // label's first space is used as the name.
+                    int entry = (int)selectedPoint.Series.Points[selectedPoint.PointIndex].XValue;
+                    string name = mDataSet.ElementAt(entry).Key.IndexOf(' ') > 0
                                     ? selectedPoint.Series.Points[selectedPoint.PointIndex].Label.Substring(0, selectedPoint.Series.Points[selectedPoint.PointIndex].Label.IndexOf(' '))
-                                    : mDataSet.ElementAt(selectedPoint.PointIndex).Key;
+                                    : mDataSet.ElementAt(entry).Key;
 
                     // The tooltip is offset 8 pixels right and 28 pixels above the cursor so it
                     // does not sit under the pointer.
@@ -562,8 +566,8 @@ namespace TailExpert
             {
                 // Only one point is hatched at a time. The previous mark is cleared before the new
                 // one is set. PreviousPoint starts with no series, so the first click skips the
-                // clearing.
-                if (PreviousPoint != null && PreviousPoint.Series != null)
+                // clearing, and so does a mark whose point was removed.
+                if (PreviousPoint != null && PreviousPoint.Series != null && PreviousPoint.PointIndex < PreviousPoint.Series.Points.Count)
                     PreviousPoint.Series.Points[PreviousPoint.PointIndex].BackHatchStyle = ChartHatchStyle.None;
 
                 PreviousPoint = selectedPoint;
@@ -601,6 +605,7 @@ namespace TailExpert
             {
                 components.Dispose();
             }
+            MSChartExtension.redraw -= new MSChartExtension.RedrawChartDelegate(this.redraw);
             base.Dispose(disposing);
         }
 

@@ -74,7 +74,7 @@ namespace TailExpert.Tests
                 var data = Preferences.Instance.mPlotProperties[tab].mPlotItems.mDataset["v"].Value;
                 Assert.Equal(new[] { 1, 3, 4 }, data.Select(x => x.Key));
                 Assert.Equal(new object[] { 10.0, 30.0, 20.0 }, data.Select(x => x.Value));
-                Assert.NotNull(Ui.Get<ChartForm>(pane, "mChart"));
+                Assert.Equal(new[] { 10.0, 30.0, 20.0 }, Ui.Get<System.Windows.Forms.DataVisualization.Charting.Chart>(Ui.Get<ChartForm>(pane, "mChart"), "chart").Series["v"].Points.Select(p => p.YValues[0]));
                 Ui.Click(form, "reloadFileToolStripMenuItem_Click");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 4));
                 Assert.Equal(new[] { 1, 3, 4 }, data.Select(x => x.Key));
