@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -42,6 +43,29 @@ namespace TailExpert.Tests
                 Assert.Empty(Ui.Rows(tab));
             }
             File.Delete(path);
+        }
+
+        [Fact]
+        public void BrowserPathCanBeTypedLetterByLetter()
+        {
+            using (var browser = new Forms.SftpBrowserForm(mServer.Credentials()))
+            {
+                browser.Show();
+                var box = Ui.Get<System.Windows.Forms.ToolStripComboBox>(browser, "cmbPath");
+                string error = null;
+                Action<System.Windows.Forms.Form> close = null;
+                close = dialog => { error = dialog.Text; dialog.Close(); Ui.AnswerDialog(close, d => d.Text == "Path not found"); };
+                Ui.AnswerDialog(close, d => d.Text == "Path not found");
+                box.Text = string.Empty;
+                foreach (char c in mServer.Home)
+                {
+                    box.Text += c;
+                    Ui.WaitFor(() => false, 150);
+                }
+                Assert.Null(error);
+                Assert.Equal(mServer.Home, box.Text);
+                Assert.Equal(mServer.Home, Ui.Get<string>(browser, "mCurrentPath"));
+            }
         }
     }
 }

@@ -321,9 +321,10 @@ namespace TailExpert.Forms
 			catch (Exception ex)
 			{
 				log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
-				// Any other failure while listing the start folder closes the form from inside its
-				// constructor.
-				this.Close();
+				// Any other failure while listing the start folder ends the session and leaves the
+				// form unconnected, so the caller does not show it.
+				this.mSftpClient.Disconnect();
+				this.mIsConnected = false;
 				return;
 			}
 
@@ -757,13 +758,14 @@ namespace TailExpert.Forms
 			try
 			{
 				// Runs on every text change, including each keystroke typed into the path box. A
-				// path whose attributes cannot be read still goes on to be listed below.
+				// path whose attributes cannot be read, such as a partly typed one, is not listed.
 				attributes = this.mSftpClient.GetAttributes(this.cmbPath.Text);
 			}
 			catch (Exception ex)
 			{
 				log.Error("Exception: " + ex.Message);
 				this.Reconnect();
+				return;
 			}
 
 			if (attributes != null)
