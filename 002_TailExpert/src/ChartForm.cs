@@ -586,7 +586,7 @@ namespace TailExpert
                                      i < (int)Math.Round(Math.Max(0, Math.Min(pos + ser.Points.Count / 33, ser.Points.Count)));
                                      i++)
                                 {
-                                    if (Math.Abs(ser.Points[i].YValues[0] - val) == ser.Points[i].YValues[0])
+                                    if (Math.Abs(ser.Points[i].YValues[0] - val) < 1.5)
                                     {
                                         // Create a fake result to make it look the same as being selected manually
                                         selectedPoint = new HitTestResult();

@@ -275,8 +275,10 @@ namespace TailExpert
             regroupCurrentLogToolStripMenuItem.Enabled = pTab._mLogPanel._mTabProperties.mGroupConditions.Count > 0;
 
             // The logcat filter item is off for every type except ADB, which turns it back on
-            // below.
+            // below. Refresh is on for every type except merge, which turns it off below.
             changeLogcatFilterToolStripMenuItem.Enabled = false;
+            refreshToolStripMenuItem.Enabled = true;
+            refreshToolStripMenuItem2.Enabled = true;
 
             switch (pTailType)
             {
@@ -480,9 +482,11 @@ namespace TailExpert
                 }
             }
 
-            // This runs after the paused/running branch above, so the tail-state label always ends
-            // up with this text whichever branch was taken.
-            toolStripStatusLabelTailState.Text = Resources.MTailForm_NewTab_Running;
+            // A running tail shows the new tab's running text; a paused one keeps its paused text.
+            if (!pPauzed)
+            {
+                toolStripStatusLabelTailState.Text = Resources.MTailForm_NewTab_Running;
+            }
 
             // The shared toolbar is enabled here once any tab exists; this method does not disable
             // it.

@@ -666,13 +666,13 @@ namespace TailExpert
                         {
                             if (filter.mShowOnlyMatch)
                             {
-                                // This loop clears only the filtered column itself, so a match
-                                // inside a column that is a dynamic column (at or past
-                                // mFirstDynamicColumnIndex) empties that cell. For "All Columns"
-                                // columnIndex is -1 and nothing is cleared.
+                                // This loop clears every dynamic column (at or past
+                                // mFirstDynamicColumnIndex) but the filtered one, so the matched
+                                // cell is all that is shown. For "All Columns" columnIndex is -1
+                                // and nothing is cleared.
                                 for (int i = tab._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex; i < item.SubItems.Count; i++)
                                 {
-                                    if (i == columnIndex)
+                                    if (columnIndex >= 0 && i != columnIndex)
                                     {
                                         item.SubItems[i].Text = string.Empty;
                                     }

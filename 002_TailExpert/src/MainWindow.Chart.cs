@@ -226,8 +226,7 @@ namespace TailExpert
         }
 
         /// <summary>
-        /// These hold the splitter distances saved by the last widening on mouse enter, and mouse
-        /// leave restores them.
+        /// These hold the splitter distances saved on mouse enter, and mouse leave restores them.
         /// </summary>
         int oldWidth = 100;
         int oldHeight = 100;
@@ -236,18 +235,19 @@ namespace TailExpert
         {
             if (Preferences.Instance.mGlobalSettings.mZoomLoglevelGraph)
             {
-                // The outer SplitContainer, five parents up, is widened to 500 px only when it is
-                // narrower, and only then is its old distance saved.
+                // Both distances are saved first, so mouse leave restores the layout the user
+                // set. The outer SplitContainer, five parents up, is widened to 500 px only when
+                // it is narrower.
+                this.oldWidth = ((SplitContainer)this.Parent.Parent.Parent.Parent.Parent).SplitterDistance;
+                this.oldHeight = ((SplitContainer)this.Parent.Parent).SplitterDistance;
                 if (((SplitContainer)this.Parent.Parent.Parent.Parent.Parent).SplitterDistance < 500)
                 {
-                    this.oldWidth = ((SplitContainer)this.Parent.Parent.Parent.Parent.Parent).SplitterDistance;
                     ((SplitContainer)this.Parent.Parent.Parent.Parent.Parent).SplitterDistance = 500;
                 }
                 // This leaves at least 500 px below the inner splitter. For a height of 900 and a
                 // distance of 700, the distance becomes 400.
                 if (((SplitContainer)this.Parent.Parent).SplitterDistance > ((SplitContainer)this.Parent.Parent).Height - 500)
                 {
-                    this.oldHeight = ((SplitContainer)this.Parent.Parent).SplitterDistance;
                     ((SplitContainer)this.Parent.Parent).SplitterDistance = ((SplitContainer)this.Parent.Parent).Height - 500;
                 }
             }

@@ -514,7 +514,7 @@ namespace TailExpert
 
                                 for (int i = nstart; i < nend; i++)
                                 {
-                                    if (Math.Abs(series.Points[i].YValues[0] - vy) == series.Points[i].YValues[0])
+                                    if (Math.Abs(series.Points[i].YValues[0] - vy) < 1.5)
                                     {
                                         selectedPoint = new HitTestResult();
                                         selectedPoint.Series = series;

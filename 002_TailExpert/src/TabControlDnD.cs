@@ -359,30 +359,27 @@ namespace TailExpert
         {
             base.OnPaint(e);
 
-            // The badge is drawn only when the clip rectangle starts on a tab. The +10/+8 offset
-            // probes a point inside that tab's header.
-            ExtendedTabPage tabPage = (ExtendedTabPage)GetTabPageFromXy(e.ClipRectangle.X + 10, e.ClipRectangle.Y + 8);
-
-            if( null == tabPage)
+            // Every tab with a time offset gets the badge in its own header; a zero offset draws
+            // no badge.
+            for (int i = 0; i < TabPages.Count; i++)
             {
-                return;
-            }
+                ExtendedTabPage tabPage = TabPages[i] as ExtendedTabPage;
 
-            if (null == tabPage._mLogPanel._mTabProperties)
-            {
-                return;
-            }
-         
-            // A zero offset draws no badge.
-            if (0 != tabPage._mLogPanel._mTabProperties.mLogFormat.mTimeStampDelta.CompareTo(new TimeSpan(0)))
-            {
-                Rectangle r = e.ClipRectangle;
+                if (null == tabPage || null == tabPage._mLogPanel._mTabProperties)
+                {
+                    continue;
+                }
 
-                Font   f = new Font(tabPage.Font.FontFamily, 7f, FontStyle.Regular);
-                // This is a 12x11 black box with white "Δt" text, offset 1 px up and left so the
-                // text sits inside it.
-                e.Graphics.FillRectangle(new SolidBrush(Color.Black), r.Left + 5, r.Top + 13, 12, 11);
-                e.Graphics.DrawString("Δt", f, new SolidBrush(Color.White), r.Left + 4, r.Top + 12);
+                if (0 != tabPage._mLogPanel._mTabProperties.mLogFormat.mTimeStampDelta.CompareTo(new TimeSpan(0)))
+                {
+                    Rectangle r = GetTabRect(i);
+
+                    Font   f = new Font(tabPage.Font.FontFamily, 7f, FontStyle.Regular);
+                    // This is a 12x11 black box with white "Δt" text, offset 1 px up and left so the
+                    // text sits inside it.
+                    e.Graphics.FillRectangle(new SolidBrush(Color.Black), r.Left + 5, r.Top + 13, 12, 11);
+                    e.Graphics.DrawString("Δt", f, new SolidBrush(Color.White), r.Left + 4, r.Top + 12);
+                }
             }
         }
 

@@ -111,10 +111,18 @@ namespace TailExpert.Tests
                 rules.Clear();
                 Ui.AddRule(pane, "1234", column: "Pid", operation: (int)Preferences.eOperation.NOTEQUAL);
                 Assert.Equal(new[] { "25" }, Messages());
+                // only the matched cell is left with "Only match"
+                rules.Clear();
+                Ui.Get<CheckBox>(pane, "mShowOnlyMatch").Checked = true;
+                Ui.AddRule(pane, "E", column: "Level", operation: (int)Preferences.eOperation.EQUAL);
+                Ui.Get<CheckBox>(pane, "mShowOnlyMatch").Checked = false;
+                Assert.Equal(new[] { "" }, Messages());
+                Assert.Equal("E", tab._mLogPanel._mlistview._mItemsCache[0].SubItems[tab._mLogPanel._mlistview.Columns.IndexOfKey("Level")].Text);
 
                 int count = 0;
                 Assert.True(StringUtils.MatchString("foo bar", "foo && bar", false, false, ref count, out _));
                 Assert.False(StringUtils.MatchString("foo", "foo && bar", false, false, ref count, out _));
+                Assert.False(StringUtils.MatchString("foo bar", "foo && bar && baz", false, false, ref count, out _));
                 Assert.True(StringUtils.MatchString("bar", "zzz || bar", false, false, ref count, out _));
                 Assert.False(StringUtils.MatchString("foo bar", "^bar", false, false, ref count, out _));
                 Assert.False(StringUtils.MatchString("FOO", "foo", true, false, ref count, out _));
@@ -123,6 +131,9 @@ namespace TailExpert.Tests
                 Assert.True(StringUtils.MatchString("START here", "START - END", false, false, ref count, out _));
                 Assert.True(StringUtils.MatchString("middle", "START - END", false, false, ref count, out _));
                 Assert.False(StringUtils.MatchString("END", "START - END", false, false, ref count, out _));
+                // range terms are plain text
+                count = 0;
+                Assert.True(StringUtils.MatchString("(start here", "(start - end)", false, false, ref count, out _));
             }
         }
     }

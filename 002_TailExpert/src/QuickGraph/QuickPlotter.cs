@@ -151,7 +151,7 @@ namespace TailExpert.QuickGraph
                                 // points the half-width is 0 and the loop runs no iterations.
                                 for (int i = (int)Math.Round(Math.Max(0, xValue - series.Points.Count / 33)); i < (int)Math.Round(Math.Max(0, Math.Min(xValue + series.Points.Count / 33, series.Points.Count))); i++)
                                 {
-                                    if (Math.Abs(series.Points[i].YValues[0] - yValue) == series.Points[i].YValues[0])
+                                    if (Math.Abs(series.Points[i].YValues[0] - yValue) < 1.5)
                                     {
                                         selectedPoint = new HitTestResult();
                                         selectedPoint.Series = series;
