@@ -24,5 +24,16 @@ namespace TailExpert.Tests
                 Assert.True(Ui.Get<MenuStrip>(form, "menuStrip1").Visible);
             }
         }
+
+        [Fact]
+        public void AssembliesResolveFromThePluginFolder()
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tailexpert-plugins-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.Copy(typeof(log4net.ILog).Assembly.Location, System.IO.Path.Combine(folder, "log4net.dll"));
+            var loader = new AssemblyLoader { PluginFolder = folder };
+            Assert.NotNull(loader.LoadAssemlbyFromPluginFolder(null, new System.ResolveEventArgs("log4net, Version=2.0.12.0")));
+            Assert.Null(loader.LoadAssemlbyFromPluginFolder(null, new System.ResolveEventArgs("Missing, Version=1.0.0.0")));
+        }
     }
 }

@@ -41,9 +41,8 @@ namespace MultiTail
 
             if (args != null && !string.IsNullOrEmpty(args.Name))
             {
-                // Lookup happens in the parent directory of PluginFolder, not inside it:
-                // "C:\Program Files\MTail" gives "C:\Program Files".
-                string folder = new FileInfo(PluginFolder).DirectoryName;
+                // Lookup happens inside PluginFolder.
+                string folder = PluginFolder;
 
                 string fileName = args.Name.Split(',')[0];
 
@@ -57,8 +56,12 @@ namespace MultiTail
                     path =  Path.Combine(folder, string.Format("{0}.{1}", fileName, ext));
                 }
 
-                // If neither the .dll nor the .exe exists, LoadFrom throws for the .exe path.
-                result = Assembly.LoadFrom(path);
+                // If neither the .dll nor the .exe exists, null tells the runtime this handler
+                // could not resolve the assembly.
+                if (File.Exists(path))
+                {
+                    result = Assembly.LoadFrom(path);
+                }
             }
 
             return result;

@@ -32,9 +32,8 @@ namespace TailExpert
             Assembly assemblyToReturn = null;
             if (args != null && !string.IsNullOrEmpty(args.Name))
             {
-                // This searches the parent of PluginFolder, not PluginFolder itself: "C:\Program
-                // Files\TailExpert" gives "C:\Program Files".
-                string directory = new FileInfo(PluginFolder).DirectoryName;
+                // This searches PluginFolder itself.
+                string directory = PluginFolder;
                 string dllName = args.Name;
                 string shortName, extension, fullDllPath;
                 shortName = dllName.Split(new[] {","}, StringSplitOptions.None)[0];

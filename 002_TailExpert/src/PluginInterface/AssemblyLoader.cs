@@ -37,12 +37,15 @@ namespace PluginInterface
             Assembly assembly = null;
             if (args != null && string.IsNullOrEmpty(args.Name) == false)
             {
-                // DirectoryName is the parent of PluginFolder: for C:\Program Files\MTail the DLL
-                // is looked for in C:\Program Files.
-                string path = new FileInfo(PluginFolder).DirectoryName;
+                // The DLL is looked for in PluginFolder; one that is not there is left to the
+                // runtime (null).
+                string path = PluginFolder;
                 string assemblyName = args.Name.Split(',')[0];
                 string extension = "dll";
-                assembly = Assembly.LoadFrom(Path.Combine(path, string.Format("{0}.{1}", assemblyName, extension)));
+                if (File.Exists(Path.Combine(path, string.Format("{0}.{1}", assemblyName, extension))))
+                {
+                    assembly = Assembly.LoadFrom(Path.Combine(path, string.Format("{0}.{1}", assemblyName, extension)));
+                }
             }
             return assembly;
         }
