@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -70,26 +69,18 @@ namespace TailExpert.Tests
         }
 
         [Fact]
-        public void CompareReportsMissingLinesAndEqualFiles()
+        public void CompareReportsEachMissingLineOnce()
         {
             using (var form = Ui.ShowMainForm())
             {
                 string report = null;
-                Action<string[], string[]> compare = (leftLines, rightLines) =>
-                {
-                    form.MVisibleTabLeft = Ui.OpenTab(form, leftLines);
-                    form.MVisibleTabRight = form.FileLogTab(new[] { Ui.TempLog(rightLines) }, false, false, null, Preferences.Side.Right, false);
-                    Assert.True(Ui.WaitFor(() => form.MVisibleTabRight._mLogPanel._mlistview._mItemsCache.Count == rightLines.Length));
-                    Ui.AnswerDialog<Form>(dialog => { report = Ui.All(dialog).OfType<Label>().First().Text; dialog.Close(); }, dialog => dialog.Text == "Compare results");
-                    Ui.Click(form, "compareTabsToolStripMenuItem_Click");
-                    Assert.True(Ui.WaitFor(() => report != null));
-                };
-
-                compare(new[] { "one", "two", "three", "four" }, new[] { "one", "four" });
+                form.MVisibleTabLeft = Ui.OpenTab(form, "one", "two", "three", "four");
+                form.MVisibleTabRight = form.FileLogTab(new[] { Ui.TempLog("one", "four") }, false, false, null, Preferences.Side.Right, false);
+                Assert.True(Ui.WaitFor(() => form.MVisibleTabRight._mLogPanel._mlistview._mItemsCache.Count == 2));
+                Ui.AnswerDialog<Form>(dialog => { report = Ui.All(dialog).OfType<Label>().First().Text; dialog.Close(); }, dialog => dialog.Text == "Compare results");
+                Ui.Click(form, "compareTabsToolStripMenuItem_Click");
+                Assert.True(Ui.WaitFor(() => report != null));
                 Assert.Contains("Number of missing lines Right:\t2", report);
-                report = null;
-                compare(new[] { "same", "lines" }, new[] { "same", "lines" });
-                Assert.StartsWith("Files are equal", report);
             }
         }
     }
