@@ -745,7 +745,7 @@ namespace TailExpert
         {
             ExtendedTabPage tab = t;
             //Show total lines per second in statusbar
-
+            string rate;
             if (t == this.MActivatedTab && this.movingAvarageLinesPerSecond.Count > 0)
             {
                 this.movingAvarageLinesPerSecond.Add(linesPerSecond);
@@ -756,13 +756,15 @@ namespace TailExpert
                     this.movingAvarageLinesPerSecond.RemoveAt(0);
                 }
                 double average = this.movingAvarageLinesPerSecond.Aggregate((sum, v) => sum + v);
-                this.toolStripLinesPerSecond.Text = (average / (double)this.movingAvarageLinesPerSecond.Count()).ToString("F0") + " Lines/s";
+                rate = (average / (double)this.movingAvarageLinesPerSecond.Count()).ToString("F0") + " Lines/s";
             }
             else
             {
                 this.movingAvarageLinesPerSecond.Add(linesPerSecond);
-                this.toolStripLinesPerSecond.Text = linesPerSecond.ToString("F0") + " Lines/s";
+                rate = linesPerSecond.ToString("F0") + " Lines/s";
             }
+            // Engines print from their own threads; the status bar is laid out on the UI thread only.
+            OnUi(() => this.toolStripLinesPerSecond.Text = rate);
 
             try
             {
