@@ -275,7 +275,7 @@ namespace TailExpert
                     // One legend per plot, named after it, added once.
                     foreach (var key in mDataSet.mDataset.Keys)
                     {
-                        if (properties.mPlotSettings.ContainsKey(mDataSet.mGuid) && properties.mPlotSettings[mDataSet.mGuid].mActive)
+                        if (properties.mPlotSettings.ContainsKey(key) && properties.mPlotSettings[key].mActive)
                         {
                             if (chart.Legends.FindByName(key) == null)
                             {

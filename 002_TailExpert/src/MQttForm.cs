@@ -60,7 +60,7 @@ namespace TailExpert
             {
                 // Uses the last used host if it is non-blank and stored, otherwise the first
                 // stored entry.
-                MqttSettings = ((IsValidHostname(Preferences.Instance.mGlobalSettings.mLastUsedHost)) ? Preferences.Instance.mGlobalSettings.mMqttSettings.ContainsKey(Preferences.Instance.mGlobalSettings.mLastUsedHost) ? Preferences.Instance.mGlobalSettings.mMqttSettings[Preferences.Instance.mGlobalSettings.mLastUsedHost] : Preferences.Instance.mGlobalSettings.mMqttSettings.First().Value : Preferences.Instance.mGlobalSettings.mMqttSettings.First().Value);
+                MqttSettings = new MQttSettings((IsValidHostname(Preferences.Instance.mGlobalSettings.mLastUsedHost)) ? Preferences.Instance.mGlobalSettings.mMqttSettings.ContainsKey(Preferences.Instance.mGlobalSettings.mLastUsedHost) ? Preferences.Instance.mGlobalSettings.mMqttSettings[Preferences.Instance.mGlobalSettings.mLastUsedHost] : Preferences.Instance.mGlobalSettings.mMqttSettings.First().Value : Preferences.Instance.mGlobalSettings.mMqttSettings.First().Value);
                 foreach (var host in Preferences.Instance.mGlobalSettings.mMqttSettings.Keys)
                 {
                     cmbHost.Items.Add(host);
@@ -194,9 +194,9 @@ namespace TailExpert
                     MessageBox.Show("Credentials supplied are invalid.", "Invalid credentials",MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
-                // MqttSettings can be the same object held in Preferences (it is taken from the
-                // dictionary on host selection or Return), so these writes change the stored entry
-                // even on the paths below that store nothing.
+                // MqttSettings is a copy of a stored host's entry, so these writes reach Preferences
+                // only where a path below stores it; for a new host Return already stored this
+                // very object.
                 MqttSettings.mHost = cmbHost.Text;
                 MqttSettings.mPort = (int)numericPort.Value;
                 MqttSettings.mAuthentication.Username = txtUsername.Text;
@@ -318,7 +318,7 @@ namespace TailExpert
         {
             if (Preferences.Instance.mGlobalSettings.mMqttSettings.ContainsKey(cmbHost.Text))
             {
-                MqttSettings = Preferences.Instance.mGlobalSettings.mMqttSettings[cmbHost.Text];
+                MqttSettings = new MQttSettings(Preferences.Instance.mGlobalSettings.mMqttSettings[cmbHost.Text]);
             }
             else
             {
@@ -386,7 +386,7 @@ namespace TailExpert
                 // only on an exact match.
                 if (Preferences.Instance.mGlobalSettings.mMqttSettings.ContainsKey(text))
                 {
-                    MqttSettings = Preferences.Instance.mGlobalSettings.mMqttSettings[text];
+                    MqttSettings = new MQttSettings(Preferences.Instance.mGlobalSettings.mMqttSettings[text]);
                     txtUsername.Text = MqttSettings.mAuthentication.Username;
                     txtPassword.Text = MqttSettings.mAuthentication.Password;
                     cmbInitialPath.TextChanged -= cmbInitialPath_TextChanged;
@@ -585,7 +585,7 @@ namespace TailExpert
                 }
                 else
                 {
-                    MqttSettings = Preferences.Instance.mGlobalSettings.mMqttSettings[cmbHost.Text];
+                    MqttSettings = new MQttSettings(Preferences.Instance.mGlobalSettings.mMqttSettings[cmbHost.Text]);
                     txtUsername.Text = MqttSettings.mAuthentication.Username;
                     txtPassword.Text = MqttSettings.mAuthentication.Password;
                     cmbInitialPath.TextChanged -= cmbInitialPath_TextChanged;

@@ -82,6 +82,11 @@ namespace TailExpert.Tests
                 Ui.Call(form, "GotoLine", tab, 3);
                 var lv = tab._mLogPanel._mlistview;
                 Assert.Equal("v=30", form.Item2Text(lv._mItemsCache[lv.SelectedIndices[0]]));
+
+                // a tab without plot rules clears the chart and its legends; back on this tab the plot has its legend again
+                Ui.OpenTab(form, "x");
+                ((TabControl)tab.Parent).SelectedTab = tab;
+                Assert.NotNull(Ui.Get<System.Windows.Forms.DataVisualization.Charting.Chart>(Ui.Get<ChartForm>(pane, "mChart"), "chart").Legends.FindByName("v"));
             }
         }
 

@@ -75,6 +75,11 @@ namespace TailExpert.Tests
                 });
                 Assert.True(tab._mLogPanel._mTail[0].Pauzed);
                 Assert.Contains("sensors/window", Preferences.Instance.mGlobalSettings.mMqttSettings["127.0.0.1"].mTopics);
+
+                // another topic for the stored host asks before it replaces the stored entry; No keeps it
+                Ui.AnswerDialog<Form>(box => box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "No").PerformClick(), box => box.Text == "Credentials");
+                Open(form, "sensors/door", 1, "tailuser", "tailpass");
+                Assert.Equal("sensors/window", Preferences.Instance.mGlobalSettings.mMqttSettings["127.0.0.1"].mLastUsedTopic);
             }
         }
 
