@@ -39,6 +39,8 @@ namespace TailExpert.Tests
         {
             using (var form = Ui.ShowMainForm())
             {
+                // a stored host would ask before its entry is replaced
+                Preferences.Instance.mGlobalSettings.mMqttSettings.Clear();
                 var tab = Open(form, "sensors/temp", 1, "tailuser", "tailpass");
                 Assert.Equal(TailType.MQTT_TAIL, tab._mLogPanel._mTailType);
                 mBroker.Publish("sensors/temp", "21.5 C");
@@ -88,6 +90,8 @@ namespace TailExpert.Tests
         {
             using (var form = Ui.ShowMainForm())
             {
+                // a stored host would ask before its entry is replaced
+                Preferences.Instance.mGlobalSettings.mMqttSettings.Clear();
                 var start = DateTime.Now;
                 var tab = Open(form, "sensors/temp", 1, "tailuser", "wrong");
                 Assert.True(Ui.WaitFor(() => tab._mLogPanel._mTabProperties.mMessages.Any(m => m.Contains("refused")), 15000));
