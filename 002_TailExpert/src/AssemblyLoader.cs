@@ -34,9 +34,8 @@ namespace TailExpert
             {
                 // This searches PluginFolder itself.
                 string directory = PluginFolder;
-                string dllName = args.Name;
                 string shortName, extension, fullDllPath;
-                shortName = dllName.Split(new[] {","}, StringSplitOptions.None)[0];
+                shortName = args.Name.Split(new[] {","}, StringSplitOptions.None)[0];
                 //look for the dll first
                 extension = "dll";
                 fullDllPath = Path.Combine(directory, string.Format("{0}.{1}",shortName,extension));
