@@ -215,8 +215,8 @@ namespace TailExpert
                                     openAdbShellToolStripMenuItem.Enabled = false;
                                     resetAdbDeviceToolStripMenuItem.Enabled = false;
 
-                                    toolStripDelimiter18.Visible = false;
-                                    toolStripDelimiter19.Visible = false;
+                                    toolStripSeparator18.Visible = false;
+                                    toolStripSeparator19.Visible = false;
                                 }
                                 else
                                 {
@@ -229,8 +229,8 @@ namespace TailExpert
                                     openAdbShellToolStripMenuItem.Enabled = true;
                                     resetAdbDeviceToolStripMenuItem.Enabled = true;
 
-                                    toolStripDelimiter18.Visible = true;
-                                    toolStripDelimiter19.Visible = true;
+                                    toolStripSeparator18.Visible = true;
+                                    toolStripSeparator19.Visible = true;
                                 }
 
                                 // Merging is offered only from a normal file tail. For other kinds
@@ -845,8 +845,8 @@ namespace TailExpert
                                 changeLogcatFilterToolStripMenuItem.Visible = false;
                                 changeLogcatFilterToolStripMenuItem.Enabled = false;
 
-                                toolStripDelimiter18.Visible = false;
-                                toolStripDelimiter19.Visible = false;
+                                toolStripSeparator18.Visible = false;
+                                toolStripSeparator19.Visible = false;
 
                                 menuStripLevels.Visible = false;
                                 filterOnDateTimeToolStripMenuItem.Enabled = false;
@@ -937,8 +937,8 @@ namespace TailExpert
                     changeLogcatFilterToolStripMenuItem.Visible = false;
                     changeLogcatFilterToolStripMenuItem.Enabled = false;
 
-                    toolStripDelimiter18.Visible = false;
-                    toolStripDelimiter19.Visible = false;
+                    toolStripSeparator18.Visible = false;
+                    toolStripSeparator19.Visible = false;
 
                     menuStripLevels.Visible = false;
                     filterOnDateTimeToolStripMenuItem.Enabled = false;
