@@ -243,8 +243,8 @@ namespace TailExpert
         /// </summary>
         void _receivingIndicatorTimer_Tick(object sender, System.EventArgs e)
         {
-            Timer TIMER = (Timer)sender;
-            TIMER.Stop();
+            Timer timer = (Timer)sender;
+            timer.Stop();
             if (this.Parent == null)
             {
                 return;

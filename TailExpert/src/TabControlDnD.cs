@@ -72,7 +72,7 @@ namespace TailExpert
             // TCM_FIRST + 49 is the Win32 TCM_SETMINTABWIDTH message, so every tab is at least 160
             // pixels wide, which leaves room for the badge and close button. It is sent after
             // base.OnHandleCreated because it needs the native handle.
-            SendMessage(this.Handle, 0x1300 + 49, (IntPtr)0, (IntPtr)((160) ));
+            SendMessage(this.Handle, TCM_FIRST + 49, (IntPtr)0, (IntPtr)160);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace TailExpert
 
                 if (null != tabPage)
                 {
-                    Rectangle r = ( (TabControl) tabPage.Parent).GetTabRect( ((TabControl)tabPage.Parent).TabPages.IndexOf((TabPage)tabPage));
+                    Rectangle r = ( (TabControl) tabPage.Parent).GetTabRect( ((TabControl)tabPage.Parent).TabPages.IndexOf(tabPage));
                     Rectangle closeButton = new Rectangle(r.Right - 14, r.Top + 2, 16, 16);
                     // This is the hover area for the timestamp-offset badge painted in the tab's
                     // top-left corner.
@@ -243,7 +243,7 @@ namespace TailExpert
                 {
                     if (null != tabPage)
                     {
-                        Rectangle r = ((TabControl)tabPage.Parent).GetTabRect(((TabControl)tabPage.Parent).TabPages.IndexOf((TabPage)tabPage));
+                        Rectangle r = ((TabControl)tabPage.Parent).GetTabRect(((TabControl)tabPage.Parent).TabPages.IndexOf(tabPage));
                         Rectangle closeButton = new Rectangle(r.Right - 14, r.Top + 2, 16, 16);
                         Rectangle timeButton  = new Rectangle(r.Left  + 4, r.Top + 12, 14, 14);
 
