@@ -130,7 +130,7 @@ namespace TailExpert
             //Tell the system to fire the things we want it to fire - e.g. bookmark, filter, fatalur etc
             RunGuard(false);
 
-            _mReceiveTimeOutTimer.Interval = 250;
+            _mReceiveTimeOutTimer.Interval = cTimeOutTimerPreload;
             _mReceiveTimeOutTimer.Enabled = true;
             // The handler is added on every call to Open, so calling it repeatedly fires
             // receiveTimeOutTimer_Tick once per subscription.
@@ -237,7 +237,7 @@ namespace TailExpert
                 List<string> lines = new List<string>();
                 // Samples are taken at about 20 evenly spaced offsets. Math.Max keeps the step at
                 // least 1 for files shorter than 20 bytes.
-                for (long i = 0; i < fileStream.Length; i += Math.Max(1, fileStream.Length / 20))
+                for (long i = 0; i < fileStream.Length; i += Math.Max(1, fileStream.Length / cNumSamples))
                 {
                     fileStream.Seek(i, SeekOrigin.Begin);
                     //read 16k from each position in the file
@@ -258,7 +258,7 @@ namespace TailExpert
             }
             // Ten characters of slack are added, and the result never exceeds the configured
             // maximum line length.
-            return Math.Min(Preferences.Instance.mGlobalSettings.mMaxLineLength, charsPerLine + 10);
+            return Math.Min(Preferences.Instance.mGlobalSettings.mMaxLineLength, charsPerLine + cAvgLineLengthCorrection);
         }
 
         /// <summary>

@@ -135,8 +135,8 @@ namespace TailExpert
             RunGuard(false);
 
             // The receive timer ticks every 250 ms.
-            this._mReceiveTimeOutTimer.Interval = (250);
-            this._mReceiveTimeOutTimer.Enabled = (true);
+            this._mReceiveTimeOutTimer.Interval = cTimeOutTimerPreload;
+            this._mReceiveTimeOutTimer.Enabled = true;
 
             // The handler is attached on every call, so calling Open more than once on the same
             // instance adds it again.
@@ -251,7 +251,7 @@ namespace TailExpert
 
                 // Math.Max keeps the step at least 1, so a file under 20 bytes still advances and
                 // the loop ends.
-                step = Math.Max(1, stream.Length / 20);
+                step = Math.Max(1, stream.Length / cNumSamples);
 
                 List<string> lines = new List<string>();
 
@@ -278,7 +278,7 @@ namespace TailExpert
             }
 
             // Adds 10 characters of slack and caps the result at the global maximum line length.
-            return Math.Min(Preferences.Instance.mGlobalSettings.mMaxLineLength, charsPerLine + 10);
+            return Math.Min(Preferences.Instance.mGlobalSettings.mMaxLineLength, charsPerLine + cAvgLineLengthCorrection);
         }
 
         /// <summary>

@@ -97,8 +97,8 @@ namespace TailExpert
                 while (!_mStopped || DateTime.Now < waitTime)
                 {
                     mRttSettings.mClient = null;
-                    ir.Stop();
-                    ir.Enabled = false;
+                    _mStreamReceiveTimeOutTimer.Stop();
+                    _mStreamReceiveTimeOutTimer.Enabled = false;
 
                     _mContinue = false;
                     _Pauzed = true;
@@ -259,10 +259,10 @@ namespace TailExpert
                 RunGuard(false);
 
                 // The receive-timeout timer ticks every 250 ms.
-                ir.Interval = 250;
-                ir.Enabled = true;
-                ir.Tick += new System.EventHandler(receiveTimeOutTimer_Tick); // Everytime timer ticks, receiveTimeOutTimer_Tick will be called
-                ir.Start();
+                _mStreamReceiveTimeOutTimer.Interval = cTimeOutTimerPreload;
+                _mStreamReceiveTimeOutTimer.Enabled = true;
+                _mStreamReceiveTimeOutTimer.Tick += new System.EventHandler(receiveTimeOutTimer_Tick); // Everytime timer ticks, receiveTimeOutTimer_Tick will be called
+                _mStreamReceiveTimeOutTimer.Start();
             }
 
             bool running = false;
@@ -315,15 +315,15 @@ namespace TailExpert
             {
                 log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
                 MessageBox.Show(ex.Message, "Invalid operation", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                ir.Stop();
-                ir.Enabled = false;
+                _mStreamReceiveTimeOutTimer.Stop();
+                _mStreamReceiveTimeOutTimer.Enabled = false;
             }
             catch (Exception ex)
             {
                 log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
                 MessageBox.Show(ex.Message, "Invalid operation", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                ir.Stop();
-                ir.Enabled = false;
+                _mStreamReceiveTimeOutTimer.Stop();
+                _mStreamReceiveTimeOutTimer.Enabled = false;
             }
 
             log.Info("<<EXIT >> Open()");

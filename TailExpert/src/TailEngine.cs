@@ -15,7 +15,7 @@ namespace TailExpert
         /// Starts at today's midnight and is overwritten each time a line is stamped.
         /// </summary>
         protected System.DateTime _mnow = System.DateTime.Today;
-        protected System.Windows.Forms.Timer ir = new System.Windows.Forms.Timer();
+        protected System.Windows.Forms.Timer _mStreamReceiveTimeOutTimer = new System.Windows.Forms.Timer();
         protected Preferences.GuardEvent mGuardEvent;
         protected string _mRemainer = string.Empty;
         protected string _mFilename = "";
@@ -696,8 +696,8 @@ namespace TailExpert
             {
                 if (this.Running)
                 {
-                    ir.Stop();
-                    ir.Enabled = false;
+                    _mStreamReceiveTimeOutTimer.Stop();
+                    _mStreamReceiveTimeOutTimer.Enabled = false;
 
                     this._mContinue = false;
                     this.threadStop.Set();

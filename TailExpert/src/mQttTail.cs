@@ -79,8 +79,8 @@ namespace TailExpert
 				this._mContinue = false;
 				this._mClient?.DisconnectAsync();
 
-				ir.Stop();
-				ir.Enabled = false;
+				_mStreamReceiveTimeOutTimer.Stop();
+				_mStreamReceiveTimeOutTimer.Enabled = false;
 
 				this._Pauzed = true;
 
@@ -185,10 +185,10 @@ namespace TailExpert
 
 				// The timer ticks every 250 ms, and it is stopped again if building the client
 				// fails.
-				ir.Interval = 250;
-				ir.Enabled = true;
-				ir.Tick += receiveTimeOutTimer_Tick;
-				ir.Start();
+				_mStreamReceiveTimeOutTimer.Interval = cTimeOutTimerPreload;
+				_mStreamReceiveTimeOutTimer.Enabled = true;
+				_mStreamReceiveTimeOutTimer.Tick += receiveTimeOutTimer_Tick;
+				_mStreamReceiveTimeOutTimer.Start();
 			}
 
 			bool mConnected = false;
@@ -280,15 +280,15 @@ namespace TailExpert
 			{
 				TailEngine.log.Error("Exception: " + ex1.Message + "," + ex1.StackTrace);
 				MessageBox.Show(ex1.Message, "Invalid operation", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
-				ir.Stop();
-				ir.Enabled = false;
+				_mStreamReceiveTimeOutTimer.Stop();
+				_mStreamReceiveTimeOutTimer.Enabled = false;
 			}
 			catch (Exception ex2)
 			{
 				TailEngine.log.Error("Exception: " + ex2.Message + "," + ex2.StackTrace);
 				MessageBox.Show(ex2.Message, "Invalid operation", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
-				ir.Stop();
-				ir.Enabled = false;
+				_mStreamReceiveTimeOutTimer.Stop();
+				_mStreamReceiveTimeOutTimer.Enabled = false;
 			}
 
 			// mConnected only means a client and options were built for a known auth method; the
