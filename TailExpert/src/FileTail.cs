@@ -600,10 +600,10 @@ namespace TailExpert
 
                 // The last chunk is cut to the bytes left before streamLength. For example, with a
                 // 1 MB chunk and 300 bytes left, 300 bytes are read.
-                long _lLenght = (long)Math.Max(0, Math.Min(this._mChunkSize, streamLength - position));
-                byte[] buffer = new byte[_lLenght];
+                long chunkLength = Math.Max(0, Math.Min(this._mChunkSize, streamLength - position));
+                byte[] buffer = new byte[chunkLength];
 
-                int numBytesRead = stream.Read(buffer, 0, (int)Math.Min(this._mChunkSize, _lLenght));
+                int numBytesRead = stream.Read(buffer, 0, (int)Math.Min(this._mChunkSize, chunkLength));
 
                 if (numBytesRead <= 0)
                 {
@@ -677,8 +677,8 @@ namespace TailExpert
                             this._mReloadFile = false;
 
 
-                            double _mOrgduration = 0;
-                            double _mOrgnumberOfLines = 0;
+                            double orgDuration = 0;
+                            double orgNumberOfLines = 0;
 
                             this.OpenFileAndReadToEnd(this._mFilename);
 
@@ -744,17 +744,17 @@ namespace TailExpert
                                     if ((orgLogLines.Count > this._mFileLinesThreshold) || (elappsed.TotalMilliseconds > this._mFileTimeThreshold))
                                         {
                                         this._mnow = DateTime.Now;
-                                        _mOrgduration += elappsed.TotalMilliseconds;
-                                        _mOrgnumberOfLines += orgLogLines.Count;
+                                        orgDuration += elappsed.TotalMilliseconds;
+                                        orgNumberOfLines += orgLogLines.Count;
 
-                                        if (_mOrgduration > 1000)
+                                        if (orgDuration > 1000)
                                         {
                                             // Lines per second are recomputed once more than 1 s
                                             // has gathered. For example, 300 lines over 1,500 ms
                                             // gives 200.
-                                            this._mLinesPerSecond = _mOrgnumberOfLines / _mOrgduration * 1000;
-                                            _mOrgduration = 0;
-                                            _mOrgnumberOfLines = 0;
+                                            this._mLinesPerSecond = orgNumberOfLines / orgDuration * 1000;
+                                            orgDuration = 0;
+                                            orgNumberOfLines = 0;
                                         }
 
                                         // notify that we have read som new lines

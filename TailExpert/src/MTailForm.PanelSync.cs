@@ -84,22 +84,22 @@ namespace TailExpert
                                         tabLeft._mLogPanel._mlistview._mItemsCache[tabLeft._mLogPanel._mlistview.SelectedIndices[tabLeft._mLogPanel._mlistview.SelectedIndices.Count - i - 1]].SubItems[tabLeft._mLogPanel._mTabProperties.mLogFormat.mTimeStampColumn +
                                         tabLeft._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex].Text;
 
-                                int i3 = 0;
+                                int firstDigit = 0;
                                 // Trim non-digit characters from both ends, but never past the
                                 // middle of the string, so text that has digits on only one side
                                 // is not cut to nothing. Example: "[12:30:05]" (10 chars) loses
-                                // the leading '[' (i3 = 1) and the trailing ']' (i4 = 8), leaving
-                                // "12:30:05".
-                                for (; i3 < sTimeLeftV1.Length / 2 && (sTimeLeftV1[i3] < '0' || sTimeLeftV1[i3] > '9'); i3++) ;
-                                int i4 = sTimeLeftV1.Length - 1;
-                                for (; i4 >= sTimeLeftV1.Length / 2 && (sTimeLeftV1[i4] < '0' || sTimeLeftV1[i4] > '9'); i4--) ;
-                                sTimeLeftV1 = sTimeLeftV1.Substring(i3, i4 - i3 + 1);
+                                // the leading '[' (firstDigit = 1) and the trailing ']'
+                                // (lastDigit = 8), leaving "12:30:05".
+                                for (; firstDigit < sTimeLeftV1.Length / 2 && (sTimeLeftV1[firstDigit] < '0' || sTimeLeftV1[firstDigit] > '9'); firstDigit++) ;
+                                int lastDigit = sTimeLeftV1.Length - 1;
+                                for (; lastDigit >= sTimeLeftV1.Length / 2 && (sTimeLeftV1[lastDigit] < '0' || sTimeLeftV1[lastDigit] > '9'); lastDigit--) ;
+                                sTimeLeftV1 = sTimeLeftV1.Substring(firstDigit, lastDigit - firstDigit + 1);
 
-                                i3 = 0;
-                                for (; i3 < sTimeLeftV2.Length / 2 && (sTimeLeftV2[i3] < '0' || sTimeLeftV2[i3] > '9'); i3++) ;
-                                i4 = sTimeLeftV2.Length - 1;
-                                for (; i4 >= sTimeLeftV2.Length / 2 && (sTimeLeftV2[i4] < '0' || sTimeLeftV2[i4] > '9'); i4--) ;
-                                sTimeLeftV2 = sTimeLeftV2.Substring(i3, i4 - i3 + 1);
+                                firstDigit = 0;
+                                for (; firstDigit < sTimeLeftV2.Length / 2 && (sTimeLeftV2[firstDigit] < '0' || sTimeLeftV2[firstDigit] > '9'); firstDigit++) ;
+                                lastDigit = sTimeLeftV2.Length - 1;
+                                for (; lastDigit >= sTimeLeftV2.Length / 2 && (sTimeLeftV2[lastDigit] < '0' || sTimeLeftV2[lastDigit] > '9'); lastDigit--) ;
+                                sTimeLeftV2 = sTimeLeftV2.Substring(firstDigit, lastDigit - firstDigit + 1);
 
                                 // NoCurrentDateDefault makes a time-only format parse to
                                 // 0001-01-01 rather than today. Both panels therefore get the same
@@ -144,17 +144,17 @@ namespace TailExpert
                                         tabLeft._mLogPanel._mlistview._mItemsCache[tabLeft._mLogPanel._mlistview._mItemsCache.Count - i - 1].SubItems[tabLeft._mLogPanel._mTabProperties.mLogFormat.mTimeStampColumn +
                                             tabLeft._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex].Text;
 
-                                int i3 = 0;
-                                for (; i3 < sTimeLeftV1.Length / 2 && (sTimeLeftV1[i3] < '0' || sTimeLeftV1[i3] > '9'); i3++) ;
-                                int i4 = sTimeLeftV1.Length - 1;
-                                for (; i4 >= sTimeLeftV1.Length / 2 && (sTimeLeftV1[i4] < '0' || sTimeLeftV1[i4] > '9'); i4--) ;
-                                sTimeLeftV1 = sTimeLeftV1.Substring(i3, i4 - i3 + 1);
+                                int firstDigit = 0;
+                                for (; firstDigit < sTimeLeftV1.Length / 2 && (sTimeLeftV1[firstDigit] < '0' || sTimeLeftV1[firstDigit] > '9'); firstDigit++) ;
+                                int lastDigit = sTimeLeftV1.Length - 1;
+                                for (; lastDigit >= sTimeLeftV1.Length / 2 && (sTimeLeftV1[lastDigit] < '0' || sTimeLeftV1[lastDigit] > '9'); lastDigit--) ;
+                                sTimeLeftV1 = sTimeLeftV1.Substring(firstDigit, lastDigit - firstDigit + 1);
 
-                                i3 = 0;
-                                for (; i3 < sTimeLeftV2.Length / 2 && (sTimeLeftV2[i3] < '0' || sTimeLeftV2[i3] > '9'); i3++) ;
-                                i4 = sTimeLeftV2.Length - 1;
-                                for (; i4 >= sTimeLeftV2.Length / 2 && (sTimeLeftV2[i4] < '0' || sTimeLeftV2[i4] > '9'); i4--) ;
-                                sTimeLeftV2 = sTimeLeftV2.Substring(i3, i4 - i3 + 1);
+                                firstDigit = 0;
+                                for (; firstDigit < sTimeLeftV2.Length / 2 && (sTimeLeftV2[firstDigit] < '0' || sTimeLeftV2[firstDigit] > '9'); firstDigit++) ;
+                                lastDigit = sTimeLeftV2.Length - 1;
+                                for (; lastDigit >= sTimeLeftV2.Length / 2 && (sTimeLeftV2[lastDigit] < '0' || sTimeLeftV2[lastDigit] > '9'); lastDigit--) ;
+                                sTimeLeftV2 = sTimeLeftV2.Substring(firstDigit, lastDigit - firstDigit + 1);
 
                                 bIsTimestampValid = DateTime.TryParseExact(sTimeLeftV1,
                                     (tabLeft._mLogPanel._mTabProperties.mLogFormat.mParseDate ?
@@ -200,17 +200,17 @@ namespace TailExpert
                                         tabRight._mLogPanel._mlistview._mItemsCache[tabRight._mLogPanel._mlistview.SelectedIndices[tabRight._mLogPanel._mlistview.SelectedIndices.Count - i - 1]].SubItems[tabRight._mLogPanel._mTabProperties.mLogFormat.mTimeStampColumn +
                                         tabRight._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex].Text;
 
-                                int i3 = 0;
-                                for (; i3 < sTimeRightV1.Length / 2 && (sTimeRightV1[i3] < '0' || sTimeRightV1[i3] > '9'); i3++) ;
-                                int i4 = sTimeRightV1.Length - 1;
-                                for (; i4 >= sTimeRightV1.Length / 2 && (sTimeRightV1[i4] < '0' || sTimeRightV1[i4] > '9'); i4--) ;
-                                sTimeRightV1 = sTimeRightV1.Substring(i3, i4 - i3 + 1);
+                                int firstDigit = 0;
+                                for (; firstDigit < sTimeRightV1.Length / 2 && (sTimeRightV1[firstDigit] < '0' || sTimeRightV1[firstDigit] > '9'); firstDigit++) ;
+                                int lastDigit = sTimeRightV1.Length - 1;
+                                for (; lastDigit >= sTimeRightV1.Length / 2 && (sTimeRightV1[lastDigit] < '0' || sTimeRightV1[lastDigit] > '9'); lastDigit--) ;
+                                sTimeRightV1 = sTimeRightV1.Substring(firstDigit, lastDigit - firstDigit + 1);
 
-                                i3 = 0;
-                                for (; i3 < sTimeRightV2.Length / 2 && (sTimeRightV2[i3] < '0' || sTimeRightV2[i3] > '9'); i3++) ;
-                                i4 = sTimeRightV2.Length - 1;
-                                for (; i4 >= sTimeRightV2.Length / 2 && (sTimeRightV2[i4] < '0' || sTimeRightV2[i4] > '9'); i4--) ;
-                                sTimeRightV2 = sTimeRightV2.Substring(i3, i4 - i3 + 1);
+                                firstDigit = 0;
+                                for (; firstDigit < sTimeRightV2.Length / 2 && (sTimeRightV2[firstDigit] < '0' || sTimeRightV2[firstDigit] > '9'); firstDigit++) ;
+                                lastDigit = sTimeRightV2.Length - 1;
+                                for (; lastDigit >= sTimeRightV2.Length / 2 && (sTimeRightV2[lastDigit] < '0' || sTimeRightV2[lastDigit] > '9'); lastDigit--) ;
+                                sTimeRightV2 = sTimeRightV2.Substring(firstDigit, lastDigit - firstDigit + 1);
 
                                 bIsTimestampValid = DateTime.TryParseExact(sTimeRightV1,
                                     (tabRight._mLogPanel._mTabProperties.mLogFormat.mParseDate ?
@@ -249,17 +249,17 @@ namespace TailExpert
                                     tabRight._mLogPanel._mlistview._mItemsCache[tabRight._mLogPanel._mlistview._mItemsCache.Count - i - 1].SubItems[tabRight._mLogPanel._mTabProperties.mLogFormat.mTimeStampColumn +
                                             tabRight._mLogPanel._mTabProperties.mLogFormat.mFirstDynamicColumnIndex].Text;
 
-                                int i3 = 0;
-                                for (; i3 < sTimeRightV1.Length / 2 && (sTimeRightV1[i3] < '0' || sTimeRightV1[i3] > '9'); i3++) ;
-                                int i4 = sTimeRightV1.Length - 1;
-                                for (; i4 >= sTimeRightV1.Length / 2 && (sTimeRightV1[i4] < '0' || sTimeRightV1[i4] > '9'); i4--) ;
-                                sTimeRightV1 = sTimeRightV1.Substring(i3, i4 - i3 + 1);
+                                int firstDigit = 0;
+                                for (; firstDigit < sTimeRightV1.Length / 2 && (sTimeRightV1[firstDigit] < '0' || sTimeRightV1[firstDigit] > '9'); firstDigit++) ;
+                                int lastDigit = sTimeRightV1.Length - 1;
+                                for (; lastDigit >= sTimeRightV1.Length / 2 && (sTimeRightV1[lastDigit] < '0' || sTimeRightV1[lastDigit] > '9'); lastDigit--) ;
+                                sTimeRightV1 = sTimeRightV1.Substring(firstDigit, lastDigit - firstDigit + 1);
 
-                                i3 = 0;
-                                for (; i3 < sTimeRightV2.Length / 2 && (sTimeRightV2[i3] < '0' || sTimeRightV2[i3] > '9'); i3++) ;
-                                i4 = sTimeRightV2.Length - 1;
-                                for (; i4 >= sTimeRightV2.Length / 2 && (sTimeRightV2[i4] < '0' || sTimeRightV2[i4] > '9'); i4--) ;
-                                sTimeRightV2 = sTimeRightV2.Substring(i3, i4 - i3 + 1);
+                                firstDigit = 0;
+                                for (; firstDigit < sTimeRightV2.Length / 2 && (sTimeRightV2[firstDigit] < '0' || sTimeRightV2[firstDigit] > '9'); firstDigit++) ;
+                                lastDigit = sTimeRightV2.Length - 1;
+                                for (; lastDigit >= sTimeRightV2.Length / 2 && (sTimeRightV2[lastDigit] < '0' || sTimeRightV2[lastDigit] > '9'); lastDigit--) ;
+                                sTimeRightV2 = sTimeRightV2.Substring(firstDigit, lastDigit - firstDigit + 1);
 
                                 bIsTimestampValid = DateTime.TryParseExact(sTimeRightV1,
                                     (tabRight._mLogPanel._mTabProperties.mLogFormat.mParseDate ?

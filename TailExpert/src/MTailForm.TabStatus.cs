@@ -745,20 +745,20 @@ namespace TailExpert
                                             // item gets 0.5 px.
                                             double pixelsPerItem = (double)graphPanel.Height / (double)tab._mLogPanel._mlistview._mItemsCache.Count;
 
-                                            int p1 = tab._mLogPanel._mlistview.ClientRectangle.Height - 1;
-                                            int p2 = tab._mLogPanel._mlistview.GetItemRect(tab._mLogPanel._mlistview.TopItem.Index).Y;
-                                            int p5 = tab._mLogPanel._mlistview.GetItemRect(0).Height;
+                                            int clientBottom = tab._mLogPanel._mlistview.ClientRectangle.Height - 1;
+                                            int topItemY = tab._mLogPanel._mlistview.GetItemRect(tab._mLogPanel._mlistview.TopItem.Index).Y;
+                                            int itemHeight = tab._mLogPanel._mlistview.GetItemRect(0).Height;
 
-                                            // p3 is the number of rows that fit from the top
-                                            // item's Y to the bottom of the client area. p4 is the
-                                            // marker height in pixels, at least 5. p6 is where the
-                                            // marker starts.
-                                            int p3 = (p1 - p2) / p5;
+                                            // visibleRows is the number of rows that fit from the
+                                            // top item's Y to the bottom of the client area.
+                                            // markerHeight is the marker height in pixels, at
+                                            // least 5. markerTop is where the marker starts.
+                                            int visibleRows = (clientBottom - topItemY) / itemHeight;
                                             // Example: a 400 px list with 20 px rows from Y 0
-                                            // gives p3 = 19. At 0.5 px per item, that is 9 px, so
-                                            // p4 = 9.
-                                            int p4 = Math.Max(5, (int)(p3 * pixelsPerItem));
-                                            int p6 = (int)((tab._mLogPanel._mlistview.TopItem.Index + p3) * pixelsPerItem);
+                                            // gives visibleRows = 19. At 0.5 px per item, that is
+                                            // 9 px, so markerHeight = 9.
+                                            int markerHeight = Math.Max(5, (int)(visibleRows * pixelsPerItem));
+                                            int markerTop = (int)((tab._mLogPanel._mlistview.TopItem.Index + visibleRows) * pixelsPerItem);
 
                                             graphPanel.graphResults = tab.graphResults;
                                             graphPanel.BuildVisualGraph();
@@ -767,7 +767,7 @@ namespace TailExpert
                                             // When the whole list fits, the marker covers the full
                                             // panel, so it is drawn more transparent to keep the
                                             // graph readable.
-                                            if (p4 >= graphPanel.Height)
+                                            if (markerHeight >= graphPanel.Height)
                                             {
                                                 c = Color.FromArgb(60, 0, 0, 255);
                                             }
@@ -776,7 +776,7 @@ namespace TailExpert
                                             // the panel. It is drawn straight onto the panel
                                             // surface, so the next repaint of the panel removes
                                             // it.
-                                            graphPanel.CreateGraphics().FillRectangle(new SolidBrush(c), new Rectangle(0, Math.Max(0, Math.Min(p6, graphPanel.Height - p4)), graphPanel.Width, p4));
+                                            graphPanel.CreateGraphics().FillRectangle(new SolidBrush(c), new Rectangle(0, Math.Max(0, Math.Min(markerTop, graphPanel.Height - markerHeight)), graphPanel.Width, markerHeight));
                                         }
                                     }
                                 }

@@ -516,15 +516,15 @@ namespace TailExpert
                         UpdateProgress(tabLeft, 0);
 
                         int h = tabLeft.ClientRectangle.Height - 1;
-                        // h2 is the number of rows that fit between the top visible item and the
-                        // bottom of the tab.
+                        // visibleRows is the number of rows that fit between the top visible item
+                        // and the bottom of the tab.
                         int y = tabLeft._mLogPanel._mlistview.GetItemRect(tabLeft._mLogPanel._mlistview.TopItem.Index).Y;
                         int itemHeight = tabLeft._mLogPanel._mlistview.GetItemRect(0).Height;
-                        int h2 = (h - y) / (itemHeight);
+                        int visibleRows = (h - y) / (itemHeight);
                         // Converts the rows that fit in the list into graph pixels for the
                         // viewport overlay, with at least 5 px so it stays visible. Example: 40
                         // rows at factor 0.5 give a 20 px band.
-                        int visibleRows = Math.Max(5, (int)(h2 * factor));
+                        int bandHeight = Math.Max(5, (int)(visibleRows * factor));
                         // The graph is rebuilt from the shared results list before the viewport
                         // overlay is painted over it.
                         graphPanel.graphResults = tabLeft.graphResults;
@@ -534,12 +534,12 @@ namespace TailExpert
 
                         // When the viewport band is as tall as the whole graph, a fainter fill is
                         // used.
-                        if (visibleRows >= tabHeight)
+                        if (bandHeight >= tabHeight)
                             brushColor = Color.FromArgb(60, 0x00, 0x00, 0xFF);
 
                         // This draws through CreateGraphics, not a Paint handler, so the overlay
                         // lasts only until the panel next repaints.
-                        g.FillRectangle(new SolidBrush(brushColor), new Rectangle(0, 0, graphPanel.Width, visibleRows));
+                        g.FillRectangle(new SolidBrush(brushColor), new Rectangle(0, 0, graphPanel.Width, bandHeight));
                         // The status bar follows whichever list has focus. The right list is used
                         // when the left one does not have it.
                         if (tabLeft._mLogPanel._mlistview.Focused)
