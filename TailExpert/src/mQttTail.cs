@@ -11,7 +11,7 @@ using TailExpert.Properties;
 
 namespace TailExpert
 {
-	public class MQttTail : TailExpert.TailEngine
+	public class MQttTail : TailEngine
 	{
 		private Semaphore _sema = new Semaphore(0, 1);
 		private string mTopic = string.Empty;
@@ -64,11 +64,11 @@ namespace TailExpert
 
 		public MQttTail(ExtendedTabPage parent) : base(parent)
 		{
-			TailEngine.log.Info(">>ENTER<< MqttLog()");
+			log.Info(">>ENTER<< MqttLog()");
 
 			_mParent = parent;
 
-			TailEngine.log.Info(">>EXIT << MqttLog()");
+			log.Info(">>EXIT << MqttLog()");
 		}
 
 		public override void Stop()
@@ -106,7 +106,7 @@ namespace TailExpert
 			catch (Exception ex)
 			{
 				// CR and LF are trimmed so the log entry stays on one line.
-				TailEngine.log.Error("Exception: " + ex.Message.TrimEnd(new char[] { (char)13, (char)10 }));
+				log.Error("Exception: " + ex.Message.TrimEnd('\r', '\n'));
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace TailExpert
 		/// <param name="preferences"></param>
 		public override void UpdateTailSettings(Preferences preferences)
 		{
-			TailEngine.log.Info(">>ENTER<< UpdateTailSettings()");
+			log.Info(">>ENTER<< UpdateTailSettings()");
 
 			// Without global settings the thresholds keep their previous values, which are zero on
 			// first use.
@@ -129,7 +129,7 @@ namespace TailExpert
 				this._mCharsPerLine = preferences.mGlobalSettings.mMaxLineLength;
 			}
 
-			TailEngine.log.Info("<<EXIT >> UpdateTailSettings()");
+			log.Info("<<EXIT >> UpdateTailSettings()");
 		}
 
 		/// <summary>
@@ -144,7 +144,7 @@ namespace TailExpert
 			}
 			catch (Exception ex)
 			{
-				TailEngine.log.Error("Exception: " + ex.Message);
+				log.Error("Exception: " + ex.Message);
 				OnPrintStatusLine(new PrintStatusLineEventArgs(_mParent, "MQTT " + _mParent._mLogPanel._mTabProperties.mMqttSettings.mHost + ": " + ex.Message, 5000));
 			}
 		}
@@ -158,7 +158,7 @@ namespace TailExpert
 		/// <returns></returns>
 		public override bool Open(string topic, int loadAtStartup, ref Preferences preferences)
 		{
-			TailEngine.log.Info(">>ENTER<< Open()");
+			log.Info(">>ENTER<< Open()");
 
 			DateTime now = DateTime.Now;
 
@@ -278,14 +278,14 @@ namespace TailExpert
 			}
 			catch (InvalidOperationException ex1)
 			{
-				TailEngine.log.Error("Exception: " + ex1.Message + "," + ex1.StackTrace);
+				log.Error("Exception: " + ex1.Message + "," + ex1.StackTrace);
 				MessageBox.Show(ex1.Message, "Invalid operation", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 				_mStreamReceiveTimeOutTimer.Stop();
 				_mStreamReceiveTimeOutTimer.Enabled = false;
 			}
 			catch (Exception ex2)
 			{
-				TailEngine.log.Error("Exception: " + ex2.Message + "," + ex2.StackTrace);
+				log.Error("Exception: " + ex2.Message + "," + ex2.StackTrace);
 				MessageBox.Show(ex2.Message, "Invalid operation", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 				_mStreamReceiveTimeOutTimer.Stop();
 				_mStreamReceiveTimeOutTimer.Enabled = false;
@@ -328,7 +328,7 @@ namespace TailExpert
 						}
 						catch (Exception ex)
 						{
-							TailEngine.log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
+							log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
 						}
 
 						TrayIconUpdateEventArgs trayIconUpdateEventArgs = new TrayIconUpdateEventArgs(this._mParent, true);
@@ -341,22 +341,22 @@ namespace TailExpert
 							// Encoding.Default is the system ANSI code page on .NET Framework, so
 							// payloads in another encoding, such as non-ASCII UTF-8, may show
 							// wrong characters.
-							string log = System.Text.Encoding.Default.GetString(e.ApplicationMessage.Payload);
+							string message = System.Text.Encoding.Default.GetString(e.ApplicationMessage.Payload);
 							// Every payload gets the next line number and is printed on its own,
 							// so the list is cleared after each print and each print carries
 							// exactly one entry.
-							mMqttLogMessages.Add(new KeyValuePair<string, string>((++_mLineCount).ToString(), log));
+							mMqttLogMessages.Add(new KeyValuePair<string, string>((++_mLineCount).ToString(), message));
 							PrintLineEventArgs printLineEventArgs = new PrintLineEventArgs(_mParent, this, mMqttLogMessages, 0, this._mLinesPerSecond, false);
 							OnPrintLine(printLineEventArgs);
 							mMqttLogMessages.Clear();
 						}
 						catch (InvalidOperationException ex1)
 						{
-							TailEngine.log.Error("Exception: " + ex1.Message + "," + ex1.StackTrace);
+							log.Error("Exception: " + ex1.Message + "," + ex1.StackTrace);
 						}
 						catch (Exception ex2)
 						{
-							TailEngine.log.Error("Exception: " + ex2.Message + "," + ex2.StackTrace);
+							log.Error("Exception: " + ex2.Message + "," + ex2.StackTrace);
 						}
 					};
 				}
@@ -366,7 +366,7 @@ namespace TailExpert
 				}
 			}
 
-			TailEngine.log.Info("<<EXIT >> Open()");
+			log.Info("<<EXIT >> Open()");
 			Loading = false;
 
 			return mConnected;
@@ -397,7 +397,7 @@ namespace TailExpert
 			// An empty format list is only logged, and processing continues.
 			if (Preferences.Instance.mGlobalSettings.mLogFormatProperties.Count == 0)
 			{
-				TailEngine.log.Error("**** mLogFormatProperties.Count == 0  => logFormat has been trunkated");
+				log.Error("**** mLogFormatProperties.Count == 0  => logFormat has been trunkated");
 			}
 
 			List<KeyValuePair<string, string>> msgList = new List<KeyValuePair<string, string>>();
@@ -449,7 +449,7 @@ namespace TailExpert
 							OnTrayIconUpdate(trayIconUpdateEventArgs);
 
 							/* Progress bar */
-							_mParent._mLogPanel._mProgress = (int)(100.0 * (double)(mIndex / (double)mMqttCount));
+							_mParent._mLogPanel._mProgress = (int)(100.0 * (mIndex / (double)mMqttCount));
 							progressUpdateEventArgs = new ProgressUpdateEventArgs(_mParent, _mParent._mLogPanel._mProgress);
 							OnUpdateProgress(progressUpdateEventArgs);
 
@@ -496,12 +496,12 @@ namespace TailExpert
 				while (this._mContinue == true)
 				{
 					// The sample time is a sleep in milliseconds, so zero just yields the thread.
-					System.Threading.Thread.Sleep((int)this._mMqttSampleTime);
+					System.Threading.Thread.Sleep(this._mMqttSampleTime);
 				}
 			}
 			catch (Exception ex)
 			{
-				TailEngine.log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
+				log.Error("Exception: " + ex.Message + "," + ex.StackTrace);
 			}
 		}
 	}
