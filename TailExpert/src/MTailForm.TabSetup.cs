@@ -59,7 +59,7 @@ namespace TailExpert
                                 // present as filters or equal to the placeholder do not count.
                                 if (++numFilters > 100)
                                 {
-                                    MessageBoxEx.ShowDialog((string)null, "Maximum number of filters reached.", 3000);
+                                    MessageBoxEx.ShowDialog(null, "Maximum number of filters reached.", 3000);
                                     break;
                                 }
                             }

@@ -545,7 +545,7 @@ namespace TailExpert
 
                     // The tooltip is offset 8 pixels right and 28 pixels above the cursor so it
                     // does not sit under the pointer.
-                    tt.Show(name + ", Count=" + ((double)selectedPoint.Series.Points[selectedPoint.PointIndex].YValues[0]).ToString(),
+                    tt.Show(name + ", Count=" + selectedPoint.Series.Points[selectedPoint.PointIndex].YValues[0].ToString(),
                                                 chart, e.Location.X + 8, e.Location.Y - 28);
                 }
                 else

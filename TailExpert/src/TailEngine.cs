@@ -300,7 +300,7 @@ namespace TailExpert
                         // timer event fires as soon as its deadline has passed. This branch does
                         // not move mTimeout, so an expired event fires again on every tick until a
                         // settings pass reloads it.
-                        if (e.Value.mTimerEvent && receiveTimeout && (now - e.Value.mTimeout > new System.TimeSpan((long)100)))
+                        if (e.Value.mTimerEvent && receiveTimeout && (now - e.Value.mTimeout > new System.TimeSpan(100)))
                         {
                             FireGuardEventArgs fireGuardEventArgs = new FireGuardEventArgs(this._mParent, e.Value);
                             this.OnFireGuard(fireGuardEventArgs);
