@@ -369,6 +369,8 @@ namespace TailExpert
             Preferences.Instance.mPlotProperties.Remove(tab);
             RemoveTabFromTreeView(tab);
             var parent = tab.Parent as TabControlDnD;
+            // the focus leaves the page first, as a click on its tab header does: Mono would move it to the tab control while its selected index still points at the removed page
+            parent?.Focus();
             parent?.TabPages.Remove(tab);
             if (MVisibleTabLeft == tab)
             {

@@ -306,8 +306,8 @@ namespace TailExpert
                     continue;
                 }
                 double delta = span.TotalMilliseconds;
-                var bounds = rule.mFind.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
-                if (bounds.Length == 0)
+                var bounds = rule.mFind.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.TryParse(x, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double bound) ? bound : double.NaN).ToArray();
+                if (bounds.Length == 0 || bounds.Any(double.IsNaN))
                 {
                     continue;
                 }

@@ -53,7 +53,7 @@ namespace TailExpert.Tests
         }
 
         [Fact]
-        public void GoToLineSelectsTheLineAndClearEmptiesTheView()
+        public void GoToLineSelectsTheLineClearEmptiesTheViewAndCloseRemovesTheTab()
         {
             var path = Ui.TempLog(Enumerable.Range(1, 50).Select(i => "line " + i).ToArray());
             using (var form = Ui.ShowMainForm())
@@ -80,6 +80,18 @@ namespace TailExpert.Tests
                 Ui.Append(path, "after clear");
                 Assert.True(Ui.WaitFor(() => Ui.Rows(tab).Length == 1));
                 Assert.Equal(0, lv.TopItem?.Index);
+
+                // in the one-pane layout Close, then Close all, from a row of the last tab leave the window running
+                Ui.OpenTab(form, "second");
+                var last = Ui.OpenTab(form, "third");
+                Ui.Click(form, "sideBySidePanelToolStripMenuItem_Click");
+                var tabs = Ui.Get<TabControlDnD>(form, "fileTabsL");
+                last._mLogPanel._mlistview.Focus();
+                Ui.Click(form, "closeToolStripMenuItem_Click");
+                Assert.Equal(2, tabs.TabCount);
+                ((ExtendedTabPage)tabs.SelectedTab)._mLogPanel._mlistview.Focus();
+                Ui.Click(form, "closeAllToolStripMenuItem_Click");
+                Assert.Equal(0, tabs.TabCount);
             }
         }
 

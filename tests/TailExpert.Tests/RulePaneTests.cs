@@ -111,6 +111,10 @@ namespace TailExpert.Tests
                 rules.Clear();
                 Ui.AddRule(pane, "1234", column: "Pid", operation: (int)Preferences.eOperation.NOTEQUAL);
                 Assert.Equal(new[] { "25" }, Messages());
+                // a Δt value that is no number bounds nothing
+                rules.Clear();
+                Ui.AddRule(pane, "abc", column: "Δt", operation: (int)Preferences.eOperation.GREATER);
+                Assert.Equal(new[] { "5", "15", "25" }, Messages());
                 // only the matched cell is left with "Only match"
                 rules.Clear();
                 Ui.Get<CheckBox>(pane, "mShowOnlyMatch").Checked = true;
